@@ -1,0 +1,18 @@
+using Common.Core.Properties;
+using Common.Core.ViewModel;
+using Xamarin.Forms;
+using Common.Core.Controls;
+using Common.Core.DeviceOperations;
+
+namespace Common.Core.View
+{
+    /// <summary>
+    /// Only forwards the view model to BaseContentPage; adds no behaviour.
+    /// </summary>
+    public class LoginPageXaml : BaseContentPage<AuthenticationViewModel>
+    {
+        public LoginPageXaml(AuthenticationViewModel viewModel) : base(viewModel)
+        {
+        }
+    }
+}

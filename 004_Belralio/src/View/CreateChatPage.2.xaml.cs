@@ -1,0 +1,31 @@
+using Xamarin.Forms;
+using Common.Core.ViewModel;
+using Belralio.ViewModel;
+using Belralio.Resources;
+using Belralio.Repository;
+using Belralio.Model;
+using Belralio.Model.Messaging;
+using Acr.UserDialogs;
+using Belralio.Model.Rest;
+using Common.Core.Helpers;
+using Belralio.Model.Json;
+using Plugin.Permissions.Abstractions;
+using Plugin.Share;
+
+namespace Belralio.View
+{
+    /// <summary>
+    /// Passes the chat view model type to the shared page base, so pages built on this class report
+    /// views through the same tracking path.
+    /// </summary>
+    public class CreateChatPageXaml : BelralioContentPageBase<ChatViewModel>
+    {
+        protected CreateChatPageXaml()
+        {
+        }
+
+        protected CreateChatPageXaml(ChatViewModel viewModel) : base(viewModel)
+        {
+        }
+    }
+}

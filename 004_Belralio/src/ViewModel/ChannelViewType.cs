@@ -1,0 +1,12 @@
+namespace Belralio.ViewModel {
+
+    /// <summary>
+    /// Which channel list a screen shows.
+    /// </summary>
+    public enum ChannelViewType {
+        Followers,
+        Following,
+        ChannelType,
+        SearchChannels
+    }
+}

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Xamarin.Forms;
+using Wms.IHelper;
+using Wms.Helpers;
+using Wms.Tools;
+using Wms.Model;
+using Wms.ViewModel;
+using Common.Core.ViewModel;
+using Common.Core.Tools;
+using FFImageLoading.Transformations;
+using FFImageLoading.Forms;
+using Common.Core.Controls;
+using Common.Core;
+using Belralio.Controls;
+using MR.Gestures;
+
+namespace Wms.View
+{
+	public partial class WhiteMenuPage : WhiteMenuPageXaml
+	{
+		/// <summary>
+		/// Starts at construction time, so taps in the first 500 ms are ignored.
+		/// </summary>
+		public DateTime DateTimeTap { get; set; } = DateTime.Now;
+		private readonly ObservableCollectionFast<HideableNamedGroup<WmsMenuItem>> _menuItems = new ObservableCollectionFast<HideableNamedGroup<WmsMenuItem>>();
+
+		public WhiteMenuPage()
+		{
+			InitializeComponent();
+			initializeMenuButtons();
+		}
+
+		protected void OpenSettings(object sender, EventArgs e)
+		{
+			MessagingCenter.Send(ApplicationBase.Current, Messages.OpenSettings);
+		}
+
+		protected void Exit(object sender, EventArgs e)
+		{
+			LogoutUser();
+		}
+
+		/// <summary>
+		/// On any non-success response the menu stays empty and nothing is retried here.
+		/// </summary>
+		private async void initializeMenuButtons()
+		{
+			var result = await MvvmHelper.ExecuteNetTryCatch(() => SharedDataStorage.GetMenuItems());
+			if (result.Type == ResponseType.Success)
+			{
+				// Items are sorted by SortOrder before grouping, so each group keeps that order
+				// inside it. Groups follow the first appearance of their key in the sorted list.
+				_menuItems.AddRange(result.Data.OrderBy(x => x.ProcessProperties.SortOrder).GroupBy(type => type.MenuGroup).Select(types =>
+				{
+					var visualGroup = new HideableNamedGroup<WmsMenuItem>(_menuItems)
+					{
+						Name = types.Key,
+						IsMinimized = !Settings.MaximazedMenu.Contains(types.Key)
+					};
+					visualGroup.MinimizationChanged += (sender, args) =>
+					{
+						if (args.IsMinimized)
+						{
+							Settings.MaximazedMenu.Remove(visualGroup.Name);
+						}
+						else
+						{
+							Settings.MaximazedMenu.Add(visualGroup.Name);
+						}
+						// Reassigning the same collection pushes the changed set back through the
+						// setter so the expanded groups are saved; editing it in place alone would
+						// not persist.
+						Settings.MaximazedMenu = Settings.MaximazedMenu;
+					};
+					visualGroup.AddRange(types.Select(availableType => new WmsMenuItem
+					{
+						Text = availableType.Name,
+						IconUrl = availableType.ImageUrl,
+						Type = availableType.Id,
+						TapCommand = new Command(p =>
+						{
+							Settings.LastProcessName = availableType.Name;
+							Settings.LastProcessType = availableType.Id;
+							var processesViewModel = new ProcessesViewModel(availableType.Name, availableType.Id)
+							{
+								ProcessProperties = availableType.ProcessProperties,
+								ShowMultiChoiceButtons = availableType.ProcessProperties.AccessParams.DefaultMultiChoiceEnableState,
+								ProcessItemProperties = availableType.ProcessItemProperties,
+								OpenType = availableType.OpenType,
+								CellarRuleList = availableType.CellarRuleList
+							};
+							MessagingCenter.Send(ApplicationBase.Current, Messages.ProcessesOpen, processesViewModel);
+							// The tap time is stamped only after a process is opened, so the 500
+							// ms guard in onMenuItemSelected measures from the last successful
+							// open, not from the last raw tap.
+							DateTimeTap = DateTime.Now;
+						})
+					}));
+					return visualGroup;
+				}));
+
+			}
+		}
+
+		private void openFeedPage(object sender, EventArgs e)
+		{
+			openPage(Messages.OpenBelralioFeedPage);
+		}
+
+		private void openChatPage(object sender, EventArgs args)
+		{
+			openPage(Messages.OpenBelralioChatsPage);
+		}
+
+		private void openProfileMenuPage(object sender, EventArgs args)
+		{
+			openPage(Messages.OpenBelralioProfilePage);
+		}
+
+		private void openPage(string message)
+		{
+			MessagingCenter.Send(this, message);
+		}
+
+		class WmsMenuItem
+		{
+			public string Text { get; set; }
+			public string IconUrl { get; set; }
+			public string Type { get; set; }
+			public Command TapCommand { get; set; }
+		}
+
+		private void onMenuItemSelected(object sender, SelectedItemChangedEventArgs args)
+		{
+			//защита от спама:
+			if ((DateTime.Now - DateTimeTap).TotalMilliseconds < 500)
+			{
+				return;
+			}
+			// Clearing the selection lets the same item be tapped again; a repeated selection
+			// would otherwise raise no event.
+			Menu.SelectedItem = null;
+			(args.SelectedItem as WmsMenuItem)?.TapCommand?.Execute(null);
+		}
+	}
+}
