@@ -6,7 +6,6 @@ using Acr.UserDialogs;
 using Common.Core;
 using Common.Core.Helpers;
 using Common.Core.Interfaces;
-using Common.Core.Messages;
 using Common.Core.Model;
 using Common.Core.Repository;
 using Common.Core.View;

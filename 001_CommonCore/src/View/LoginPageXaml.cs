@@ -2,7 +2,6 @@ using Common.Core.Properties;
 using Common.Core.ViewModel;
 using Xamarin.Forms;
 using Common.Core.Controls;
-using Common.Core.DeviceOperations;
 
 namespace Common.Core.View
 {

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Common.Core.Models;
 using Common.Core.Properties;
 using Common.EUSign.Model;
 using System;

@@ -9,7 +9,6 @@ using Common.Core.Helpers;
 using Common.Core.Repository;
 using Common.Core.Properties;
 using Common.Core.Tools;
-using Common.Core.ViewModel.UrlSettings;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 

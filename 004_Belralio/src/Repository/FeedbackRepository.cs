@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common.Core.Model;
-using Common.Core.Implementations;
 using Common.Core;
 using Belralio.Model;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common.Core;
-using Common.Core.Implementations;
 using Belralio.Model;
 using Plugin.DeviceInfo;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using System;
 using Common.Core.Converters;
-using Belralio.Extensions;
 using Belralio.Factory;
 using Belralio.Model;
 using Belralio.Resources;

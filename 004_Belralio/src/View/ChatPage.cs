@@ -9,7 +9,6 @@ using Common.Core.Tools;
 using Belralio.Helpers;
 using Belralio.Model;
 using Belralio.Repository;
-using Belralio.View.Barcode;
 using Belralio.ViewModel;
 using Belralio.ViewModel.ContextHelp;
 using Plugin.LocalNotifications;

@@ -1,5 +1,3 @@
-using Belralio.Abstraction;
-using Belralio.Common;
 using Belralio.ViewModel;
 using Xamarin.Forms;
 

@@ -9,15 +9,11 @@ using Common.Core.Tools;
 using Common.Core.ViewModel;
 using Common.Core;
 using Common.Core.Interfaces;
-using Common.Core.Logging;
-using Common.Core.Resources;
 using Belralio.Helpers;
 using Belralio.Resources;
 using Belralio.ViewModel;
 using Belralio.ViewModel.ContextHelp;
 using Belralio.Model;
-using Common.Core.Rest.Exceptions;
-using Common.Core.ViewModel.Commands;
 using Common.Core.Helpers;
 
 namespace Belralio.View

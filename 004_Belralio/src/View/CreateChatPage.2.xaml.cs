@@ -4,11 +4,8 @@ using Belralio.ViewModel;
 using Belralio.Resources;
 using Belralio.Repository;
 using Belralio.Model;
-using Belralio.Model.Messaging;
 using Acr.UserDialogs;
-using Belralio.Model.Rest;
 using Common.Core.Helpers;
-using Belralio.Model.Json;
 using Plugin.Permissions.Abstractions;
 using Plugin.Share;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Common.Core.ServiceProvider;
 using Common.Core.Tools;
-using Common.Core.View.Content;
 using Common.Core.ViewModel;
 using Belralio.Factory;
 using Belralio.Model;

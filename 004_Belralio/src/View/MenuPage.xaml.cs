@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using Common.Core;
-using Belralio.EventArgs;
-using Belralio.Models;
 using Belralio.Resources;
 using Belralio.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Belralio.Services;
 using System.Collections.Specialized;
 
 namespace Belralio.View

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Common.Core;
-using Common.Core.View.Content;
 using Belralio.ViewModel;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;

@@ -1,6 +1,4 @@
 using Common.Core;
-using Belralio.EventArgs;
-using Belralio.Models;
 using Belralio.Resources;
 using Belralio.ViewModel;
 using Xamarin.Forms;

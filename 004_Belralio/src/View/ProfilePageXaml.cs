@@ -1,8 +1,3 @@
-using Common.Service;
-using CommonCore.State;
-using CommonCore.Tools;
-using Belralio.Service;
-using Belralio.State;
 using Belralio.ViewModel;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using System;
 using Common.Core;
-using Common.Core.View.Content;
 using Belralio.Factory;
 using Belralio.Model;
 using Belralio.Resources;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Belralio.Cache;
 using Belralio.Model;
 using Belralio.Repository;
 using Belralio.Resources;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.Core.Helpers;
-using Belralio.Cache;
 using Belralio.Factory;
 using Belralio.Model;
 using Belralio.Repository;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Common.Core.DependencyServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Common.Core.Messages;
 using Common.Core.Tools;
 using Common.Core.View;
 using Common.Core.ViewModel;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Common.Core.Messages;
 using Common.Core.View;
 using Common.Core.ViewModel;
 using Wms.Resources;

@@ -11,7 +11,6 @@ using Common.Core.Converters.MultiValue;
 using Common.Core.Controls.Bindings;
 using System.Threading.Tasks;
 using Common.Core;
-using Common.Core.Tools.Navigation;
 using Wms.Controls;
 using Common.Core.Controls;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;

@@ -14,7 +14,6 @@ using Common.Core.Model;
 using Common.Core.Tools;
 using Common.Core.Tools.RequestHandling;
 using Common.Core.ViewModel;
-using Common.Core.XamarinFormsImplementation;
 using Common.ZplPrinting;
 using Plugin.Connectivity;
 using Plugin.Media.Abstractions;

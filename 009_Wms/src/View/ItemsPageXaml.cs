@@ -2,9 +2,7 @@ using Xamarin.Forms;
 using Common.Core;
 using Wms.ViewModel;
 using FFImageLoading.Forms;
-using Wms.Model.Wm;
 using Newtonsoft.Json;
-using Wms.Infrastructure;
 using Wms.Model;
 using Common.Core.ViewModel;
 

@@ -14,7 +14,6 @@ using Common.Core.Tools;
 using Common.Core.Tools.RequestHandling;
 using Common.Core.ViewModel;
 using Wms.Controls;
-using Wms.Exceptions;
 using Wms.Helpers;
 using Wms.Model;
 using Wms.Repository;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.Core;
 using Common.Core.Controls;
-using Common.Core.CustomRenderAndEffects;
 using Common.Core.Helpers;
 using Common.Core.Interfaces;
 using Common.Core.Model;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Xamarin.Forms;
-using Wms.IHelper;
 using Wms.Helpers;
 using Wms.Tools;
 using Wms.Model;

@@ -11,7 +11,6 @@ using Belralio.Model;
 using Belralio.View;
 using Belralio.ViewModel;
 using Belralio.ViewModels;
-using Wms.Factory;
 using Wms.Helpers;
 using Wms.Model;
 using Wms.Resources;

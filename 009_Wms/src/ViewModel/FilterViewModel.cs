@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Common.Core.Helpers;
-using Common.Core.Service;
 using Common.Core.ViewModel;
 using Newtonsoft.Json.Linq;
-using Wms.Helpers.Settings;
 using Wms.Model;
 using Wms.Repository;
 using Wms.Resources;

@@ -2,7 +2,6 @@ using Common.Core.ViewModel;
 using Newtonsoft.Json.Linq;
 using Wms.Model;
 using Wms.Repository;
-using Wms.Service;
 using Xamarin.Forms;
 using Wms.Resources;
 

@@ -16,7 +16,6 @@ using Plugin.Media;
 using Acr.UserDialogs;
 using Common.Core;
 using Plugin.Connectivity;
-using Wms.Repository.UtilsRepository;
 using Common.Core.Model;
 using Common.Core.Helpers;
 using Common.Core.Tools.RequestHandling;

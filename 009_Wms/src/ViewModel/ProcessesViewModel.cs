@@ -11,7 +11,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Wms.Helpers;
-using Wms.Helpers.ContentFieldFactories;
 using Wms.Model;
 using Wms.Repository;
 using Wms.Resources;

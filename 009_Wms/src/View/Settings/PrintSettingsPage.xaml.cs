@@ -1,8 +1,6 @@
 using Acr.UserDialogs;
-using Common.Core.Resources;
 using Common.Core.Tools;
 using Common.Core.ViewModel;
-using Common.ZplPrinting.Exceptions;
 using Common.ZplPrinting.Helpers;
 using Plugin.Bluetooth.Abstractions;
 using System;

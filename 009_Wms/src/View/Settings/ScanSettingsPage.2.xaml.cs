@@ -1,5 +1,4 @@
 using Common.Core.ViewModel;
-using Wms.Model.Tsd;
 using Wms.Resources;
 using Wms.View.Settings;
 using Wms.ViewModel;
