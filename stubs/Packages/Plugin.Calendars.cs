@@ -26,9 +26,6 @@ namespace Plugin.Calendars.Abstractions
         public string Location { get; set; }
         public string ExternalID { get; set; }
 
-        /// <summary>The calendar that holds the event.</summary>
-        public string CalendarID { get; set; }
-
         public List<CalendarEventReminder> Reminders { get; } = new List<CalendarEventReminder>();
     }
 
@@ -117,7 +114,6 @@ namespace Plugin.Calendars
                 {
                     if (string.IsNullOrEmpty(calendarEvent.ExternalID))
                         calendarEvent.ExternalID = Guid.NewGuid().ToString();
-                    calendarEvent.CalendarID = calendar.ExternalID;
                     if (!DeviceSeam.CalendarEvents.Contains(calendarEvent))
                         DeviceSeam.CalendarEvents.Add(calendarEvent);
                 }

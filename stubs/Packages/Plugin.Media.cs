@@ -61,9 +61,6 @@ namespace Plugin.Media.Abstractions
     {
         Task<bool> Initialize();
         bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
-        bool IsPickPhotoSupported { get; }
-        bool IsTakeVideoSupported { get; }
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
         Task<MediaFile> TakeVideoAsync(StoreVideoOptions options);
@@ -80,9 +77,6 @@ namespace Plugin.Media
         {
             public Task<bool> Initialize() => Task.FromResult(true);
             public bool IsCameraAvailable => true;
-            public bool IsTakePhotoSupported => true;
-            public bool IsPickPhotoSupported => true;
-            public bool IsTakeVideoSupported => true;
 
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Take(DeviceRequestKind.TakePhoto, "Camera");
             public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Take(DeviceRequestKind.PickPhoto, "Gallery");
