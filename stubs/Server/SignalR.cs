@@ -127,7 +127,7 @@ namespace Server
                     await ServerHost.Reply(context, new { Response = "started" });
                     return;
                 case "send":
-                    await ServerHost.Reply(context, Invoke(connection, (await context.Request.ReadFormAsync())["data"].FirstOrDefault()));
+                    await ServerHost.Reply(context, Invoke(connection, await FormData(context.Request)));
                     return;
                 case "abort":
                     lock (Connections)
@@ -138,6 +138,15 @@ namespace Server
                     return;
             }
             context.Response.StatusCode = 404;
+        }
+
+        /// <summary>The "data" field of the posted form, read from the body whatever its declared content type.</summary>
+        private static async Task<string> FormData(HttpRequest request)
+        {
+            using var reader = new System.IO.StreamReader(request.Body);
+            var body = await reader.ReadToEndAsync();
+            var field = body.Split('&').FirstOrDefault(f => f.StartsWith("data=", StringComparison.Ordinal));
+            return field == null ? null : Uri.UnescapeDataString(field.Substring(5).Replace('+', ' '));
         }
 
         private SignalRConnection Find(string token)
@@ -230,7 +239,7 @@ namespace Server
         {
             context.Response.ContentType = "text/event-stream";
             context.Response.Headers.CacheControl = "no-cache";
-            await context.Response.WriteAsync("data: initialized\n\n");
+            await context.Response.WriteAsync("data: initialized\n\ndata: {\"C\":\"" + Cursor(connection) + "\",\"S\":1,\"M\":[]}\n\n");
             await context.Response.Body.FlushAsync();
             using var stop = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, _store.Stopping);
             while (!stop.IsCancellationRequested && Find(connection.Id) != null)

@@ -108,12 +108,14 @@ namespace Server
         private static void Describe(JsonObject record, JsonObject props)
         {
             var content = ContentOf(record);
+            var names = record["AUTOCOMPLETECONTENT"] as JsonObject;
+            string Shown(JsonObject f) => Str(names?.FirstOrDefault(p => Same(p.Key, FieldKey(f))).Value) ?? Str(content[FieldKey(f)]);
             var fields = FieldsOf(props).ToList();
-            var shown = fields.Where(f => Flag(f["VISIBLEINDESCRIPTION"]) && !string.IsNullOrEmpty(Str(content[FieldKey(f)]))).ToList();
-            record["DESCRIPTION"] = string.Join("<br/>", shown.Select(f => "<b>" + Str(f["DISPLAYNAME"]) + ":</b> " + Str(content[FieldKey(f)])));
+            var shown = fields.Where(f => Flag(f["VISIBLEINDESCRIPTION"]) && !string.IsNullOrEmpty(Shown(f))).ToList();
+            record["DESCRIPTION"] = string.Join("<br/>", shown.Select(f => "<b>" + Str(f["DISPLAYNAME"]) + ":</b> " + Shown(f)));
             record["DESCRIPTIONINGRID"] = new JsonArray(shown.Select(f => (JsonNode)new JsonObject
             {
-                ["Text"] = Str(f["DISPLAYNAME"]) + ": " + Str(content[FieldKey(f)]),
+                ["Text"] = Str(f["DISPLAYNAME"]) + ": " + Shown(f),
                 ["ColumnIndex"] = (int?)f["COLINDEX"] ?? 0,
                 ["RowIndex"] = (int?)f["ROWINDEX"] ?? 0
             }).ToArray());
@@ -279,7 +281,7 @@ namespace Server
 
         private static bool Matches(JsonObject record, string query) =>
             string.IsNullOrWhiteSpace(query) || Has(Str(record["QRCODE"]), query.Trim()) || Has(Str(record["TITLE"]), query.Trim()) ||
-            ContentOf(record).Any(p => Has(Str(p.Value), query.Trim()));
+            ContentOf(record).Concat(record["AUTOCOMPLETECONTENT"] as JsonObject ?? new JsonObject()).Any(p => Has(Str(p.Value), query.Trim()));
 
         /// <summary>AdditionalFilter: {contentKey: {ComparisonType 1 More, 2 Less, 3 Equally, 4 NotEqual, 5 Contains, 6 Between; FirstValue; SecondValue}}.</summary>
         private static bool Passes(JsonObject record, JsonObject filter)
@@ -456,7 +458,7 @@ namespace Server
                 {
                     ["ID"] = NewId("i"), ["DOCUMENTID"] = Str(doc["ID"]), ["TYPE"] = itemType, ["PROCESSTYPE"] = Str(doc["TYPE"]),
                     ["QRCODE"] = code, ["CONTENT"] = NewContent(props, code, c.User), ["ParentItemId"] = parentId,
-                    ["ParentItemType"] = parentId == null ? null : Str(ItemById(parentId)?["TYPE"]), ["ChildOpeningType"] = "C"
+                    ["ParentItemType"] = parentId == null ? null : Str(ItemById(parentId)?["TYPE"]), ["ChildOpeningType"] = ChildOpening(Str(doc["TYPE"]), itemType)
                 };
                 SetTime(item, Trim(DateTime.Now));
                 Items.Add(item);
@@ -539,7 +541,7 @@ namespace Server
                 item = new JsonObject
                 {
                     ["ID"] = NewId("i"), ["DOCUMENTID"] = Str(doc["ID"]), ["TYPE"] = itemType, ["PROCESSTYPE"] = Str(doc["TYPE"]), ["QRCODE"] = Str(given["QRCODE"]),
-                    ["ParentItemId"] = Str(given["ParentItemId"]), ["ParentItemType"] = Str(given["ParentItemType"]), ["ChildOpeningType"] = "C"
+                    ["ParentItemId"] = Str(given["ParentItemId"]), ["ParentItemType"] = Str(given["ParentItemType"]), ["ChildOpeningType"] = ChildOpening(Str(doc["TYPE"]), itemType)
                 };
                 SetTime(item, Trim(DateTime.Now));
                 Items.Add(item);
@@ -557,6 +559,10 @@ namespace Server
             PushItem(item);
             return Ok(("PRINTLABELS", new List<string>()), ("ID", Str(item["ID"])));
         }
+
+        /// <summary>"C" (a tap opens the children) for a position type that has child types, else blank.</summary>
+        private string ChildOpening(string type, string itemType) =>
+            ((TypeOf(type)?["PROCESSITEMPROPERTIES"] as JsonObject) ?? new JsonObject()).Any(p => Same(Str(p.Value?["ParentItemType"]), itemType)) ? "C" : string.Empty;
 
         private void RemoveItem(JsonObject item)
         {
