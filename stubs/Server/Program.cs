@@ -24,7 +24,7 @@ namespace Server
     }
 
     /// <summary>
-    /// Builds the web service: `--urls http://127.0.0.1:PORT` binds it, `--seed FILE` replaces seed.json.
+    /// Builds the web service on a fresh store from seed.json; `--urls http://127.0.0.1:PORT` binds it.
     /// Tests start it with StartAsync/StopAsync and read the store with StoreOf(app).
     /// </summary>
     public static class ServerHost
@@ -33,8 +33,7 @@ namespace Server
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            var seed = builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
-            var store = Store.Load(seed);
+            var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
             builder.Services.AddSingleton(store);
             var app = builder.Build();
             store.Stopping = app.Lifetime.ApplicationStopping;

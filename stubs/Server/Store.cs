@@ -95,7 +95,7 @@ namespace Server
                 {
                     return (401, Fail("Session expired"));
                 }
-                return (200, entry.Run(new Call { Params = parameters, User = user, Ticket = ticket, BaseUrl = baseUrl }));
+                return (200, entry.Run(new Call { Params = parameters, User = user, BaseUrl = baseUrl }));
             }
         }
 
@@ -141,10 +141,7 @@ namespace Server
     {
         public JsonObject Params { get; set; }
         public User User { get; set; }
-        public string Ticket { get; set; }
         public string BaseUrl { get; set; }
-
-        public JsonNode this[string key] => Params[key];
 
         public string S(string key) => Text(Params[key]);
 
