@@ -445,7 +445,7 @@ namespace Server
             {
                 return Fail("Nothing to scan");
             }
-            var item = Items.FirstOrDefault(i => Str(i["DOCUMENTID"]) == Str(doc["ID"]) && Same(Str(i["TYPE"]), itemType) && Str(i["ParentItemId"]) == parentId &&
+            var item = Items.FirstOrDefault(i => Str(i["DOCUMENTID"]) == Str(doc["ID"]) && Same(Str(i["TYPE"]), itemType) && (Str(i["ParentItemId"]) ?? string.Empty) == (parentId ?? string.Empty) &&
                                                  (Same(Str(i["QRCODE"]), code) || ContentOf(i).Any(p => Same(Str(p.Value), code))));
             var created = item == null;
             if (created)
@@ -541,7 +541,7 @@ namespace Server
                 item = new JsonObject
                 {
                     ["ID"] = NewId("i"), ["DOCUMENTID"] = Str(doc["ID"]), ["TYPE"] = itemType, ["PROCESSTYPE"] = Str(doc["TYPE"]), ["QRCODE"] = Str(given["QRCODE"]),
-                    ["ParentItemId"] = Str(given["ParentItemId"]), ["ParentItemType"] = Str(given["ParentItemType"]), ["ChildOpeningType"] = ChildOpening(Str(doc["TYPE"]), itemType)
+                    ["ParentItemId"] = IsNew(Str(given["ParentItemId"])) ? null : Str(given["ParentItemId"]), ["ParentItemType"] = Str(given["ParentItemType"]), ["ChildOpeningType"] = ChildOpening(Str(doc["TYPE"]), itemType)
                 };
                 SetTime(item, Trim(DateTime.Now));
                 Items.Add(item);
