@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+
+namespace Common.Core.Model
+{
+    /// <summary>
+    /// A user offered by the user pickers, shown as an avatar with a name.
+    /// </summary>
+    public class User
+    {
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Avatar background colour.
+        /// </summary>
+        public Color Color { get; set; }
+
+        public string PhotoUrl { get; set; }
+    }
+}
