@@ -1,29 +1,29 @@
 using System.Collections.Generic;
-using System.Linq;
 using Xamarin.Forms;
 
 namespace Common.Core.Controls.Bindings
 {
     /// <summary>
-    /// Collects Bindings and a Converter in code, then gives them as one binding for SetBinding
-    /// (a Xamarin.Forms.MultiBinding: the converter combines the current values of all bindings).
+    /// Collects bindings that may be added over time and turns them into one Xamarin.Forms
+    /// MultiBinding when the target property is bound:
+    /// <c>view.SetBinding(property, multiBinding.ProvideValue(view))</c>.
     /// </summary>
     public class MultiBinding
     {
-        public IList<Binding> Bindings { get; } = new List<Binding>();
+        public IList<BindingBase> Bindings { get; } = new List<BindingBase>();
 
         public IMultiValueConverter Converter { get; set; }
 
         /// <summary>
-        /// The binding to set on <paramref name="target"/>; the target itself is not needed to
-        /// build it.
+        /// A one-way binding over a copy of the current Bindings, for the given target.
         /// </summary>
-        public BindingBase ProvideValue(object target)
+        public BindingBase ProvideValue(BindableObject target)
         {
             return new Xamarin.Forms.MultiBinding
             {
-                Bindings = Bindings.Cast<BindingBase>().ToList(),
-                Converter = Converter
+                Bindings = new List<BindingBase>(Bindings),
+                Converter = Converter,
+                Mode = BindingMode.OneWay
             };
         }
     }
