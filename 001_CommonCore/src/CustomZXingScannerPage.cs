@@ -8,7 +8,7 @@ namespace Common.Core
     public class CustomZXingScannerPage : ZXingScannerPage
 	{
         public HashSet<string> ScannedQr { get; set; }
-        public CustomZXingScannerPage(MobileBarcodeScanningOptions options = null, View customOverlay = null) 
+        public CustomZXingScannerPage(MobileBarcodeScanningOptions options = null, Xamarin.Forms.View customOverlay = null) 
             : base(options, customOverlay)
         {
             // Starts empty for each page; being a set, a code read twice is kept only once.

@@ -5,16 +5,12 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Support.V4.Content;
-using Android.Views;
-using Android.Widget;
 using Android.OS;
 using Common.Core;
 using Common.Core.Helpers;
 using Common.CoreDroid;
 using Android.Content;
-using Android.Support.V4.View;
 
-using AndroidHUD;
 
 using ZXing.Mobile;
 using Xamarin.Forms.Platform.Android;

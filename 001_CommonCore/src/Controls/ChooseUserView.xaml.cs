@@ -25,8 +25,8 @@ namespace Common.Core.Controls
     /// <summary>
     /// A null or empty title falls back to the Resources.Responsible caption.
     /// </summary>
-    public static BindableProperty TitleProperty = BindableProperty.Create("Title", typeof(string), typeof(ChooseUserView), Resources.Responsible, BindingMode.OneWay, null, (bindable, oldVal, newVal) => { ((ChooseUserView)bindable).titleLabel.Text = string.IsNullOrEmpty((string)newVal) ? Resources.Responsible : (string)newVal; });
-    public static BindableProperty UserNameProperty = BindableProperty.Create("UserName", typeof(string), typeof(ChooseUserView), Resources.NotSpecifiedM, BindingMode.OneWay, null, (bindable, oldVal, newVal) => 
+    public static BindableProperty TitleProperty = BindableProperty.Create("Title", typeof(string), typeof(ChooseUserView), Properties.Resources.Responsible, BindingMode.OneWay, null, (bindable, oldVal, newVal) => { ((ChooseUserView)bindable).titleLabel.Text = string.IsNullOrEmpty((string)newVal) ? Properties.Resources.Responsible : (string)newVal; });
+    public static BindableProperty UserNameProperty = BindableProperty.Create("UserName", typeof(string), typeof(ChooseUserView), Properties.Resources.NotSpecifiedM, BindingMode.OneWay, null, (bindable, oldVal, newVal) => 
     { 
       ChooseUserView view = (ChooseUserView)bindable;
       var container = (string)newVal;
@@ -34,7 +34,7 @@ namespace Common.Core.Controls
       // black.
       if (string.IsNullOrEmpty(container))
       {
-        view.userLabel.Text = Resources.NotSpecifiedM;
+        view.userLabel.Text = Properties.Resources.NotSpecifiedM;
         view.userLabel.TextColor = Color.Gray;
       }
       else
@@ -64,8 +64,8 @@ namespace Common.Core.Controls
 		{
 			InitializeComponent();
       this.userImage.Source = _photoPlaceholder;
-      this.titleLabel.Text = Resources.Responsible;
-      this.userLabel.Text = Resources.NotSpecifiedM;
+      this.titleLabel.Text = Properties.Resources.Responsible;
+      this.userLabel.Text = Properties.Resources.NotSpecifiedM;
       this.userLabel.TextColor = Color.Gray;
     }
 

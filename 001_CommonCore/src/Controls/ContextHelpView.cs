@@ -90,7 +90,7 @@ namespace Common.Core.Controls
         /// Lays out the input and the suggestion list, the list above the input when
         /// <paramref name="listAbove"/> (an input at the bottom of a screen).
         /// </summary>
-        protected void Build(View input, bool listAbove)
+        protected void Build(Xamarin.Forms.View input, bool listAbove)
         {
             var stack = new StackLayout { Spacing = 0 };
             if (listAbove)

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Common.Core.ViewModel;
 
 namespace Common.Core.Controls
 {
@@ -14,7 +13,7 @@ namespace Common.Core.Controls
     /// (SearchCondition), fetches them (GetSuggestionsInner) and gives the text of a chosen one
     /// (GetValue); this base keeps the current list and whether it is shown.
     /// </summary>
-    public abstract class ContextHelpViewModelBase : INotifyPropertyChanged
+    public abstract class ContextHelpViewModelBase : BaseViewModel
     {
         private readonly SuggestionCollection _suggestions = new SuggestionCollection();
 
@@ -23,23 +22,14 @@ namespace Common.Core.Controls
         /// </summary>
         private int _readNumber;
 
-        private bool _isBusy;
         private bool _isSuggestionsVisible;
         private bool _isSuggestionsAlwaysVisible;
         private string _searchString;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Raised when IsSuggestionsVisible changes.
         /// </summary>
         public event EventHandler SuggestionsVisibleChanged;
-
-        public bool IsBusy
-        {
-            get { return _isBusy; }
-            set { setProperty(ref _isBusy, value); }
-        }
 
         /// <summary>
         /// The suggestions of the latest read; replaced as a whole on every read.
@@ -55,7 +45,7 @@ namespace Common.Core.Controls
             get { return _isSuggestionsVisible; }
             set
             {
-                if (setProperty(ref _isSuggestionsVisible, value))
+                if (SetPropertyChanged(ref _isSuggestionsVisible, value))
                 {
                     SuggestionsVisibleChanged?.Invoke(this, EventArgs.Empty);
                 }
@@ -70,7 +60,7 @@ namespace Common.Core.Controls
             get { return _isSuggestionsAlwaysVisible; }
             set
             {
-                setProperty(ref _isSuggestionsAlwaysVisible, value);
+                SetPropertyChanged(ref _isSuggestionsAlwaysVisible, value);
                 IsSuggestionsVisible = value || _suggestions.Count > 0;
             }
         }
@@ -81,7 +71,7 @@ namespace Common.Core.Controls
         public string SearchString
         {
             get { return _searchString; }
-            set { setProperty(ref _searchString, value); }
+            set { SetPropertyChanged(ref _searchString, value); }
         }
 
         /// <summary>
@@ -132,27 +122,10 @@ namespace Common.Core.Controls
             showSuggestions(null);
         }
 
-        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
         private void showSuggestions(IEnumerable<object> items)
         {
             _suggestions.ReplaceAll(items);
             IsSuggestionsVisible = IsSuggestionsAlwaysVisible || _suggestions.Count > 0;
-        }
-
-        private bool setProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return false;
-            }
-
-            field = value;
-            OnPropertyChanged(propertyName);
-            return true;
         }
     }
 }

@@ -11,6 +11,6 @@ namespace Common.Core.Controls
     {
         public object State { get; set; }
 
-        public View Content { get; set; }
+        public Xamarin.Forms.View Content { get; set; }
     }
 }

@@ -1,5 +1,3 @@
-using Xamarin.Forms;
-
 namespace Common.Core.Model
 {
     /// <summary>
@@ -10,9 +8,9 @@ namespace Common.Core.Model
         public string Name { get; set; }
 
         /// <summary>
-        /// Avatar background colour.
+        /// Avatar background colour, as a hex string.
         /// </summary>
-        public Color Color { get; set; }
+        public string Color { get; set; }
 
         public string PhotoUrl { get; set; }
     }

@@ -43,6 +43,12 @@ namespace Common.Core.Properties {
             }
         }
 
+        public static string Cancel {
+            get {
+                return ResourceManager.GetString("Cancel", resourceCulture);
+            }
+        }
+
         public static string CannotChangePassword {
             get {
                 return ResourceManager.GetString("CannotChangePassword", resourceCulture);
@@ -259,6 +265,12 @@ namespace Common.Core.Properties {
             }
         }
 
+        public static string ServerSettings {
+            get {
+                return ResourceManager.GetString("ServerSettings", resourceCulture);
+            }
+        }
+
         public static string Share {
             get {
                 return ResourceManager.GetString("Share", resourceCulture);
@@ -304,6 +316,12 @@ namespace Common.Core.Properties {
         public static string VerificationError {
             get {
                 return ResourceManager.GetString("VerificationError", resourceCulture);
+            }
+        }
+
+        public static string WebServiceAddress {
+            get {
+                return ResourceManager.GetString("WebServiceAddress", resourceCulture);
             }
         }
 

@@ -24,7 +24,7 @@ namespace Common.Core.View
 
       var toolbarItem = new ToolbarItem
       {
-        Text = Resources.Done,
+        Text = Properties.Resources.Done,
       };
 
       if (Device.RuntimePlatform == Device.iOS)
@@ -38,8 +38,8 @@ namespace Common.Core.View
 
       this.ViewModel.AllUsers = users;
       // Null or empty title falls back to the resource text.
-      this.ViewModel.Title = string.IsNullOrEmpty(title) ? Resources.ChooseUser : title;
-      this.ViewModel.Placeholder = string.IsNullOrEmpty(placeholder) ? Resources.NotSpecifiedM : placeholder;
+      this.ViewModel.Title = string.IsNullOrEmpty(title) ? Properties.Resources.ChooseUser : title;
+      this.ViewModel.Placeholder = string.IsNullOrEmpty(placeholder) ? Properties.Resources.NotSpecifiedM : placeholder;
       this.autoComplete.Focus();
     }
 
@@ -54,7 +54,7 @@ namespace Common.Core.View
     }
     
 
-    private void onSelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void onSelectionChanged(object sender, Syncfusion.SfAutoComplete.XForms.SelectionChangedEventArgs e)
     {
       this.userChoosed();
     }

@@ -35,7 +35,7 @@ namespace Common.Core.View
             InitializeComponent();
 
             var toolbarItem = new ToolbarItem();
-            toolbarItem.Text = Resources.Done;
+            toolbarItem.Text = Properties.Resources.Done;
 
             if (Device.RuntimePlatform == "iOS")
             {
@@ -56,8 +56,8 @@ namespace Common.Core.View
 
             refreshDropDownUsers();
 
-            ViewModel.Title = string.IsNullOrEmpty(title) ? Resources.ChooseUser : title;
-            ViewModel.Placeholder = string.IsNullOrEmpty(placeholder) ? Resources.NotSpecifiedM : placeholder;
+            ViewModel.Title = string.IsNullOrEmpty(title) ? Properties.Resources.ChooseUser : title;
+            ViewModel.Placeholder = string.IsNullOrEmpty(placeholder) ? Properties.Resources.NotSpecifiedM : placeholder;
         }
 
         protected override void OnLoaded()
@@ -67,7 +67,7 @@ namespace Common.Core.View
             autoComplete.Focus();
         }
 
-        private async void onSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void onSelectionChanged(object sender, Syncfusion.SfAutoComplete.XForms.SelectionChangedEventArgs e)
         {
             // Rebuilds the suggestion list so people just picked drop out of the drop-down at
             // once.

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 namespace Common.Core.View
 {
-	[XamlFilePath("Common.Core\\View\\UrlSettingsPage.xaml")]
 	public partial class UrlSettingsPage : UrlSettingsPageXaml
 	{
         public UrlSettingsPage ()
