@@ -1,4 +1,4 @@
-// Stand-in: the phone's Xamarin.Forms platform. Installs headless platform services (Android runtime,
+// Stand-in: the phone — its Xamarin.Forms platform. Installs headless platform services (Android runtime,
 // phone idiom, a main-thread queue) so that the app's pages and services run without a real device.
 namespace Device
 {
@@ -20,15 +20,24 @@ namespace Device
         static HeadlessPlatform installed;
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread mainThread;
+        int pending;
+        long activity;
 
         HeadlessPlatform()
         {
             mainThread = new Thread(() =>
             {
+                // As on Android, awaits on the main thread come back to it.
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
                 foreach (var action in queue.GetConsumingEnumerable())
                 {
                     try { action(); }
                     catch (Exception e) { Console.Error.WriteLine("main thread: " + e); }
+                    finally
+                    {
+                        Interlocked.Increment(ref activity);
+                        Interlocked.Decrement(ref pending);
+                    }
                 }
             }) { IsBackground = true, Name = "main" };
             mainThread.Start();
@@ -52,12 +61,21 @@ namespace Device
         /// <summary>The links the app opened in the phone's browser.</summary>
         public ConcurrentQueue<Uri> OpenedUris { get; } = new ConcurrentQueue<Uri>();
 
+        /// <summary>Raised when the app opens a link in the phone's browser.</summary>
+        public event Action<Uri> UriOpened;
+
+        /// <summary>No work is queued or running on the main thread.</summary>
+        public bool IsIdle => Volatile.Read(ref pending) == 0;
+
+        /// <summary>Counts the main thread's finished work items; unchanged while it is quiet.</summary>
+        public long Activity => Interlocked.Read(ref activity);
+
         /// <summary>Runs an action on the main thread and waits for it.</summary>
         public T Invoke<T>(Func<T> func)
         {
             if (!IsInvokeRequired) return func();
             var done = new TaskCompletionSource<T>();
-            queue.Add(() => { try { done.SetResult(func()); } catch (Exception e) { done.SetException(e); } });
+            BeginInvokeOnMainThread(() => { try { done.SetResult(func()); } catch (Exception e) { done.SetException(e); } });
             return done.Task.GetAwaiter().GetResult();
         }
 
@@ -67,7 +85,11 @@ namespace Device
 
         public string RuntimePlatform => Xamarin.Forms.Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => queue.Add(action);
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            Interlocked.Increment(ref pending);
+            queue.Add(action);
+        }
 
         public Ticker CreateTicker() => new TimerTicker();
 
@@ -110,7 +132,7 @@ namespace Device
         public void OpenUriAction(Uri uri)
         {
             OpenedUris.Enqueue(uri);
-            Console.WriteLine("[browser] " + uri);
+            UriOpened?.Invoke(uri);
         }
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
@@ -126,6 +148,22 @@ namespace Device
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
             new SizeRequest(new Size(100, 20));
+
+        class MainThreadContext : SynchronizationContext
+        {
+            readonly HeadlessPlatform platform;
+
+            public MainThreadContext(HeadlessPlatform platform)
+            {
+                this.platform = platform;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => platform.BeginInvokeOnMainThread(() => d(state));
+
+            public override void Send(SendOrPostCallback d, object state) => platform.Invoke(() => { d(state); return 0; });
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
 
         class PhoneInfo : DeviceInfo
         {

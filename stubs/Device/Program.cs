@@ -1,14 +1,109 @@
-// Stand-in: the phone. Installs the headless platform; starting the app through the Android head
-// comes with the phone's own issue.
+// Stand-in: the phone — the console: `Device [belralio] [--url http://127.0.0.1:5080] [--data <folder>]` starts the app,
+// prints its screen, and takes one input a line from stdin (see Help); EOF or `quit` ends it.
 namespace Device
 {
-    public static class Program
+    using System;
+    using System.Collections.Generic;
+    using Xamarin.Forms;
+
+    public static partial class Program
     {
+        const string Help =
+            "tap N|text, type N|text words, enter [N|text], pick N|text choice, menu, back, tab title, answer text, cancel, " +
+            "scan code, network on|off, push json, link url, printer name mac, screen, log, quit";
+
+        /// <summary>How each app starts, by name ("mobility", "belralio"); filled in by Wire.</summary>
+        public static Dictionary<string, Func<Application>> Launchers { get; } = new Dictionary<string, Func<Application>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Connects the started phone to the app's side (Phone.OnPush, Phone.OnOpenLink); set by Wire.</summary>
+        public static Action<Phone> Attach { get; set; }
+
+        /// <summary>Fills Launchers and Attach; written in a separate file.</summary>
+        static partial void Wire();
+
         public static int Main(string[] args)
         {
-            HeadlessPlatform.Install();
-            System.Console.WriteLine("The device starts the app once the Android head is in the build.");
-            return 1;
+            Wire();
+            string app = "mobility", url = null, data = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--url" && i + 1 < args.Length)
+                    url = args[++i];
+                else if (args[i] == "--data" && i + 1 < args.Length)
+                    data = args[++i];
+                else
+                    app = args[i];
+            }
+            if (!Launchers.TryGetValue(app, out var launch))
+            {
+                Console.Error.WriteLine("The start of '" + app + "' is not wired yet (Program.Launchers).");
+                return 1;
+            }
+            var phone = Phone.Start(launch, url, data);
+            Attach?.Invoke(phone);
+            Console.WriteLine(phone.Screen());
+            Console.WriteLine("(" + Help + ")");
+            string input;
+            while ((input = Console.ReadLine()) != null)
+            {
+                input = input.Trim();
+                if (input.Length == 0)
+                    continue;
+                var space = input.IndexOf(' ');
+                var command = (space < 0 ? input : input.Substring(0, space)).ToLowerInvariant();
+                var rest = space < 0 ? "" : input.Substring(space + 1).Trim();
+                if (command == "quit")
+                    break;
+                try
+                {
+                    Console.WriteLine(Run(phone, command, rest));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + e.Message);
+                }
+            }
+            return 0;
+        }
+
+        static string Run(Phone phone, string command, string rest)
+        {
+            var (first, second) = Split(rest);
+            switch (command)
+            {
+                case "tap": return phone.Tap(rest);
+                case "type": return phone.Type(first, second);
+                case "enter": return phone.Enter(rest.Length == 0 ? null : rest);
+                case "pick": return phone.Pick(first, second);
+                case "menu": return phone.Menu();
+                case "back": return phone.Back();
+                case "tab": return phone.Tab(rest);
+                case "answer": return phone.Answer(rest);
+                case "cancel": return phone.Cancel();
+                case "scan": return phone.Scan(rest);
+                case "network": return phone.Network(rest.Equals("on", StringComparison.OrdinalIgnoreCase));
+                case "push": return phone.Push(rest);
+                case "link": return phone.OpenLink(rest);
+                case "printer":
+                    phone.Printer(first, second);
+                    return phone.Screen();
+                case "screen": return phone.Screen();
+                case "log": return string.Join(Environment.NewLine, phone.Log);
+                default: return "! unknown command; commands: " + Help;
+            }
+        }
+
+        /// <summary>Splits off the first word, or a "quoted target", from the rest.</summary>
+        static (string, string) Split(string text)
+        {
+            if (text.StartsWith("\""))
+            {
+                var end = text.IndexOf('"', 1);
+                if (end > 0)
+                    return (text.Substring(1, end - 1), text.Substring(end + 1).Trim());
+            }
+            var space = text.IndexOf(' ');
+            return space < 0 ? (text, "") : (text.Substring(0, space), text.Substring(space + 1).Trim());
         }
     }
 }
