@@ -127,7 +127,35 @@ namespace Device
             }
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Storage(Path.Combine(Path.GetTempPath(), "device-store"));
+
+        /// <summary>
+        /// The app's private storage (Forms keeps its image cache there): a folder of the machine.
+        /// </summary>
+        class Storage : IIsolatedStorageFile
+        {
+            readonly string root;
+
+            public Storage(string root) => this.root = root;
+
+            string full(string path) => Path.Combine(root, path.TrimStart('/', '\\'));
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(full(path)));
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(full(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(full(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(full(path))));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(full(path)));
+                return Task.FromResult<Stream>(new FileStream(full(path), mode, access, share));
+            }
+        }
 
         public void OpenUriAction(Uri uri)
         {

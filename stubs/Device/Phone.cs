@@ -240,7 +240,7 @@ namespace Device
             }
         }
 
-        void Notice(string text)
+        internal void Notice(string text)
         {
             lock (gate)
             {

@@ -386,6 +386,9 @@ namespace Device
                         case Switch toggle:
                             texts.Add(toggle.IsToggled ? "on" : "off");
                             return;
+                        case Image image:
+                            texts.Add("(" + ImageName(image.Source) + ")");
+                            return;
                     }
                     if (e is View && TextProperty(e) is PropertyInfo property)
                         texts.Add((string)property.GetValue(e));

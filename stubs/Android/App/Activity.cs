@@ -27,6 +27,12 @@ namespace Android.App
         {
         }
 
+        /// <summary>Removes this activity from the device's task.</summary>
+        public void Finish()
+        {
+            task.Remove(this);
+        }
+
         internal static void Start(Intent intent)
         {
             var type = intent.ActivityType ?? Resolve(intent);

@@ -1,0 +1,68 @@
+namespace Mobility.Tests
+{
+    using System;
+    using System.IO;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Reflection;
+    using Device;
+    using Microsoft.AspNetCore.Builder;
+    using Server;
+    using Xunit;
+
+    /// <summary>
+    /// Tests that run the app on the phone share it, so they run one after another.
+    /// </summary>
+    [CollectionDefinition("phone", DisableParallelization = true)]
+    public class PhoneCollection
+    {
+    }
+
+    /// <summary>
+    /// One test's world: a fresh stand-in server on a free loopback port and a phone with empty
+    /// preferences, on which the app starts the way Android starts it.
+    /// </summary>
+    public abstract class PhoneTest : IDisposable
+    {
+        readonly WebApplication server;
+
+        protected PhoneTest()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            server = ServerHost.Build(new[] { "--urls", $"http://127.0.0.1:{port}" });
+            server.StartAsync().GetAwaiter().GetResult();
+            Url = $"http://127.0.0.1:{port}/ws";
+            Store = ServerHost.StoreOf(server);
+            DataFolder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
+        }
+
+        protected string Url { get; }
+
+        protected Store Store { get; }
+
+        protected string DataFolder { get; }
+
+        protected Phone Phone { get; private set; }
+
+        /// <summary>
+        /// Starts Mobility through its Android head, or Belralio through the phone's base activity.
+        /// </summary>
+        protected string Start(string app = "mobility", bool presetUrl = true)
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            var head = app == "mobility" ? Assembly.Load("MobilePlatform.Droid") : typeof(BelralioActivity).Assembly;
+            Phone = Phone.Start(() => AndroidStart.Launch(head), presetUrl ? Url : null, DataFolder);
+            AndroidStart.Attach(Phone);
+            return Phone.Screen();
+        }
+
+        public void Dispose()
+        {
+            server.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+}
