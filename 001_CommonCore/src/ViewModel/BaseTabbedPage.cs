@@ -23,5 +23,12 @@ namespace Common.Core.ViewModel
             _viewModel = viewModel;
             BindingContext = ViewModel;
         }
+
+        /// <summary>
+        /// Drops the page's message subscriptions; the base page has none.
+        /// </summary>
+        public virtual void UnsubscribeFromMessages()
+        {
+        }
     }
 }

@@ -4,6 +4,7 @@ using Common.Core.Tools;
 using System;
 using Wms.Helpers;
 using Wms.Tools;
+using Messages = Wms.Tools.Messages;
 using Wms.ViewModel;
 using Xamarin.Forms;
 

@@ -44,18 +44,18 @@ namespace Wms.Helpers
                 image.SetBinding(CachedImage.SourceProperty, nameof(ViewModel.ICheckable.CheckImage), BindingMode.Default);
                 image.SetBinding(CachedImage.LoadingPlaceholderProperty, nameof(ViewModel.ICheckable.CheckImage), BindingMode.Default);
                 image.SetBinding(CachedImage.ErrorPlaceholderProperty, nameof(ViewModel.ICheckable.CheckImage), BindingMode.Default);
-                image.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ProcessesViewModel.ShowMultiChoiceButton), BindingMode.Default);
+                image.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ProcessViewModel.ShowMultiChoiceButton), BindingMode.Default);
 
                 firstChild.Children.Add(image);
 
                 // The narrow second column shows the row's colour strip and opens the row when
                 // tapped.
-                var secondChild = new StackLayout { };                secondChild.SetBinding(StackLayout.TappingCommandProperty, pageType == PageListType.Processes ? nameof(ViewModel.ProcessesViewModel.OpenProcess) : nameof(ViewModel.ProcessPositionsTypeViewModel.OpenItem), BindingMode.Default);                secondChild.SetBinding(StackLayout.LongPressedCommandProperty, nameof(ViewModel.ICheckable.LongPressedCommand), BindingMode.Default);                secondChild.SetBinding(VisualElement.BackgroundColorProperty, nameof(ViewModel.ICheckable.StripHexColor), BindingMode.Default);
+                var secondChild = new StackLayout { };                secondChild.SetBinding(StackLayout.TappingCommandProperty, pageType == PageListType.Processes ? nameof(ViewModel.ProcessViewModel.OpenProcess) : nameof(ViewModel.ItemViewModel.OpenItem), BindingMode.Default);                secondChild.SetBinding(StackLayout.LongPressedCommandProperty, nameof(ViewModel.ICheckable.LongPressedCommand), BindingMode.Default);                secondChild.SetBinding(VisualElement.BackgroundColorProperty, nameof(ViewModel.ICheckable.StripHexColor), BindingMode.Default);
 
-                var thirdChild = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand };                thirdChild.SetBinding(StackLayout.TappingCommandProperty, pageType == PageListType.Processes ? nameof(ViewModel.ProcessesViewModel.OpenProcess) : nameof(ViewModel.ProcessPositionsTypeViewModel.OpenItem), BindingMode.Default);                thirdChild.SetBinding(StackLayout.LongPressedCommandProperty, nameof(ViewModel.ICheckable.LongPressedCommand), BindingMode.Default);
+                var thirdChild = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand };                thirdChild.SetBinding(StackLayout.TappingCommandProperty, pageType == PageListType.Processes ? nameof(ViewModel.ProcessViewModel.OpenProcess) : nameof(ViewModel.ItemViewModel.OpenItem), BindingMode.Default);                thirdChild.SetBinding(StackLayout.LongPressedCommandProperty, nameof(ViewModel.ICheckable.LongPressedCommand), BindingMode.Default);
                 
-                // Html format shows one description view; any other format builds a field table.
-                if (descriptionFormat == DescriptionFormat.Html)
+                // Sequential format shows one description view; any other format builds a field table.
+                if (descriptionFormat == DescriptionFormat.Sequential)
                 {
                     var label = new ExtendedHtmlView { TextColor = Color.Black, InputTransparent = true };
                     label.SetBinding(Common.Core.Controls.HtmlView.TextProperty, nameof(ViewModel.ICheckable.Description), BindingMode.Default);
@@ -98,22 +98,22 @@ namespace Wms.Helpers
                 }
 
                 var fourthChild = new StackLayout { Padding = new Thickness(0, 0, 15, 0), VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
-                fourthChild.SetBinding(StackLayout.TappingCommandProperty, nameof(ViewModel.ProcessesViewModel.MoreOptions), BindingMode.Default);
+                fourthChild.SetBinding(StackLayout.TappingCommandProperty, nameof(ViewModel.ProcessViewModel.MoreOptions), BindingMode.Default);
 
                 // The more button uses a fixed bundled image for all states.
                 var fourthChildImage = new CachedImage { HeightRequest = 32, Aspect = Aspect.AspectFit, BackgroundColor = Color.Transparent, HorizontalOptions = LayoutOptions.Center, Source = "more_grey.png", LoadingPlaceholder = "more_grey.png", ErrorPlaceholder = "more_grey.png" };
-                fourthChildImage.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ProcessesViewModel.MoreButtonVisible), BindingMode.Default);
+                fourthChildImage.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ProcessViewModel.MoreButtonVisible), BindingMode.Default);
 
                 fourthChild.Children.Add(fourthChildImage);
 
                 var fifthChild = new StackLayout { Padding = new Thickness(0, 0, 15, 0), VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.Center };
-                fifthChild.SetBinding(StackLayout.TappingCommandProperty, nameof(ViewModel.ProcessesViewModel.MoreOptions), BindingMode.Default);
+                fifthChild.SetBinding(StackLayout.TappingCommandProperty, nameof(ViewModel.ProcessViewModel.MoreOptions), BindingMode.Default);
 
                 var fifthChildImage = new CachedImage { HeightRequest = 32, Aspect = Aspect.AspectFit, BackgroundColor = Color.Transparent, HorizontalOptions = LayoutOptions.Center };
-                fifthChildImage.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ProcessesViewModel.SyncButtonVisible), BindingMode.Default);
-                fifthChildImage.SetBinding(CachedImage.SourceProperty, nameof(ViewModel.ProcessesViewModel.SyncImageChoice), BindingMode.Default);
-                fifthChildImage.SetBinding(CachedImage.LoadingPlaceholderProperty, nameof(ViewModel.ProcessesViewModel.SyncImageChoice), BindingMode.Default);
-                fifthChildImage.SetBinding(CachedImage.ErrorPlaceholderProperty, nameof(ViewModel.ProcessesViewModel.SyncImageChoice), BindingMode.Default);
+                fifthChildImage.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ProcessViewModel.SyncButtonVisible), BindingMode.Default);
+                fifthChildImage.SetBinding(CachedImage.SourceProperty, nameof(ViewModel.ProcessViewModel.SyncImageChoice), BindingMode.Default);
+                fifthChildImage.SetBinding(CachedImage.LoadingPlaceholderProperty, nameof(ViewModel.ProcessViewModel.SyncImageChoice), BindingMode.Default);
+                fifthChildImage.SetBinding(CachedImage.ErrorPlaceholderProperty, nameof(ViewModel.ProcessViewModel.SyncImageChoice), BindingMode.Default);
                 
                 fifthChild.Children.Add(fifthChildImage);
 

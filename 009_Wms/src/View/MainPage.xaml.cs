@@ -6,7 +6,6 @@ namespace Wms.View
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
 
-	[XamlFilePath("Wms\\View\\MainPage.xaml")]
 	public partial class MainPage : MainPageXaml
 	{
 		public MainPage()

@@ -10,7 +10,6 @@ namespace Wms.View
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
 
-	[XamlFilePath("Wms\\View\\TaskDocumentationPage.xaml")]
 	public partial class TaskDocumentationPage : TaskDocumentationPageXaml
 	{
         public TaskDocumentationPage(IList originals, string title)

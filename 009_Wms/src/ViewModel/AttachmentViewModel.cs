@@ -1,6 +1,6 @@
 using System;
 using Common.Core.Helpers;
-using Common.Core.Service;
+using Common.Core.Model;
 using Common.Core.ViewModel;
 using Newtonsoft.Json.Linq;
 using Wms.Model;

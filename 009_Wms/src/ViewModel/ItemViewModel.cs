@@ -4,7 +4,8 @@ using System.Linq;
 using System.Windows.Input;
 using Common.Core;
 using Common.Core.ViewModel;
-using Wms.Helpers.Settings;
+using Belralio.Model;
+using static Wms.Helpers.Settings;
 using Wms.Model;
 using Wms.Resources;
 using Xamarin.Forms;
@@ -18,7 +19,7 @@ namespace Wms.ViewModel
 	/// Bindable row for one document item: selection and check state, sync badge, edit-mode button,
 	/// context menu and navigation messages.
 	/// </summary>
-	public class ItemViewModel : BaseViewModel, ITimeEntity, Controls.IItem
+	public class ItemViewModel : BaseViewModel, ITimeEntity, IItem
 	{
 	    int _level;
 

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Common.Core.DependencyServices;
 using Common.Core.ViewModel;
 using Common.Core.Helpers;
 using Xamarin.Forms;

@@ -9,6 +9,7 @@ using Common.Core.Tools;
 using Common.Core.ViewModel;
 using Xamarin.Forms;
 using Wms.Tools;
+using Messages = Wms.Tools.Messages;
 using Wms.Resources;
 using Wms.View;
 using static Wms.Helpers.Settings;
@@ -322,7 +323,7 @@ namespace Wms.ViewModel
             {
                 return _scrollToCommand ?? (_scrollToCommand = new Command(() =>
                 {
-                    MessagingCenter.Send(this, Messages.ItemsDirectionScroll, ScrollTo == DirectionScroll.Bottom ? ItemCollection?.LastOrDefault() : ItemCollection?.FirstOrDefault());
+                    MessagingCenter.Send(this, Messages.ItemsDirectionScroll, ScrollTo == DirectionScroll.Finish ? ItemCollection?.LastOrDefault() : ItemCollection?.FirstOrDefault());
                 }));
             }
         }

@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Wms.Helpers.Settings;
+using static Wms.Helpers.Settings;
 using Wms.Model;
 using Wms.Tools;
+using Messages = Wms.Tools.Messages;
 using Xamarin.Forms;
 using Common.Core;
 using Common.Core.Tools;
 using Common.Core.ViewModel;
+using Belralio.Model;
 using Wms.Resources;
 
 namespace Wms.ViewModel

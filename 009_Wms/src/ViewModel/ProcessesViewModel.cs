@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using Common.Core;
 using Common.Core.Helpers;
 using Common.Core.Model;
 using Common.Core.Tools;
@@ -15,6 +16,7 @@ using Wms.Model;
 using Wms.Repository;
 using Wms.Resources;
 using Wms.Tools;
+using Messages = Wms.Tools.Messages;
 using Xamarin.Forms;
 using static Common.Core.Tools.Text;
 using static Wms.Helpers.Settings;
@@ -214,7 +216,7 @@ namespace Wms.ViewModel
                         // When the network is up, or automatic offline mode is turned off, the
                         // scan goes to the server even if it may fail; only automatic offline mode
                         // with no network stores the code locally.
-                        if (ApplicationBase.IsNetworkReachable || !Settings.AutomaticallyOfflineMode)
+                        if (ApplicationBase.IsNetworkReachable || !Wms.Helpers.Settings.AutomaticallyOfflineMode)
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
@@ -434,10 +436,10 @@ namespace Wms.ViewModel
                                                      );
         public Command ScrollToCommand => _scrollToCommand ?? (_scrollToCommand = new Command(() =>
                                                 {
-                                                    // Scrolls to the last item when ScrollTo is Bottom
+                                                    // Scrolls to the last item when ScrollTo is Finish
                                                     // and to the first item otherwise; it sends null
                                                     // when the list is empty.
-                                                    MessagingCenter.Send(this, Messages.ProcessesDirectionScroll, ScrollTo == DirectionScroll.Bottom ?
+                                                    MessagingCenter.Send(this, Messages.ProcessesDirectionScroll, ScrollTo == DirectionScroll.Finish ?
                                                                                                                             ProcessCollection?.LastOrDefault() :
                                                                                                                             ProcessCollection?.FirstOrDefault());
                                                 })

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
-using Common.Core.DependencyServices;
 using Common.Core.ViewModel;
 using PrinterHelperSettings = Wms.Helpers.Settings;
 using WmsHelperSettings = Common.Core.Helpers.Settings;
