@@ -33,6 +33,7 @@ namespace Common.Core.Helpers
         const string AvailableAllBarcodeFormatsKey = "AvailableAllBarcodeFormats";
         const string SignalAboutNotificationsKey = "SignalAboutNotifications";
         const string GoogleAnalyticsUserIdKey = "GoogleAnalyticsUserId";
+        const string TemporaryFilesKey = "TemporaryFiles";
 
         protected static ISettings AppSettings => CrossSettings.Current;
 
@@ -87,6 +88,15 @@ namespace Common.Core.Helpers
         {
             get => AppSettings.GetValueOrDefault(CultureKey, "ru-RU");
             set => AppSettings.AddOrUpdateValue(CultureKey, value);
+        }
+
+        /// <summary>
+        /// Files the app saved for a while (downloaded labels), kept so that they can be removed later.
+        /// </summary>
+        public static List<string> TemporaryFiles
+        {
+            get => JsonConvert.DeserializeObject<List<string>>(AppSettings.GetValueOrDefault(TemporaryFilesKey, "[]")) ?? new List<string>();
+            set => AppSettings.AddOrUpdateValue(TemporaryFilesKey, JsonConvert.SerializeObject(value));
         }
 
         public static bool IsAutenticated => !string.IsNullOrEmpty(Ticket);

@@ -144,7 +144,7 @@ namespace Wms.Repository
         /// Holds the whole Process as JSON; the other columns copy fields from it for querying.
         /// </summary>
         [Column("SerializedProcess")]
-        public string SerializedProcess { get; private set; }
+        public string SerializedProcess { get; set; }
 
         private void serialize(Process process)
         {

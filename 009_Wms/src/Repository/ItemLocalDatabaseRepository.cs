@@ -177,7 +177,7 @@ namespace Wms.Repository
         public string SerializedProcess { get; private set; }
 
         [Column("SerializedItem")]
-        public string SerializedItem { get; private set; }
+        public string SerializedItem { get; set; }
 
         [Column("SerializedParentItem")]
         public string SerializedParentItem { get; private set; }

@@ -8,6 +8,7 @@ using Wms.Resources;
 using Wms.Tools;
 using Wms.ViewModel;
 using Xamarin.Forms;
+using Messages = Wms.Tools.Messages;
 
 namespace Wms.View
 {

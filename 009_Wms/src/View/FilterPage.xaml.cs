@@ -15,6 +15,8 @@ using Wms.Controls;
 using Common.Core.Controls;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Application = Xamarin.Forms.Application;
+using MultiBinding = Common.Core.Controls.Bindings.MultiBinding;
+using ViewCell = Xamarin.Forms.ViewCell;
 
 namespace Wms.View
 {
@@ -205,7 +207,7 @@ namespace Wms.View
                     {
                         case ComparisonType.NoComparison:
                             // The six offsets assume both time pickers exist. With
-                            // DateTimeType.OnlyDate each row has one control fewer, so index + 5
+                            // FieldDateFormat.Date each row has one control fewer, so index + 5
                             // and index + 6 reach past this field's controls.
                             if (type == DataType.DatePicker)
                             {
@@ -333,7 +335,7 @@ namespace Wms.View
                     var firstDatePicker = getCustomDatePicker(fieldName, filterValue.FirstValue, filterField, type, isFirstViewVisible);
                     ItemsGrid.Children.Add(firstDatePicker, 0, currentRow);
 
-                    if (filterField.DateTimeFormat != DateTimeType.OnlyDate)
+                    if (filterField.DateTimeFormat != FieldDateFormat.Date)
                     {
                         var firstTimePicker = getCustomTimePicker(fieldName, filterValue.FirstValue, filterField, type, isFirstViewVisible);
                         ItemsGrid.Children.Add(firstTimePicker, 1, currentRow);
@@ -347,7 +349,7 @@ namespace Wms.View
 
                     var secondDatePicker = getCustomDatePicker(fieldName, filterValue.SecondValue, filterField, type, isTwoViewVisible);
                     ItemsGrid.Children.Add(secondDatePicker, 0, currentRow);
-                    if (filterField.DateTimeFormat != DateTimeType.OnlyDate)
+                    if (filterField.DateTimeFormat != FieldDateFormat.Date)
                     {
                         var secondTimePicker = getCustomTimePicker(fieldName, filterValue.SecondValue, filterField, type, isTwoViewVisible);
                         ItemsGrid.Children.Add(secondTimePicker, 1, currentRow);
@@ -653,7 +655,7 @@ namespace Wms.View
 	                    // date picker sits one further back.
 	                    var dateIndex = index - 1;
 
-	                    if (filterField.DateTimeFormat != DateTimeType.OnlyDate)
+	                    if (filterField.DateTimeFormat != FieldDateFormat.Date)
 	                    {
 	                        var timePicker = ItemsGrid.Children[dateIndex] as CustomTimePicker;
 	                        if (timePicker != null)

@@ -25,6 +25,12 @@ using Application = Xamarin.Forms.Application;
 using Device = Xamarin.Forms.Device;
 using Grid = Xamarin.Forms.Grid;
 using Settings = Wms.Helpers.Settings;
+using Messages = Wms.Tools.Messages;
+using MultiBinding = Common.Core.Controls.Bindings.MultiBinding;
+using ImageButton = Common.Core.Controls.ImageButton;
+using DateTimeFormat = Wms.Model.FieldDateFormat;
+using ViewCell = Xamarin.Forms.ViewCell;
+using Entry = Xamarin.Forms.Entry;
 
 namespace Wms.View
 {
@@ -39,7 +45,7 @@ namespace Wms.View
             InitializeComponent();
             setFields(itemViewModel);
 
-            if (itemViewModel.EditMode == Settings.EditMode.View)
+            if (itemViewModel.EditMode == Helpers.Settings.EditMode.View)
             {
                 return;
             }
@@ -85,7 +91,7 @@ namespace Wms.View
                                                        // every passed item and they are saved together;
                                                        // when multi-edit has no items, resultData stays an
                                                        // empty result and is still handled below.
-                                                       if(items != null && items.Count > 0 && itemViewModel.EditMode == Settings.EditMode.MultiEdit)
+                                                       if(items != null && items.Count > 0 && itemViewModel.EditMode == Helpers.Settings.EditMode.MultiEdit)
                                                        {
                                                            foreach (var i in  items)
                                                            {
@@ -96,19 +102,19 @@ namespace Wms.View
                                                            }
                                                            resultData = await DocumentRepository.MultiSaveProcessPositions(items, methodCode);
                                                        }
-                                                       else if (itemViewModel.EditMode != Settings.EditMode.MultiEdit)
+                                                       else if (itemViewModel.EditMode != Helpers.Settings.EditMode.MultiEdit)
                                                        {
                                                            resultData = await DocumentRepository.SaveDocumentPosition(itemToUpdate);
                                                        }
                                                        
-                                                       if (!Common.Core.Tools.RequestHandler.HandleRequestResult(new Common.Core.Tools.RequestHandling.RequestHandlingParameters { RequestResult = resultData, IsAwaitingClosureOnErrorMessage = true }).HasError)
+                                                       if (!Common.Core.Tools.RequestHandling.RequestHandler.HandleRequestResult(new Common.Core.Tools.RequestHandling.RequestHandlingParameters { RequestResult = resultData, IsAwaitingClosureOnErrorMessage = true }).HasError)
                                                        {
                                                            afterSave?.Invoke();
                                                            var printlabels = resultData.PrintLabels;
                                                            // On UWP with label printing the page stays open and
                                                            // the labels are handed on by message instead of
                                                            // popping the page.
-                                                           if (Device.RuntimePlatform == "UWP" && Settings.PrintType.CompareEx("LP") && printlabels != null && printlabels.Count > 0)
+                                                           if (Device.RuntimePlatform == "UWP" && Helpers.Settings.PrintType.CompareEx("LP") && printlabels != null && printlabels.Count > 0)
                                                            {
                                                                MessagingCenter.Send(printlabels, Messages.ItemPreviousPage);
                                                            }
@@ -259,7 +265,7 @@ namespace Wms.View
                     App.MemorizedItemFields = new Dictionary<string, object>();
                 }
 
-                if (itemViewModel.EditMode == Settings.EditMode.Add)
+                if (itemViewModel.EditMode == Helpers.Settings.EditMode.Add)
                 {
                     // If default value of field == null and value of field exists in the memory, then use value from memory rather than default initialization
                     if (defaultValue != null)
@@ -272,7 +278,7 @@ namespace Wms.View
                     }
                 }
 
-                bool isEnabled = itemViewModel.EditMode != Settings.EditMode.View && contentField.Enabled;
+                bool isEnabled = itemViewModel.EditMode != Helpers.Settings.EditMode.View && contentField.Enabled;
                 var fieldValueRow = rowCountForLayoutIteration + 1;
                 switch (type)
                 {

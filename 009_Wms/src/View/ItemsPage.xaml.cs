@@ -27,6 +27,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Application = Xamarin.Forms.Application;
 using WindowSoftInputModeAdjust = Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust;
+using Messages = Wms.Tools.Messages;
+using ListView = Xamarin.Forms.ListView;
 
 namespace Wms.View
 {
@@ -72,7 +74,7 @@ namespace Wms.View
                     headerList.IsVisible = false;
                 }
             }
-            ViewModel.ScrollTo = Settings.DirectionScroll.Start;
+            ViewModel.ScrollTo = Helpers.Settings.DirectionScroll.Start;
             ButtonItemsScroll.IsVisible = false;
 
             // Level and position type identify this page within the hierarchy, so navigation and
@@ -744,7 +746,7 @@ namespace Wms.View
                             var media = await CameraService.TakePhotoAsync(
                                 new StoreCameraMediaOptions
                                 {
-                                    PhotoSize = Settings.PhotoSize,
+                                    PhotoSize = Helpers.Settings.PhotoSize,
                                     CompressionQuality = 90
                                 });
 
@@ -823,12 +825,12 @@ namespace Wms.View
                         if (method.BlockScreen)
                         {
                             methodResult = await Common.Core.Helpers.Extensions.ExecuteWithLoading(
-                                DocumentRepository.CallItemMethod(itemCallMethod, method.Code, Settings.PrintAddress),
+                                DocumentRepository.CallItemMethod(itemCallMethod, method.Code, Helpers.Settings.PrintAddress),
                                 Common.Core.Properties.Resources.Execution);
                         }
                         else
                         {
-                            methodResult = await DocumentRepository.CallItemMethod(itemCallMethod, method.Code, Settings.PrintAddress);
+                            methodResult = await DocumentRepository.CallItemMethod(itemCallMethod, method.Code, Helpers.Settings.PrintAddress);
                         }
 
                         handleMethodResult(methodResult, itemViewModel);
@@ -938,7 +940,7 @@ namespace Wms.View
                         Description = string.Empty,
                         DescriptionInGrid = new List<FieldDescriptionInGrid>(),
                         ProcessType = ViewModel.ProcessType
-                    }, Settings.EditMode.Add)
+                    }, Helpers.Settings.EditMode.Add)
                     {
                         Level = ViewModel.Level
                     };
@@ -987,7 +989,7 @@ namespace Wms.View
 
                 using (new Busy(ViewModel))
                 {
-                    ViewModel.ProcessViewModel.EditMode = Settings.EditMode.Edit;
+                    ViewModel.ProcessViewModel.EditMode = Helpers.Settings.EditMode.Edit;
                     Navigation.SmartPush(new ProcessEditPage(ViewModel.ProcessViewModel), true);
                 }
             };
@@ -1159,12 +1161,12 @@ namespace Wms.View
                 if (method.BlockScreen)
                 {
                     methodResult = await Common.Core.Helpers.Extensions.ExecuteWithLoading(
-                        DocumentRepository.CallMultipleItemMethod(positions, code, Settings.PrintAddress),
+                        DocumentRepository.CallMultipleItemMethod(positions, code, Helpers.Settings.PrintAddress),
                         Common.Core.Properties.Resources.Execution);
                 }
                 else
                 {
-                    methodResult = await DocumentRepository.CallMultipleItemMethod(positions, code, Settings.PrintAddress);
+                    methodResult = await DocumentRepository.CallMultipleItemMethod(positions, code, Helpers.Settings.PrintAddress);
                 }
 
                 // The first checked row supplies the parent id for the parent reread message. It
@@ -1219,7 +1221,7 @@ namespace Wms.View
                 Description = string.Empty,
                 DescriptionInGrid = new List<FieldDescriptionInGrid>(),
                 ProcessType = ViewModel.ProcessType
-            }, Settings.EditMode.MultiEdit)
+            }, Helpers.Settings.EditMode.MultiEdit)
             {
                 Level = ViewModel.Level
             };
@@ -1339,7 +1341,7 @@ namespace Wms.View
         private void editItem(ItemViewModel itemViewModel)
         {
             // Read-only rows open in view mode, all others in edit mode.
-            itemViewModel.EditMode = itemViewModel.IsReadOnly ? Settings.EditMode.View : Settings.EditMode.Edit;
+            itemViewModel.EditMode = itemViewModel.IsReadOnly ? Helpers.Settings.EditMode.View : Helpers.Settings.EditMode.Edit;
 
             Navigation.SmartPush(new ItemEditPage(itemViewModel, async () =>
             {
@@ -1420,14 +1422,14 @@ namespace Wms.View
                 {
                     ButtonItemsScroll.IsVisible = true;
                     ButtonItemsScroll.Image = "down_white.png";
-                    ViewModel.ScrollTo = Settings.DirectionScroll.Finish;
+                    ViewModel.ScrollTo = Helpers.Settings.DirectionScroll.Finish;
                 }
                 else
                 {
                     ButtonItemsScroll.IsVisible = true;
                     ButtonItemsScroll.Image = "up_white.png";
 
-                    ViewModel.ScrollTo = Settings.DirectionScroll.Start;
+                    ViewModel.ScrollTo = Helpers.Settings.DirectionScroll.Start;
                 }
 
                 if (Device.RuntimePlatform == Device.UWP)

@@ -95,11 +95,11 @@ namespace Wms.View
 
             // The list is read, extended and written back whole so the setting is stored again,
             // letting the file be cleaned up later.
-            var temporaryFilesList = Settings.TemporaryFiles;
+            var temporaryFilesList = Common.Core.Helpers.Settings.TemporaryFiles;
 
             temporaryFilesList.Add(FilePath);
 
-            Settings.TemporaryFiles = temporaryFilesList;
+            Common.Core.Helpers.Settings.TemporaryFiles = temporaryFilesList;
         }
     }
 

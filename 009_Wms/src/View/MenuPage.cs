@@ -108,14 +108,14 @@ namespace Wms.View
                         // changing it in place alone might not be saved.
                         if (args.IsMinimized)
                         {
-                            Settings.MaximazedMenu.Remove(visualGroup.Name);
+                            Helpers.Settings.MaximazedMenu.Remove(visualGroup.Name);
                         }
                         else
                         {
-                            Settings.MaximazedMenu.Add(visualGroup.Name);
+                            Helpers.Settings.MaximazedMenu.Add(visualGroup.Name);
                         }
 
-                        Settings.MaximazedMenu = Settings.MaximazedMenu;
+                        Helpers.Settings.MaximazedMenu = Helpers.Settings.MaximazedMenu;
                     };
                 var typesByOrder = new Dictionary<int, List<ProcessType>>();
 
@@ -142,8 +142,8 @@ namespace Wms.View
                             Type = availableType.Id,
                             TappedCommand = delegate(object sender, EventArgs args)
                             {
-                                Settings.LastProcessName = availableType.Name;
-                                Settings.LastProcessType = availableType.Id;
+                                Helpers.Settings.LastProcessName = availableType.Name;
+                                Helpers.Settings.LastProcessType = availableType.Id;
 
                                 var processesViewModel = new ProcessesViewModel(availableType.Name, availableType.Id)
                                 {
@@ -209,8 +209,8 @@ namespace Wms.View
                             {
                                 if (oneProcess)
                                 {
-                                    Settings.LastProcessName = availableType.Name;
-                                    Settings.LastProcessType = availableType.Id;
+                                    Helpers.Settings.LastProcessName = availableType.Name;
+                                    Helpers.Settings.LastProcessType = availableType.Id;
 
                                     var processesViewModel =
                                         new ProcessesViewModel(availableType.Name, availableType.Id)
@@ -230,9 +230,9 @@ namespace Wms.View
                                     // For a tab set, the last process type is stored as the shared
                                     // SortOrder and not as a type Id, and the name is stored as
                                     // the group title.
-                                    Settings.LastProcessType = processes.Value.FirstOrDefault()?.ProcessProperties.SortOrder.ToString();
+                                    Helpers.Settings.LastProcessType = processes.Value.FirstOrDefault()?.ProcessProperties.SortOrder.ToString();
                                     
-                                    Settings.LastProcessName = menuGroupTitle;
+                                    Helpers.Settings.LastProcessName = menuGroupTitle;
 
                                     var availableTabProcessesViewsModel = new List<ProcessesViewModel>();
 
@@ -268,7 +268,7 @@ namespace Wms.View
 
                 // With several groups, each group starts collapsed unless it was saved as
                 // expanded. A single group always stays open.
-                if (availableGroups > 1 && !Settings.MaximazedMenu.Contains(visualGroup.Name))
+                if (availableGroups > 1 && !Helpers.Settings.MaximazedMenu.Contains(visualGroup.Name))
                 {
                     visualGroup.ChangeMinimized();
                 }

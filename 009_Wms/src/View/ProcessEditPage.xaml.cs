@@ -23,6 +23,10 @@ using Wms.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Keyboard = Xamarin.Forms.Keyboard;
+using Messages = Wms.Tools.Messages;
+using MultiBinding = Common.Core.Controls.Bindings.MultiBinding;
+using ImageButton = Common.Core.Controls.ImageButton;
+using DateTimeFormat = Wms.Model.FieldDateFormat;
 
 namespace Wms.View
 {
@@ -97,7 +101,7 @@ namespace Wms.View
                         {
                             // Observers get an "added" or "saved" message depending on the edit
                             // mode. This is sent before navigating or forwarding labels.
-                            MessagingCenter.Send(ViewModel, ViewModel.EditMode == Settings.EditMode.Add
+                            MessagingCenter.Send(ViewModel, ViewModel.EditMode == Helpers.Settings.EditMode.Add
                                 ? Messages.ProcessAdded
                                 : Messages.ProcessSaved);
 
@@ -107,7 +111,7 @@ namespace Wms.View
                             List<string> ppLabels = result.PrintLabels;
                             // forwarding datas to ProcessPage to print them there
                             if ((Device.RuntimePlatform == Device.UWP) &&
-                                (Settings.PrintType.CompareEx("LP"))
+                                (Helpers.Settings.PrintType.CompareEx("LP"))
                                 && (ppLabels != null)
                                 && (ppLabels.Count > 0))
                             {
@@ -159,7 +163,7 @@ namespace Wms.View
                         process.Description = descriptionTemp;
 
                         _documentsLocalDatabaseRepository.UpdateDocument(process);
-                        MessagingCenter.Send(ViewModel, ViewModel.EditMode == Settings.EditMode.Add
+                        MessagingCenter.Send(ViewModel, ViewModel.EditMode == Helpers.Settings.EditMode.Add
                             ? Messages.ProcessAdded
                             : Messages.ProcessSaved);
                         Navigation.SmartPop();
@@ -233,7 +237,7 @@ namespace Wms.View
                 != null)
             {
                 // Перезапрашиваем структуру документа, что бы получить значения, переданные сканером
-                ContentFieldsResult r = await DocumentRepository.GetActualContentFields(ViewModel.Type);
+                ContentFieldsRequestResult r = await DocumentRepository.GetActualContentFields(ViewModel.Type);
                 // Keys are the alias, or the code when there is no alias, upper-cased. Two fields
                 // with the same key make ToDictionary throw.
                 contentFields = r.ContentFields
@@ -296,7 +300,7 @@ namespace Wms.View
                     // In Add mode the field's default wins. Next comes a value remembered from an
                     // earlier document, then the current content or the type's empty value. In
                     // Edit and View modes only the existing content is used.
-                    if (processViewModel.EditMode == Settings.EditMode.Add)
+                    if (processViewModel.EditMode == Helpers.Settings.EditMode.Add)
                     {
                         if (defaultValue != null)
                         {
@@ -309,7 +313,7 @@ namespace Wms.View
                     }
 
                     // In View mode every input is read-only, whatever the field allows.
-                    bool isEnabled = processViewModel.EditMode != Settings.EditMode.View
+                    bool isEnabled = processViewModel.EditMode != Helpers.Settings.EditMode.View
                                      && contentField.Enabled;
 
                     if (dataType == DataType.NumericEntry
@@ -557,7 +561,7 @@ namespace Wms.View
                             // the time is not lost on save.
                             customTimeField.PropertyChanged += (sender, args) =>
                             {
-                                if (args.PropertyName == nameof(((CustomTimePicker) sender).Time)
+                                if (args.PropertyName == nameof(CustomTimePicker.Time)
                                     && sender is CustomTimePicker timePicker)
                                 {
                                     customDateField.WasCleaned = false;

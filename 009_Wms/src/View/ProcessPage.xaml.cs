@@ -25,6 +25,7 @@ using Wms.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Messages = Wms.Tools.Messages;
 
 #pragma warning disable 1591
 
@@ -65,7 +66,7 @@ namespace Wms.View
                 }
             }
             
-            ViewModel.ScrollTo = Settings.DirectionScroll.Start;
+            ViewModel.ScrollTo = Helpers.Settings.DirectionScroll.Start;
             ButtonProcessScroll.IsVisible = false;
             
             MessagingCenter.Subscribe<ProcessViewModel>(this, Messages.ProcessAdded, (processViewModel) =>
@@ -608,7 +609,7 @@ namespace Wms.View
                 {
                     var file = await CameraService.TakePhotoAsync(new StoreCameraMediaOptions
                     {
-                        PhotoSize = Settings.PhotoSize,
+                        PhotoSize = Helpers.Settings.PhotoSize,
                         CompressionQuality = 90
                     });
 
@@ -641,7 +642,7 @@ namespace Wms.View
                     var fileName = file.Path;
 
                     var res = await AttachmentHelper.Upload(processProperties.SourceCode, processViewModel.KeyValue,
-                        fileName, Settings.MediaType);
+                        fileName, Helpers.Settings.MediaType);
 
                     if (!res)
                     {
@@ -720,14 +721,14 @@ namespace Wms.View
                     // until they finish.
                     if (method.BlockScreen)
                     {
-                        var methodResult = await Extensions.ExecuteWithLoading(DocumentRepository.CallProcessMethod(process, method.Code, Settings.PrintAddress),
+                        var methodResult = await Extensions.ExecuteWithLoading(DocumentRepository.CallProcessMethod(process, method.Code, Helpers.Settings.PrintAddress),
                             Common.Core.Properties.Resources.Execution);
 
                         handleMethodResult(methodResult);
                     }
                     else
                     {
-                        var methodResult = await DocumentRepository.CallProcessMethod(process, method.Code, Settings.PrintAddress);
+                        var methodResult = await DocumentRepository.CallProcessMethod(process, method.Code, Helpers.Settings.PrintAddress);
                         
                         handleMethodResult(methodResult);
                     }
@@ -825,7 +826,7 @@ namespace Wms.View
 
         private void editProcess(ProcessViewModel processViewModel)
         {
-            processViewModel.EditMode = processViewModel.IsReadOnly ? Settings.EditMode.Show : Settings.EditMode.Edit;
+            processViewModel.EditMode = processViewModel.IsReadOnly ? Helpers.Settings.EditMode.View : Helpers.Settings.EditMode.Edit;
             Navigation.PushAsync(new ProcessEditPage(processViewModel));
         }
 
@@ -849,13 +850,13 @@ namespace Wms.View
                 {
                     ButtonProcessScroll.IsVisible = true;
                     ButtonProcessScroll.Image = "down_white.png";
-                    ViewModel.ScrollTo = Settings.DirectionScroll.Finish;
+                    ViewModel.ScrollTo = Helpers.Settings.DirectionScroll.Finish;
                 }
                 else
                 {
                     ButtonProcessScroll.IsVisible = true;
                     ButtonProcessScroll.Image = "up_white.png";
-                    ViewModel.ScrollTo = Settings.DirectionScroll.Start;
+                    ViewModel.ScrollTo = Helpers.Settings.DirectionScroll.Start;
                 }
 
                 if (Device.RuntimePlatform == Device.UWP)
@@ -1125,7 +1126,7 @@ namespace Wms.View
                     Navigation.SmartPush(new FilterPage(new FilterViewModel(ViewModel.ProcessProperties.FilterFields, ViewModel.AdditionalFilter, new Process { Type = ViewModel.Type }), () =>// ProcessType - means is list of Process, in other case in some questions Item maybe use
                          {
                              _pendingToReRead = true;
-                         }, viewModel: ViewModel));
+                         }, processesViewModel: ViewModel));
                 }
             };
 
@@ -1180,7 +1181,7 @@ namespace Wms.View
                         Type = processType
                     }, ViewModel.ProcessProperties)
                     {
-                        EditMode = Settings.EditMode.Add,
+                        EditMode = Helpers.Settings.EditMode.Add,
                         ProcessItemProperties = ViewModel.ProcessItemProperties
                     };
 
@@ -1321,14 +1322,14 @@ namespace Wms.View
 
             if (method.BlockScreen)
             {
-                var methodResult = await Extensions.ExecuteWithLoading(DocumentRepository.CallMultipleProcessMethod(processArray, code, Settings.PrintAddress),
+                var methodResult = await Extensions.ExecuteWithLoading(DocumentRepository.CallMultipleProcessMethod(processArray, code, Helpers.Settings.PrintAddress),
                     Common.Core.Properties.Resources.Execution);
 
                 handleMethodResult(methodResult);
             }
             else
             {
-                var methodResult = await DocumentRepository.CallMultipleProcessMethod(processArray, code, Settings.PrintAddress);
+                var methodResult = await DocumentRepository.CallMultipleProcessMethod(processArray, code, Helpers.Settings.PrintAddress);
                 
                 handleMethodResult(methodResult);
             }

@@ -15,6 +15,7 @@ using Common.Core.Controls;
 using Common.Core;
 using Belralio.Controls;
 using MR.Gestures;
+using Messages = Wms.Tools.Messages;
 
 namespace Wms.View
 {
@@ -54,35 +55,35 @@ namespace Wms.View
 				// inside it. Groups follow the first appearance of their key in the sorted list.
 				_menuItems.AddRange(result.Data.OrderBy(x => x.ProcessProperties.SortOrder).GroupBy(type => type.MenuGroup).Select(types =>
 				{
-					var visualGroup = new HideableNamedGroup<WmsMenuItem>(_menuItems)
+					var visualGroup = new HideableNamedGroup<WmsMenuItem>(new List<WmsMenuItem>())
 					{
 						Name = types.Key,
-						IsMinimized = !Settings.MaximazedMenu.Contains(types.Key)
+						IsMinimized = !Helpers.Settings.MaximazedMenu.Contains(types.Key)
 					};
 					visualGroup.MinimizationChanged += (sender, args) =>
 					{
 						if (args.IsMinimized)
 						{
-							Settings.MaximazedMenu.Remove(visualGroup.Name);
+							Helpers.Settings.MaximazedMenu.Remove(visualGroup.Name);
 						}
 						else
 						{
-							Settings.MaximazedMenu.Add(visualGroup.Name);
+							Helpers.Settings.MaximazedMenu.Add(visualGroup.Name);
 						}
 						// Reassigning the same collection pushes the changed set back through the
 						// setter so the expanded groups are saved; editing it in place alone would
 						// not persist.
-						Settings.MaximazedMenu = Settings.MaximazedMenu;
+						Helpers.Settings.MaximazedMenu = Helpers.Settings.MaximazedMenu;
 					};
 					visualGroup.AddRange(types.Select(availableType => new WmsMenuItem
 					{
 						Text = availableType.Name,
-						IconUrl = availableType.ImageUrl,
+						IconUrl = availableType.MenuImage,
 						Type = availableType.Id,
 						TapCommand = new Command(p =>
 						{
-							Settings.LastProcessName = availableType.Name;
-							Settings.LastProcessType = availableType.Id;
+							Helpers.Settings.LastProcessName = availableType.Name;
+							Helpers.Settings.LastProcessType = availableType.Id;
 							var processesViewModel = new ProcessesViewModel(availableType.Name, availableType.Id)
 							{
 								ProcessProperties = availableType.ProcessProperties,
