@@ -20,6 +20,7 @@ using Wms.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using EditMode = Wms.Helpers.Settings.EditMode;
+using Messages = Wms.Tools.Messages;
 
 namespace Wms.View
 {
@@ -114,7 +115,7 @@ namespace Wms.View
             MessagingCenter.Subscribe<ProcessViewModel>(this, Messages.EditProcess, processViewModel =>
             {
                 // Read-only processes always open the edit page in read mode.
-                processViewModel.EditMode = processViewModel.IsReadOnly ? EditMode.Read : EditMode.Edit;
+                processViewModel.EditMode = processViewModel.IsReadOnly ? EditMode.View : EditMode.Edit;
                 Detail.Navigation.SmartPush(new ProcessEditPage(processViewModel));
             }, null);
 
@@ -196,7 +197,7 @@ namespace Wms.View
             {
                 Master = new WhiteMenuPage
                 {
-                    Title = Resources.WmsResources.Menu,
+                    Title = WmsResources.Menu,
                     Icon = new FileImageSource { File = "humburger.png" },
                     Padding = DefaultValues.DefaultThickness
                 };
@@ -205,7 +206,7 @@ namespace Wms.View
             {
                 Master = new MenuPage
                 {
-                    Title = Resources.WmsResources.Menu
+                    Title = WmsResources.Menu
                 };
             } 
         }
