@@ -81,8 +81,12 @@ namespace Common.Core
 
         protected virtual void Initialize()
         {
-            CrossConnectivity.Current.ConnectivityTypeChanged += (sender, args) =>
+            CrossConnectivity.Current.ConnectivityTypeChanged += (sender, args) => Device.BeginInvokeOnMainThread(() =>
+            {
                 MessagingCenter.Send(this, NetworkReachableChanged, args.IsConnected);
+                if (Settings.CheckNetworkStatus)
+                    showNetworkError(!args.IsConnected);
+            });
             MessagingCenter.Subscribe<ApplicationBase, Action<string>>(this, ScanBarcode, (sender, onScanned) => openScanner(onScanned));
         }
 
@@ -154,6 +158,19 @@ namespace Common.Core
                 else
                     StartRegistrationFlow();
             });
+        }
+
+        /// <summary>
+        /// While the network is off, the network error page lies over the app.
+        /// </summary>
+        void showNetworkError(bool show)
+        {
+            var navigation = MainPage?.Navigation;
+            var shown = navigation?.ModalStack.LastOrDefault() is NetworkConnectionError;
+            if (show && !shown)
+                navigation?.PushModalAsync(new NetworkConnectionError());
+            else if (!show && shown)
+                navigation.PopModalAsync();
         }
 
         public void OnIncomingPayload(NotificationPayload payload)
