@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Belralio.Controls
 {
-    [XamlFilePathAttribute("Belralio\\Controls\\ChannelListView.xaml")]
     public partial class ChannelListView: ListView
     {
         /// <summary>

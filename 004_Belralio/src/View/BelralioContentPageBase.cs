@@ -19,7 +19,7 @@ namespace Belralio.View
             base.TrackPage();
 
             // When tracking is off, only the base step runs and nothing is sent.
-            if (!Common.Core.Settings.TrackPages)
+            if (!Belralio.Settings.TrackPages)
                 return;
             
             // Tracking errors are swallowed so a failed report never breaks page display.
@@ -28,7 +28,7 @@ namespace Belralio.View
                 // Without a network connection the view is skipped, not queued.
                 if (ApplicationBase.IsNetworkReachable)
                 {
-                    Belralio.Repository.PropertiesRepository.TrackPage(Common.Core.Settings.CurrentChannelCode, GetType().Name, GetTrackMetadata());
+                    Belralio.Repository.PropertiesRepository.TrackPage(Belralio.Settings.CurrentChannelCode, GetType().Name, GetTrackMetadata());
                 }
             }
             catch { }

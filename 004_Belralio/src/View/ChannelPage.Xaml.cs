@@ -111,7 +111,7 @@ namespace Belralio.View
 				// No matching chat, so a personal chat is created with an empty name; if creation
 				// fails, necessaryChat stays null and nothing opens.
 				var createChatResult = await ChatRepository.CreateChat(
-					Settings.CurrentChannelCode, string.Empty, new List<string> {ViewModel.Code}, isPersonalChat: true);
+					Settings.CurrentChannelCode, string.Empty, new List<string> {ViewModel.Code}, isDialog: true);
 				if(createChatResult.Success)
 					necessaryChat = createChatResult.Chat;
 			}

@@ -6,6 +6,8 @@ using Common.Core;
 using Common.Core.Controls;
 using Common.Core.Interfaces;
 using Common.Core.Tools;
+using Common.Core.Tools.RequestHandling;
+using RequestHandling = Common.Core.Tools.RequestHandling;
 using Belralio.Helpers;
 using Belralio.Model;
 using Belralio.Repository;
@@ -42,10 +44,10 @@ namespace Belralio.View
 					Command = new Command(async () =>
 					{
 						string answer = await DisplayActionSheet(
-							Resources.BelralioResources.LeaveQuestion,
-							Resources.BelralioResources.Cancel,
-							Resources.BelralioResources.LeaveChat);
-						if (answer != Resources.BelralioResources.LeaveChat)
+							Belralio.Resources.BelralioResources.LeaveQuestion,
+							Belralio.Resources.BelralioResources.Cancel,
+							Belralio.Resources.BelralioResources.LeaveChat);
+						if (answer != Belralio.Resources.BelralioResources.LeaveChat)
 							return;
 
 						var result = await ChatRepository.LeaveChat(Settings.CurrentChannelCode, ViewModel.ChatId);
@@ -61,26 +63,26 @@ namespace Belralio.View
 						await Navigation.PopAsync();
 					}),
 					Icon = "ic_exit.png",
-					Text = Resources.BelralioResources.LeaveChat
+					Text = Belralio.Resources.BelralioResources.LeaveChat
 				});
 			}
 
 			var menuItem =
-				new ToolbarItem { Text = Resources.BelralioResources.Settings, Icon = "more.png" };
+				new ToolbarItem { Text = Belralio.Resources.BelralioResources.Settings, Icon = "more.png" };
 			if (chat.IsDialog)
 			{
 				menuItem.Clicked += async (sender, args) =>
 				{
 					var action = await DisplayActionSheet(
-						Resources.BelralioResources.ChooseAction,
-						Resources.BelralioResources.Cancel,
+						Belralio.Resources.BelralioResources.ChooseAction,
+						Belralio.Resources.BelralioResources.Cancel,
 						destruction: null,
 						ViewModel.IsNotificationSubscribed
-							? Resources.BelralioResources.DoNotReceiveNotifications
-							: Resources.BelralioResources.ReceiveNotifications);
-					if (action == Resources.BelralioResources.DoNotReceiveNotifications)
+							? Belralio.Resources.BelralioResources.DoNotReceiveNotifications
+							: Belralio.Resources.BelralioResources.ReceiveNotifications);
+					if (action == Belralio.Resources.BelralioResources.DoNotReceiveNotifications)
 						ViewModel.IsNotificationSubscribed = false;
-					else if (action == Resources.BelralioResources.ReceiveNotifications)
+					else if (action == Belralio.Resources.BelralioResources.ReceiveNotifications)
 						ViewModel.IsNotificationSubscribed = true;
 				};
 			}
@@ -347,13 +349,13 @@ namespace Belralio.View
 			    string answer;
 			    if (model.ChannelCode.CompareEx(Settings.CurrentChannelCode) && ViewModel.IsDialog &&
 			        ViewModel.Members.Any(member => member.IsBot))
-			        answer = await DisplayActionSheet(Resources.BelralioResources.ChooseAction,
-			            Resources.BelralioResources.Cancel, Resources.BelralioResources.Delete);
+			        answer = await DisplayActionSheet(Belralio.Resources.BelralioResources.ChooseAction,
+			            Belralio.Resources.BelralioResources.Cancel, Belralio.Resources.BelralioResources.Delete);
 			    else
-			        answer = await DisplayActionSheet(Resources.BelralioResources.ChooseAction,
-			            Resources.BelralioResources.Cancel, null, Resources.BelralioResources.Answer);
+			        answer = await DisplayActionSheet(Belralio.Resources.BelralioResources.ChooseAction,
+			            Belralio.Resources.BelralioResources.Cancel, null, Belralio.Resources.BelralioResources.Answer);
 
-				if (answer == Resources.BelralioResources.Delete)
+				if (answer == Belralio.Resources.BelralioResources.Delete)
 				{
 					var deleteResult = await MessagesRepository.DeleteMessage(model.ChatId, model.Id);
 					var requestHandlingResult = RequestHandler.HandleRequestResult(
@@ -366,7 +368,7 @@ namespace Belralio.View
 
 					ViewModel.Elements.Remove(model);
 				}
-				else if (answer == Resources.BelralioResources.Answer &&
+				else if (answer == Belralio.Resources.BelralioResources.Answer &&
 				         !MessageEntry.TextEntry.Text.StartsWith($"@{model.ChannelCode?.ToLower()}"))
 				{
 					MessageEntry.TextEntry.Text = $"@{model.ChannelCode?.ToLower()}, {MessageEntry.TextEntry.Text}";

@@ -15,6 +15,7 @@ using Belralio.ViewModel;
 using Belralio.ViewModel.ContextHelp;
 using Belralio.Model;
 using Common.Core.Helpers;
+using Actions = Belralio.Helpers.Actions;
 
 namespace Belralio.View
 {

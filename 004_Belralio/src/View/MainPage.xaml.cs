@@ -11,6 +11,7 @@ namespace Belralio.View
 	using Xamarin.Forms.Xaml;
 
 	using global::Belralio.Helpers;
+	using Settings = global::Belralio.Settings;
 
 	/// <summary>Основная страница.</summary>
 	public partial class MainPage

@@ -15,7 +15,7 @@ namespace Belralio.View
 
         public MainPageBase()
         {
-            NavigationPage.SetBackButtonTitle(this, Resources.BelralioResources.Back);
+            NavigationPage.SetBackButtonTitle(this, Belralio.Resources.BelralioResources.Back);
         }
 
         public virtual async Task OpenHashtag(string hashtagCode)

@@ -3,7 +3,6 @@ using Common.Core;
 using Belralio.ViewModel;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using FrazzApps.Xamarin.Analytics;
 using Belralio.Resources;
 using Xamarin.Forms;
 

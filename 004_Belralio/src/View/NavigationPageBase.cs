@@ -11,6 +11,7 @@ using Belralio.Model;
 using Belralio.Repository;
 using Belralio.Resources;
 using Belralio.Tools;
+using Messages = Belralio.Tools.Messages;
 using Belralio.ViewModel;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -30,7 +30,7 @@ namespace Belralio.View
 					// Context help is switched off first so suggestions stop popping up over the
 					// results while they load.
 					HubSearchBar.ContextHelpEnabled = false;
-					ViewModel.SearchString = searchViewModel.SearchString;
+					ViewModel.SearchString = HubSearchBar.ViewModel.SearchString;
 					await ViewModel.LoadPrevious();
 					await ViewModel.TryFoundChannel();
 				})

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Belralio.Controls;
 using Common.Core;
-using FrazzApps.XamarinAnaltyicsConnector;
 
 namespace Belralio.View
 {

@@ -45,7 +45,7 @@ namespace Belralio.ViewModel
         protected override int GetKeyValue(ChannelTypeViewModel element) => element.Sort;
     }
 
-    public class ChannelTypeViewModel : BaseViewModel
+    public class ChannelTypeViewModel : Common.Core.ViewModel.BaseViewModel
     {
         private string _id;
         private string _name;

@@ -1,0 +1,9 @@
+using Common.Core.Factory;
+using Belralio.ViewModel;
+
+namespace Belralio.Factory
+{
+    public interface IMessageViewModelFactory : IViewModelFactory<string, MessageViewModel>
+    {
+    }
+}
