@@ -44,6 +44,13 @@ namespace Belralio
             base.Initialize();
 
             DependencyService.Register<WelcomeViewModel, ViewModel.WelcomeViewModel>();
+            DependencyService.Register<IHubViewModelFactory, HubViewModelFactory>();
+            DependencyService.Register<IChannelViewModelFactory, ChannelViewModelFactory>();
+            DependencyService.Register<IProfileViewModelFactory, ProfileViewModelFactory>();
+            DependencyService.Register<IHubListViewModelFactory, HubListViewModelFactory>();
+            DependencyService.Register<IUserChannelViewModelFactory, UserChannelViewModelFactory>();
+            DependencyService.Register<IMessageViewModelFactory, MessageViewModelFactory>();
+            DependencyService.Register<SearchChannelsPage>();
 
             MessagingCenter.Subscribe<ApplicationBase>
                 (

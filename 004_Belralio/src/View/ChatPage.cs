@@ -50,7 +50,7 @@ namespace Belralio.View
 						if (answer != Belralio.Resources.BelralioResources.LeaveChat)
 							return;
 
-						var result = await ChatRepository.LeaveChat(Settings.CurrentChannelCode, ViewModel.ChatId);
+						var result = await ChatRepository.LeaveChat(ViewModel.ChatId, Settings.CurrentChannelCode);
 						var requestHandlingResult = RequestHandler.HandleRequestResult(
 							new RequestHandling.RequestHandlingParameters
 							{
@@ -337,6 +337,7 @@ namespace Belralio.View
             scrollToBottom(isFirstLaunch: true);
 
 			base.OnAppearing();
+			_isPageActive = true;
 
 			MessagingCenter.Subscribe<ChatViewModel>(this, "ShowCommandButtons",
 				model =>
@@ -392,7 +393,7 @@ namespace Belralio.View
 				Device.BeginInvokeOnMainThread(() => fillOptions(options));
 			});
 
-			MessagingCenter.Subscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl",
+			MessagingCenter.Subscribe<ApplicationBase, Uri>(this, "IncomingUrl",
 				async (sender, uri) =>
 				{
 					var query = HttpUtility.ParseQueryString(uri.Query);
@@ -458,7 +459,7 @@ namespace Belralio.View
 			MessagingCenter.Unsubscribe<ChatViewModel>(this, "MessageSent");
 			MessagingCenter.Unsubscribe<ChatViewModel>(this, "ScrollChatToBottom");
 			MessagingCenter.Unsubscribe<ChatViewModel, List<List<string>>>(this, "ButtonsRecieved");
-			MessagingCenter.Unsubscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl");
+			MessagingCenter.Unsubscribe<ApplicationBase, Uri>(this, "IncomingUrl");
 		}
 
 		protected override void OnIncomingPayload(NotificationPayload notification)

@@ -215,7 +215,7 @@ namespace Belralio.View
 
                 if (vm.TimeStamp > messageOut.TimeStamp)
                 {
-                    _viewModel.Elements.Insert(i, messageOut);
+                    _viewModel.Elements.Insert(i + 1, messageOut);
                     ScrollToTop(false);
                     return;
                 }

@@ -211,7 +211,7 @@ namespace Belralio.View
 							                                             return;
 						                                             }
 
-						                                             var requestResult = await ChatRepository.LeaveChat(Settings.CurrentChannelCode, ViewModel.ChatId);
+						                                             var requestResult = await ChatRepository.LeaveChat(ViewModel.ChatId, Settings.CurrentChannelCode);
 						                                             if (RequestHandler.HandleRequestResult(new RequestHandlingParameters
 						                                                                                    {
 							                                                                                    RequestResult = requestResult
@@ -382,6 +382,7 @@ namespace Belralio.View
 		{
 			scrollToBottom(true);
 			base.OnAppearing();
+			_isPageActive = true;
 			if (_pendingToReread)
 			{
 				readNewMessages(false);
@@ -393,7 +394,7 @@ namespace Belralio.View
 			MessagingCenter.Subscribe(this, "MessageSent", (Action<ChatViewModel>)onMessageSent);
 			MessagingCenter.Subscribe(this, "ScrollChatToBottom", (Action<ChatViewModel>)onScrollChatToBottom);
 			MessagingCenter.Subscribe(this, "ButtonsRecieved", (Action<ChatViewModel, List<List<string>>>)onReceiveButtonToFill);
-			MessagingCenter.Subscribe(ApplicationBase.Current, "IncomingUrl", (Action<ApplicationBase, Uri>)(async (sender, uri) =>
+			MessagingCenter.Subscribe(this, "IncomingUrl", (Action<ApplicationBase, Uri>)(async (sender, uri) =>
 			{
 				var query = HttpUtility.ParseQueryString(uri.Query);
 				if (!Text.CompareEx(uri.Host, "sendmessage"))
@@ -474,7 +475,7 @@ namespace Belralio.View
 			MessagingCenter.Unsubscribe<ChatViewModel>(this, "MessageSent");
 			MessagingCenter.Unsubscribe<ChatViewModel>(this, "ScrollChatToBottom");
 			MessagingCenter.Unsubscribe<ChatViewModel, List<List<string>>>(this, "ButtonsRecieved");
-			MessagingCenter.Unsubscribe<ApplicationBase, Uri>(ApplicationBase.Current, "IncomingUrl");
+			MessagingCenter.Unsubscribe<ApplicationBase, Uri>(this, "IncomingUrl");
 
 		}
 

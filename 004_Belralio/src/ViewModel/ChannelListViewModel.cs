@@ -114,7 +114,7 @@ namespace Belralio.ViewModel
         /// <summary>
         /// Only older pages exist for this list.
         /// </summary>
-        protected override Task<IEnumerable<ChannelViewModel>> LoadNext(int followersQt) => new Task<IEnumerable<ChannelViewModel>>(() => new List<ChannelViewModel>());
+        protected override Task<IEnumerable<ChannelViewModel>> LoadNext(int followersQt) => Task.Run<IEnumerable<ChannelViewModel>>(() => new List<ChannelViewModel>());
 
         /// <summary>
         /// Both ends use the last element, so the newest key is the last loaded count, or 0 when

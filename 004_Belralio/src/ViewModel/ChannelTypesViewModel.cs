@@ -18,7 +18,7 @@ namespace Belralio.ViewModel
             Title = BelralioResources.Channels;
         }
 
-        protected override Task<IEnumerable<ChannelTypeViewModel>> LoadNext(int value) => new Task<IEnumerable<ChannelTypeViewModel>>(() => new List<ChannelTypeViewModel>());
+        protected override Task<IEnumerable<ChannelTypeViewModel>> LoadNext(int value) => Task.Run<IEnumerable<ChannelTypeViewModel>>(() => new List<ChannelTypeViewModel>());
 
         protected override async Task<IEnumerable<ChannelTypeViewModel>> LoadPrevious(int value)
         {
