@@ -15,6 +15,7 @@ using Belralio.ViewModel;
 using Belralio.ViewModel.ContextHelp;
 using Belralio.Model;
 using Common.Core.Helpers;
+using Actions = Belralio.Helpers.Actions;
 
 namespace Belralio.View
 {
@@ -214,7 +215,7 @@ namespace Belralio.View
 
                 if (vm.TimeStamp > messageOut.TimeStamp)
                 {
-                    _viewModel.Elements.Insert(i, messageOut);
+                    _viewModel.Elements.Insert(i + 1, messageOut);
                     ScrollToTop(false);
                     return;
                 }

@@ -18,7 +18,7 @@ namespace Belralio.ViewModel
             Title = BelralioResources.Channels;
         }
 
-        protected override Task<IEnumerable<ChannelTypeViewModel>> LoadNext(int value) => new Task<IEnumerable<ChannelTypeViewModel>>(() => new List<ChannelTypeViewModel>());
+        protected override Task<IEnumerable<ChannelTypeViewModel>> LoadNext(int value) => Task.Run<IEnumerable<ChannelTypeViewModel>>(() => new List<ChannelTypeViewModel>());
 
         protected override async Task<IEnumerable<ChannelTypeViewModel>> LoadPrevious(int value)
         {
@@ -45,7 +45,7 @@ namespace Belralio.ViewModel
         protected override int GetKeyValue(ChannelTypeViewModel element) => element.Sort;
     }
 
-    public class ChannelTypeViewModel : BaseViewModel
+    public class ChannelTypeViewModel : Common.Core.ViewModel.BaseViewModel
     {
         private string _id;
         private string _name;
