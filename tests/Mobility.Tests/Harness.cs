@@ -60,6 +60,17 @@ namespace Mobility.Tests
             return Phone.Screen();
         }
 
+        /// <summary>
+        /// The number of the first line of the screen that holds the text, to tap or type into.
+        /// </summary>
+        protected string Line(string text)
+        {
+            foreach (var line in Phone.Screen().Split('\n'))
+                if (line.StartsWith("[") && line.Contains(text))
+                    return line.Substring(1, line.IndexOf(']') - 1);
+            throw new InvalidOperationException("No line holds " + text);
+        }
+
         public void Dispose()
         {
             server.StopAsync().GetAwaiter().GetResult();
