@@ -386,9 +386,11 @@ namespace Device
                         case Switch toggle:
                             texts.Add(toggle.IsToggled ? "on" : "off");
                             return;
-                        case Image image:
-                            texts.Add("(" + ImageName(image.Source) + ")");
-                            return;
+                    }
+                    if (e is View && e.GetType().GetProperty("Source")?.GetValue(e) is ImageSource source)
+                    {
+                        texts.Add("(" + ImageName(source) + ")");
+                        return;
                     }
                     if (e is View && TextProperty(e) is PropertyInfo property)
                         texts.Add((string)property.GetValue(e));
@@ -400,7 +402,8 @@ namespace Device
             }
 
             static string LabelText(Label label) =>
-                label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text))
+                : label.TextType == TextType.Html ? Common.Core.Tools.StringExtensions.Html2PlainTextQuick(label.Text) : label.Text;
 
             static string ImageName(ImageSource source) =>
                 source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : "image";

@@ -37,6 +37,9 @@ namespace Mobility.Tests
             Url = $"http://127.0.0.1:{port}/ws";
             Store = ServerHost.StoreOf(server);
             DataFolder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
+            // The phone's personal folder (the app's database lives there) is this test's own.
+            Directory.CreateDirectory(DataFolder);
+            Environment.SetEnvironmentVariable("HOME", DataFolder);
         }
 
         protected string Url { get; }
