@@ -2,6 +2,7 @@ namespace Mobility.Tests
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Net;
     using System.Net.Sockets;
     using System.Reflection;
@@ -68,7 +69,7 @@ namespace Mobility.Tests
         /// </summary>
         protected string Line(string text)
         {
-            foreach (var line in Phone.Screen().Split('\n'))
+            foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
                 if (line.StartsWith("[") && line.Contains(text))
                     return line.Substring(1, line.IndexOf(']') - 1);
             throw new InvalidOperationException("No line holds " + text);

@@ -147,18 +147,29 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void C11_ServerUrls_AddChooseDelete()
+        public void C11_ServerUrls_AddEditDeleteAndTheNetworkCheckSwitch()
         {
             Start(presetUrl: false);
             Phone.Tap("UrlSettingsBtn");
             Phone.Tap(Common.Core.Properties.Resources.AddConnection);
             var screen = Phone.Answer(Url);
-            Assert.Contains("127.0.0.1", screen);
+            Assert.Contains("row: 127.0.0.1", screen);
             Assert.Equal(Url, Common.Core.Helpers.Settings.Url);
 
-            Phone.Back();
-            signIn("petr", "petr123");
-            Assert.True(signedIn("petr"));
+            Phone.Tap(Line("row: 127.0.0.1"));
+            screen = Phone.Answer(Url + "2");
+            Assert.Contains(Url + "2", screen);
+            Assert.Equal(Url + "2", Common.Core.Helpers.Settings.Url);
+            Assert.Single(Common.Core.Helpers.Settings.Urls);
+
+            var check = Common.Core.Helpers.Settings.CheckNetworkStatus;
+            Phone.Tap(Line("switch:"));
+            Assert.Equal(!check, Common.Core.Helpers.Settings.CheckNetworkStatus);
+
+            screen = Phone.Tap(Line("action: Delete"));
+            Assert.DoesNotContain("row: 127.0.0.1", screen);
+            Assert.Empty(Common.Core.Helpers.Settings.Urls);
+            Assert.Equal("", Common.Core.Helpers.Settings.Url);
         }
 
         [Fact]
