@@ -44,13 +44,7 @@ namespace Belralio
             base.Initialize();
 
             DependencyService.Register<WelcomeViewModel, ViewModel.WelcomeViewModel>();
-            DependencyService.Register<IHubViewModelFactory, HubViewModelFactory>();
-            DependencyService.Register<IChannelViewModelFactory, ChannelViewModelFactory>();
-            DependencyService.Register<IProfileViewModelFactory, ProfileViewModelFactory>();
-            DependencyService.Register<IHubListViewModelFactory, HubListViewModelFactory>();
-            DependencyService.Register<IUserChannelViewModelFactory, UserChannelViewModelFactory>();
-            DependencyService.Register<IMessageViewModelFactory, MessageViewModelFactory>();
-            DependencyService.Register<SearchChannelsPage>();
+            RegisterServices();
 
             MessagingCenter.Subscribe<ApplicationBase>
                 (
@@ -115,6 +109,20 @@ namespace Belralio
                      DependencyService.Get<IProfileViewModelFactory>().Reset();
                      DependencyService.Get<IUserChannelViewModelFactory>().Reset();
                 });
+        }
+
+        /// <summary>
+        /// Belralio's own view-model factories and pages, for every app that shows Belralio pages.
+        /// </summary>
+        public static void RegisterServices()
+        {
+            DependencyService.Register<IHubViewModelFactory, HubViewModelFactory>();
+            DependencyService.Register<IChannelViewModelFactory, ChannelViewModelFactory>();
+            DependencyService.Register<IProfileViewModelFactory, ProfileViewModelFactory>();
+            DependencyService.Register<IHubListViewModelFactory, HubListViewModelFactory>();
+            DependencyService.Register<IUserChannelViewModelFactory, UserChannelViewModelFactory>();
+            DependencyService.Register<IMessageViewModelFactory, MessageViewModelFactory>();
+            DependencyService.Register<SearchChannelsPage>();
         }
 
         public override void InitGoogleAnalytics()

@@ -106,6 +106,8 @@ namespace Wms
             // itself in CurrentOnConnectivityTypeChanged.
             Settings.CheckNetworkStatus = false;
             DependencyService.Register<Common.Core.ViewModel.WelcomeViewModel, ViewModel.WelcomeViewModel>();
+            // The Wms menu opens Belralio's feed, chats and profile pages.
+            Belralio.App.RegisterServices();
             AvailableTypes = new List<ProcessType>();
             MemorizedItemFields = new Dictionary<string, object>();
             MemorizedProcessFields = new Dictionary<string, object>();

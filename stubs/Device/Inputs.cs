@@ -147,6 +147,29 @@ namespace Device
             return Screen();
         }
 
+        /// <summary>Swipes a list up until the given row comes on the screen (the list sees it appear).</summary>
+        public string Scroll(string target)
+        {
+            Record("> scroll " + target);
+            var line = Find(target, "scrolled to", Kinds.Row);
+            OnMain(() => line.List.SendCellAppearing((Cell)line.Target));
+            return Screen();
+        }
+
+        /// <summary>Pulls down the list that holds the given row, as pull-to-refresh.</summary>
+        public string Pull(string target)
+        {
+            Record("> pull " + target);
+            var line = Find(target, "pulled", Kinds.Row);
+            OnMain(() =>
+            {
+                if (!line.List.IsPullToRefreshEnabled)
+                    throw new InvalidOperationException(Describe(line) + ": its list cannot be pulled.");
+                ((IListViewController)line.List).SendRefreshing();
+            });
+            return Screen();
+        }
+
         /// <summary>Opens or closes the side menu.</summary>
         public string Menu()
         {

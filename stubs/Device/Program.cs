@@ -9,7 +9,7 @@ namespace Device
     public static partial class Program
     {
         const string Help =
-            "tap N|text, type N|text words, enter [N|text], pick N|text choice, menu, back, tab title, answer text, cancel, " +
+            "tap N|text, type N|text words, enter [N|text], pick N|text choice, scroll N|row, pull N|row, menu, back, tab title, answer text, cancel, " +
             "scan code, network on|off, push json, link url, printer name mac, screen, log, quit";
 
         /// <summary>How each app starts, by name ("mobility", "belralio"); filled in by Wire.</summary>
@@ -75,6 +75,8 @@ namespace Device
                 case "type": return phone.Type(first, second);
                 case "enter": return phone.Enter(rest.Length == 0 ? null : rest);
                 case "pick": return phone.Pick(first, second);
+                case "scroll": return phone.Scroll(rest);
+                case "pull": return phone.Pull(rest);
                 case "menu": return phone.Menu();
                 case "back": return phone.Back();
                 case "tab": return phone.Tab(rest);

@@ -203,7 +203,18 @@ namespace Device
                     return;
                 if (element is View tappable && !(element is Button) && !(element is ImageButton) && IsTappable(tappable))
                 {
-                    Add(Kinds.Tap, TextsInside(tappable), tappable);
+                    // A finger still reaches the buttons and smaller tap areas inside a tappable card; inner ones
+                    // that show nothing are left out.
+                    var texts = TextsInside(tappable);
+                    var outer = indent;
+                    if (!inputsOnly || texts.Length > 0)
+                    {
+                        Add(Kinds.Tap, texts, tappable);
+                        indent += "    ";
+                    }
+                    foreach (var child in tappable.LogicalChildren)
+                        Walk(child, true);
+                    indent = outer;
                     return;
                 }
                 switch (element)

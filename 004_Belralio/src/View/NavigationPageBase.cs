@@ -48,6 +48,8 @@ namespace Belralio.View
                 // SetDetailPage runs, because both may read Settings.CurrentChannel.
                 Settings.CurrentChannel = selectedChannel.UserChannel;
                 MessagingCenter.Send(ApplicationBase.Current, Messages.NavigationPageChanged);
+                // This shell stays on screen, so it keeps taking the pushes that the message above dropped.
+                MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, ApplicationBase.IncomingPayloadReceived, (app, payload) => OnIncomingPayload(payload));
                 SetDetailPage();
             });
 

@@ -375,8 +375,9 @@ namespace Belralio.ViewModel
                Elements.Insert(0, message);
                 MessagingCenter.Send<ApplicationBase>(ApplicationBase.Current, "MessageSent");
                 var result = await MessagesRepository.Send(Settings.CurrentChannelCode, ChatId, text);
-                // On a null result the local time and empty id remain on the shown comment.
-                if (result == null)
+                // On a null result or one without the message the local time and empty id remain
+                // on the shown comment.
+                if (result?.Message == null)
                     return;
                 message.TimeStamp = result.Message.TimeStamp;
                 message.Id = result.Message.Id;

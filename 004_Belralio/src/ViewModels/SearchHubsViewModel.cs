@@ -32,6 +32,7 @@ namespace Belralio.ViewModels
             set
             {
                 SetPropertyChanged(ref _searchString, value);
+                SetPropertyChanged(nameof(NoSearchResultText));
                 Elements = new ObservableCollectionFast<HubViewModel>();
             }
         }

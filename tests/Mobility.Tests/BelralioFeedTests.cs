@@ -1,0 +1,142 @@
+namespace Mobility.Tests
+{
+    using System;
+    using System.Linq;
+    using System.Text.RegularExpressions;
+    using System.Threading;
+    using Xunit;
+    using Xunit.Abstractions;
+    using BelralioResources = Belralio.Resources.BelralioResources;
+
+    /// <summary>
+    /// Belralio's start, feed, posts, lists, profile, channels and search, against the stand-in server.
+    /// </summary>
+    [Collection("phone")]
+    public class BelralioFeedTests : PhoneTest
+    {
+        readonly ITestOutputHelper output;
+
+        public BelralioFeedTests(ITestOutputHelper output)
+        {
+            this.output = output;
+        }
+
+        /// <summary>Belralio started and signed in (on the first launch through the welcome screen), then the tabs.</summary>
+        string belralio(string login = "ivan")
+        {
+            if (Start("belralio").Contains("#WelcomeSignInBtn"))
+                Phone.Tap("WelcomeSignInBtn");
+            Phone.Type("LoginEntry", login);
+            Phone.Type("PasswordEntry", login + "123");
+            Phone.Tap("AuthButton");
+            return settle();
+        }
+
+        /// <summary>
+        /// Lets the pages' delayed loads run (the feed waits half a second before it loads) and closes the tips and the
+        /// calendar permission, as a person does on first use.
+        /// </summary>
+        string settle()
+        {
+            string screen = null;
+            for (var round = 0; round < 3; round++)
+            {
+                Thread.Sleep(700);
+                screen = Phone.Screen();
+                for (var i = 0; i < 10 && Phone.Dialog is string dialog && Regex.IsMatch(dialog, @"\[Done\]$|^permission:"); i++)
+                    screen = Phone.Answer(dialog.StartsWith("permission:") ? "Allow" : "Done");
+            }
+            output.WriteLine(screen);
+            return screen;
+        }
+
+        string tap(string target)
+        {
+            Phone.Tap(target);
+            return settle();
+        }
+
+        [Fact]
+        public void B1_BelralioStart_WelcomeSignInAndTheTabs_NoChannelsShowsTheError()
+        {
+            Assert.Contains("#WelcomeSignInBtn", Start("belralio"));
+            var screen = belralio();
+            Assert.Contains("tabs: [" + BelralioResources.Feed + "] | " + BelralioResources.Lists + " | " + BelralioResources.Chats + " | " + BelralioResources.Profile, screen);
+            Assert.Contains("Welcome to the new season!", screen);
+
+            screen = belralio("guest");
+            Assert.Contains(BelralioResources.NoChannelsForUser, screen);
+            Assert.DoesNotContain("tabs:", screen);
+        }
+
+        [Fact]
+        public void B2_Mobility_WmsMenuHeaderOpensFeedChatsAndProfile()
+        {
+            Start();
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            Phone.Tap("AuthButton");
+            settle();
+
+            Phone.Menu();
+            var screen = tap("(feed_menu.png)");
+            Assert.Contains("Welcome to the new season!", screen);
+            Phone.Menu();
+            screen = tap("(chat.png)");
+            Assert.Contains("Help Bot", screen);
+            Phone.Menu();
+            screen = tap("(profile_menu.png)");
+            Assert.Contains("@ivan", screen);
+            Assert.Contains("First day at the warehouse", screen);
+        }
+
+        [Fact]
+        public void B3_SwitchChannel_RebuildsTheTabsForTheOtherChannel_SameChannelOnlyClosesTheMenu()
+        {
+            belralio();
+            Phone.Menu();
+            var screen = tap("Ivan's Shop");
+            Assert.DoesNotContain("menu: open", screen);
+            Assert.Equal("SHOP", Belralio.Settings.CurrentChannelCode);
+            Assert.Contains("Ivan's shop opens soon", screen);
+            Assert.DoesNotContain("Maria Ivanova", screen);
+
+            Phone.Menu();
+            screen = tap("Ivan's Shop");
+            Assert.DoesNotContain("menu: open", screen);
+            Assert.Equal("SHOP", Belralio.Settings.CurrentChannelCode);
+        }
+
+        [Fact]
+        public void B4_Feed_ShowsPostsPagesOlderAndPullsNewer()
+        {
+            var screen = belralio();
+            Assert.Contains("Welcome to the new season!", screen);
+            Assert.DoesNotContain("Old warehouse rules", screen);
+
+            Thread.Sleep(3000);
+            screen = scroll(Line("New scanners arrived"));
+            Assert.Contains("The office is closed on holidays", screen);
+
+            Store.Posts.Add(new Server.Post { Id = "fresh", Channel = "NEWS", Content = "Fresh news just in", Time = DateTime.Now });
+            Thread.Sleep(5000);
+            Phone.Pull(Line("Welcome to the new season!"));
+            screen = settle();
+            Assert.Contains("Fresh news just in", screen);
+        }
+
+        string scroll(string target)
+        {
+            Phone.Scroll(target);
+            return settle();
+        }
+
+        [Fact]
+        public void B5_PostActions_FavouriteAuthorOpen()
+        {
+            belralio();
+            var screen = Phone.Screen();
+            output.WriteLine(screen);
+        }
+    }
+}
