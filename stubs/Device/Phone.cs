@@ -82,6 +82,16 @@ namespace Device
             platform.Invoke(() =>
             {
                 launch()?.SendStart();
+                // As Android's new platform for a new main page: the pages shown modally over the old one go.
+                Application.Current.PropertyChanging += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage))
+                    {
+                        var proxy = ((Application)sender).NavigationProxy;
+                        proxy.Inner = new NavigationProxy();
+                        proxy.Inner = null;
+                    }
+                };
                 return 0;
             });
             return phone;

@@ -62,21 +62,23 @@ namespace Belralio.View
 			var optionNames = new List<List<string>>();
 			var options = new List<List<string>>();
 
-			foreach (var commandInfo in CommandInfos.OrderBy(command => command.Row).Where(commandInfo => commandInfo.Row != 0 && commandInfo.Column != 0))
+			foreach (var commandInfo in CommandInfos.OrderBy(command => command.Row).ThenBy(command => command.Column).Where(commandInfo => commandInfo.Row != 0 && commandInfo.Column != 0))
 			{
 				if (commandInfo.Arguments == null || commandInfo.Arguments.All(string.IsNullOrEmpty))
 				{
-					if(optionNames.Count == i || optionNames[i] == null)
+					// Commands of one Row share a line of buttons, in Column order; i is the Row of the last line.
+					if (i != commandInfo.Row)
 					{
-						optionNames.Insert(i, new List<string>());
-						options.Insert(i, new List<string>());
+						optionNames.Add(new List<string>());
+						options.Add(new List<string>());
+						i = commandInfo.Row;
 					}
-					optionNames[i].Insert(commandInfo.Column - 1, $"{commandInfo.Info}");
-					options[i].Insert(commandInfo.Column - 1, $"/{commandInfo.Code}");
-					i++;
+					optionNames.LastOrDefault().Add($"{commandInfo.Info}");
+					options.LastOrDefault().Add($"/{commandInfo.Code}");
 				}
 				else
 				{
+					i = 0;
 					optionNames.Add(new List<string>());
 					options.Add(new List<string>());
 					var lastOptionName = optionNames.LastOrDefault();
@@ -108,7 +110,6 @@ namespace Belralio.View
 			buttonsStack.Children.Clear();
 			if (options == null || options.Any() == false)
 			{
-				ButtonsStack.Children.Clear();
 				return;
 			}
 			buttonScroll.HeightRequest = optionNames.Count <= 3 ? optionNames.Count*45 : 135;

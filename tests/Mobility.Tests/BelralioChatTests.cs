@@ -1,0 +1,201 @@
+namespace Mobility.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using System.Linq;
+    using System.Threading;
+    using Belralio.Resources;
+    using Xunit;
+
+    /// <summary>
+    /// Belralio's chats, its menu (help, settings, feedback, exit), deep links and push taps, against the stand-in server.
+    /// </summary>
+    [Collection("phone")]
+    public class BelralioChatTests : PhoneTest
+    {
+        /// <summary>Belralio.App signed in as the user, its first tips and the calendar question answered.</summary>
+        void belralio(string login = "ivan", string password = "ivan123")
+        {
+            Start("belralio");
+            Phone.Tap("WelcomeSignInBtn");
+            Phone.Type("LoginEntry", login);
+            Phone.Type("PasswordEntry", password);
+            Phone.Tap("AuthButton");
+            dismissTips();
+        }
+
+        /// <summary>Answers the screens' tips (and the calendar permission) as they come.</summary>
+        void dismissTips()
+        {
+            for (var i = 0; i < 20; i++)
+            {
+                Phone.WaitIdle();
+                var dialog = Phone.Dialog;
+                if (dialog == null)
+                {
+                    Thread.Sleep(200);
+                    Phone.WaitIdle();
+                    if ((dialog = Phone.Dialog) == null)
+                        return;
+                }
+                if (dialog.StartsWith("permission"))
+                    Phone.Answer("Allow");
+                else if (dialog.StartsWith("alert") && dialog.EndsWith("[Done]"))
+                    Phone.Answer("Done");
+                else
+                    return;
+            }
+        }
+
+        /// <summary>The screen once it holds the text (lists load after a short delay).</summary>
+        string waitFor(string text, int seconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            string screen;
+            while (!(screen = Phone.Screen()).Contains(text) && clock.Elapsed.TotalSeconds < seconds)
+                Thread.Sleep(100);
+            return screen;
+        }
+
+        /// <summary>Waits for the text on the screen; fails with the screen and the latest log.</summary>
+        string expect(string text, int seconds = 10)
+        {
+            var screen = waitFor(text, seconds);
+            if (!screen.Contains(text))
+                throw new Xunit.Sdk.XunitException("'" + text + "' is not on the screen:\n" + screen + "\n-- log --\n" + string.Join("\n", Phone.Log.Skip(Math.Max(0, Phone.Log.Count - 25))));
+            return screen;
+        }
+
+        /// <summary>The screen once the text has gone from it.</summary>
+        string waitGone(string text, int seconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            string screen;
+            while ((screen = Phone.Screen()).Contains(text) && clock.Elapsed.TotalSeconds < seconds)
+                Thread.Sleep(100);
+            return screen;
+        }
+
+        /// <summary>The number of the action line (e.g. Delete) under the row that holds the text.</summary>
+        string actionOf(string rowText, string action)
+        {
+            var lines = Phone.Screen().Split('\n');
+            var row = Array.FindIndex(lines, l => l.Contains("row:") && l.Contains(rowText));
+            var line = lines.Skip(row + 1).First(l => l.Contains("action: " + action)).Trim();
+            return line.Substring(1, line.IndexOf(']') - 1);
+        }
+
+        /// <summary>The number of the chat's message entry.</summary>
+        string entry() => Line("entry:");
+
+        void chats()
+        {
+            Phone.Tab("Chats");
+            dismissTips();
+            waitFor("Warehouse team");
+        }
+
+        void openChat(string theme)
+        {
+            chats();
+            Phone.Tap(theme);
+            dismissTips();
+            Phone.WaitIdle();
+        }
+
+        [Fact]
+        public void B13_Chats_ListsTheChats_AndDeleteRemovesOne()
+        {
+            belralio();
+            chats();
+            Assert.Contains("Maria Ivanova", Phone.Screen());
+            Assert.Contains("Help Bot", Phone.Screen());
+            Assert.DoesNotContain("Lunch?", Phone.Screen());
+
+            Phone.Tap(actionOf("Maria Ivanova", "Delete"));
+            Phone.Answer(BelralioResources.Yes);
+
+            for (var i = 0; i < 50 && Store.ChatById("c1") != null; i++)
+                Thread.Sleep(100);
+            Assert.Null(Store.ChatById("c1"));
+        }
+
+        [Fact]
+        public void B13_DeleteRefusedByTheServer_KeepsTheRowAndSaysWhy()
+        {
+            belralio();
+            chats();
+            Store.ChatById("c2").Members.Remove("IVAN");
+
+            Phone.Tap(actionOf("Warehouse team", "Delete"));
+            Phone.Answer(BelralioResources.Yes);
+            Phone.WaitIdle();
+
+            Assert.Contains(Phone.Notices, n => n.Contains("The chat cannot be deleted"));
+            Assert.Contains("Warehouse team", Phone.Screen());
+        }
+
+        [Fact]
+        public void B14_NewChat_PickingAChannelOpensTheDialog_AGroupWithoutMembersIsRefused()
+        {
+            belralio();
+            chats();
+            Phone.Tap(BelralioResources.Search);
+            expect(BelralioResources.SearchChannels);
+            Phone.Type(BelralioResources.SearchChannels, "Petr");
+            Phone.Tap(Line("Petr Sidorov"));
+            dismissTips();
+
+            Assert.Single(Store.Chats, c => c.IsDialog && c.Members.Contains("IVAN") && c.Members.Contains("PETR"));
+            expect("(send.png)");
+
+            Phone.Back();
+            Phone.Tap(BelralioResources.Search);
+            Phone.Tap(expect(BelralioResources.Group) == null ? null : BelralioResources.Group);
+            var chatsBefore = Store.Chats.Count;
+            Phone.Tap(Common.Core.Properties.Resources.Done);
+            Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.LessThanTwoMembers));
+            Assert.Equal(chatsBefore, Store.Chats.Count);
+        }
+
+        [Fact]
+        public void B15_Chat_SendsAMessage_BlankTextIsDropped()
+        {
+            belralio();
+            openChat("Maria Ivanova");
+            expect("Great, see you");
+            var before = Store.Messages.Count;
+            Phone.Tap("(send.png)");
+            Phone.WaitIdle();
+            Assert.Equal(before, Store.Messages.Count);
+
+            Phone.Type(entry(), "On my way");
+            Phone.Tap("(send.png)");
+
+            expect("On my way");
+            Assert.Contains(Store.Messages, m => m.ChatId == "c1" && m.Channel == "IVAN" && m.Content == "On my way");
+        }
+
+        [Fact]
+        public void B16_BotDialog_CommandsButtonsAndNumbers()
+        {
+            belralio();
+            openChat("Help Bot");
+            expect("Type /help");
+
+            Phone.Type(entry(), "/time");
+            Phone.Tap("(send.png)");
+            expect("It is ");
+
+            Phone.Tap("Order boxes");
+            expect("How many boxes?");
+            Phone.Type(entry(), "many");
+            Phone.Tap("(send.png)");
+            Phone.WaitIdle();
+            Assert.DoesNotContain(Store.Messages, m => m.Content == "many");
+            Phone.Type(entry(), "5");
+            Phone.Tap("(send.png)");
+            expect("The order for 5 boxes is placed.");
+        }
+    }
+}
