@@ -51,7 +51,8 @@ namespace Common.CoreDroid
             if (string.IsNullOrEmpty(json))
                 return;
             var payload = JsonConvert.DeserializeObject<NotificationPayload>(json);
-            payload.NotificationInteractionType = NotificationInteractionType.Opened;
+            // A tap on the notification is the plain (default) interaction; live pushes come as Opened.
+            payload.NotificationInteractionType = NotificationInteractionType.Default;
             Device.BeginInvokeOnMainThread(() => ApplicationBase.Current.OnIncomingPayload(payload));
         }
     }

@@ -6,6 +6,7 @@ namespace Device
     using System.Linq;
     using System.Reflection;
     using Android.App;
+    using Android.Content.PM;
     using Android.Content;
     using Android.Runtime;
     using Common.Core;
@@ -80,7 +81,8 @@ namespace Device
     /// <summary>
     /// Belralio has no Android head of its own; the phone starts it through the same base activity.
     /// </summary>
-    [Activity(Label = "Belralio", MainLauncher = true)]
+    [Activity(Label = "Belralio", MainLauncher = true, LaunchMode = LaunchMode.SingleTop)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryBrowsable, Intent.CategoryDefault }, DataScheme = "mobilityapp")]
     public class BelralioActivity : MainActivityBase
     {
         public override ApplicationBase CreateApplication() =>
@@ -92,6 +94,15 @@ namespace Device
     {
         public BelralioApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
+        }
+
+        /// <summary>A tapped notification opens the Belralio activity.</summary>
+        public override NotificationParameters GetNotificationParameters(NotificationPayload notificationPayload)
+        {
+            var parameters = base.GetNotificationParameters(notificationPayload);
+            parameters.Title = parameters.Title ?? "Belralio";
+            parameters.ActivityType = typeof(BelralioActivity);
+            return parameters;
         }
     }
 }

@@ -197,5 +197,112 @@ namespace Mobility.Tests
             Phone.Tap("(send.png)");
             expect("The order for 5 boxes is placed.");
         }
+
+        [Fact]
+        public void B17_ChatSettings_ThemeChanged_ThenLeaveTheChat()
+        {
+            belralio();
+            openChat("Warehouse team");
+            Phone.Tap(BelralioResources.Settings);
+            dismissTips();
+            expect(BelralioResources.AddMembers);
+            Phone.Type(Line("Warehouse team"), "Night shift");
+            Phone.Tap(Common.Core.Properties.Resources.Done);
+            for (var i = 0; i < 50 && Store.ChatById("c2").Theme != "Night shift"; i++)
+                Thread.Sleep(100);
+            Assert.Equal("Night shift", Store.ChatById("c2").Theme);
+
+            expect(BelralioResources.LeaveChat);
+            Phone.Tap(BelralioResources.LeaveChat);
+            Phone.Answer(BelralioResources.LeaveChat);
+            Phone.WaitIdle();
+
+            Assert.DoesNotContain("IVAN", Store.ChatById("c2").Members);
+        }
+
+        [Fact]
+        public void C14_SignOut_FromTheBelralioMenu_AndFromTheWmsMenu()
+        {
+            belralio();
+            Phone.Menu();
+            Phone.Tap(BelralioResources.Exit);
+            expect("#LoginEntry");
+            Assert.DoesNotContain(Store.Sessions.Values, s => s.Active);
+
+            Start();
+            Phone.Type("LoginEntry", "maria");
+            Phone.Type("PasswordEntry", "maria123");
+            Phone.Tap("AuthButton");
+            Phone.Menu();
+            Phone.Tap(Wms.Resources.WmsResources.AccountExit);
+            expect("#LoginEntry");
+            Assert.DoesNotContain(Store.Sessions.Values, s => s.Active);
+        }
+
+        [Fact]
+        public void C18_B26_DeepLinks_OpenAChannelAndSubscribeToIt_TwiceIsAlreadySubscribed()
+        {
+            belralio();
+            Phone.OpenLink("mobilityapp://channel?code=MARIA");
+            dismissTips();
+            expect("Shift manager");
+            Phone.Back();
+
+            Phone.OpenLink("mobilityapp://subscribechannelnf?code=PETR");
+            Phone.WaitIdle();
+            var dialog = Phone.Dialog ?? "";
+            Assert.Contains("Petr Sidorov", dialog);
+            Phone.Answer(dialog.Substring(dialog.IndexOf('[') + 1, dialog.IndexOf(']') - dialog.IndexOf('[') - 1));
+            for (var i = 0; i < 50 && !Store.Follows.Any(f => f.Follower == "IVAN" && f.Following == "PETR" && f.Notify); i++)
+                Thread.Sleep(100);
+            Assert.Contains(Store.Follows, f => f.Follower == "IVAN" && f.Following == "PETR" && f.Notify);
+
+            Phone.OpenLink("mobilityapp://subscribechannelnf?code=PETR");
+            Phone.WaitIdle();
+            Assert.Contains(Phone.Notices, n => n.Contains(string.Format(BelralioResources.AlreadySubscribed, "PETR")));
+        }
+
+        [Fact]
+        public void C17_B27_PushNotification_TapOpensTheChat()
+        {
+            belralio();
+            Phone.Push("{\"Message\": \"Are you there?\", \"Payload\": {\"Action\": \"MessageIncome\", \"Id\": 7, \"Message\": \"Are you there?\", " +
+                       "\"Payload\": {\"CHATID\": \"c1\", \"MESSAGEID\": \"m99\", \"CHANNELCODE\": \"MARIA\"}}}");
+            Assert.Contains(Phone.Notices, n => n.StartsWith("notification:") && n.Contains("Are you there?"));
+
+            Phone.TapNotification("Are you there?");
+            dismissTips();
+
+            expect("Great, see you");
+        }
+
+        [Fact]
+        public void B28_B29_B30_Menu_HelpSettingsAndFeedback()
+        {
+            belralio();
+            Phone.Menu();
+            Phone.Tap(BelralioResources.Help);
+            expect("== < " + BelralioResources.Help);
+            Phone.Back();
+
+            Phone.Menu();
+            Phone.Tap(BelralioResources.Settings);
+            expect(BelralioResources.Language);
+            Phone.Pick(Line("picker:"), "English");
+            Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.NeedReloadApp));
+            Phone.Back();
+
+            Phone.Menu();
+            Phone.Tap(BelralioResources.Feedback);
+            expect("Error report");
+            Phone.Pick(Line("picker:"), "Error report");
+            Phone.Type(Line("editor:"), "The scanner beeps twice");
+            Phone.Tap(BelralioResources.Send);
+            Phone.WaitIdle();
+
+            var appeal = Assert.Single(Store.Appeals);
+            Assert.Equal("The scanner beeps twice", (string)appeal["MESSAGE"]);
+            Assert.Equal(2, (int)appeal["APPEALTYPE"]);
+        }
     }
 }

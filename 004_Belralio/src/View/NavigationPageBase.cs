@@ -455,9 +455,8 @@ namespace Belralio.View
             var lastPage = navigation.NavigationStack.LastOrDefault();
 
             // A push is skipped when the top page already shows an equal BindingContext, which
-            // stops the same content from stacking twice. BindingContext on the top page must not
-            // be null.
-            if (lastPage != null && lastPage.BindingContext.Equals(page.BindingContext))
+            // stops the same content from stacking twice. A top page without one (the tabs) never matches.
+            if (lastPage?.BindingContext != null && lastPage.BindingContext.Equals(page.BindingContext))
                 return;
 
             // The push is marshalled to the UI thread because some messages arrive from background
