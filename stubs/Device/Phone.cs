@@ -198,6 +198,15 @@ namespace Device
 
         void Detach()
         {
+            // The old app goes away, as when its activity ends: its pages disappear and its main page lets go of its
+            // messages, as the app does when it replaces its main page.
+            OnMain(() =>
+            {
+                foreach (var page in appeared.Reverse().ToList())
+                    page.SendDisappearing();
+                appeared.Clear();
+                (Application.Current?.MainPage as Common.Core.ViewModel.ISubscriber)?.UnsubscribeFromMessages();
+            });
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);

@@ -258,7 +258,7 @@ namespace Device
                         Table(table);
                         return;
                 }
-                if (element is View && TextProperty(element) is PropertyInfo property)
+                if (element is View && TextProperty(element) is PropertyInfo property && !HoldsInput(element))
                 {
                     Add(Kinds.Field, (string)property.GetValue(element) ?? "", element);
                     return;
@@ -278,7 +278,10 @@ namespace Device
                         var group = items.GetGroup(g);
                         var header = CellText(group.HeaderContent);
                         if (!string.IsNullOrEmpty(header))
+                        {
                             Add(Kinds.Group, header, group.HeaderContent);
+                            Inner(group.HeaderContent);
+                        }
                         for (int i = 0; i < group.Count; i++)
                             Row(list, g, i, group[i]);
                     }
@@ -417,6 +420,9 @@ namespace Device
                 ? property
                 : null;
         }
+
+        /// <summary>A control made of real inputs (a lookup's entry and its suggestion list) is read as its parts.</summary>
+        static bool HoldsInput(Element element) => element.LogicalChildren.Any(c => c is InputView || HoldsInput(c));
 
         /// <summary>A view a tap reaches: a tap gesture, or a gesture control (MR.Gestures) with a tap command or handler set.</summary>
         static bool IsTappable(View view) =>

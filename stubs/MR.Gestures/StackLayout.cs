@@ -6,9 +6,8 @@ namespace MR.Gestures
     using Xamarin.Forms;
 
     /// <summary>
-    /// Lays out like Xamarin.Forms.StackLayout. A tap reaches it through <see cref="RaiseTapping"/>,
-    /// which the attached TapGestureRecognizer's Command also calls; a long press through
-    /// <see cref="RaiseLongPressed"/>.
+    /// Lays out like Xamarin.Forms.StackLayout. A tap reaches it through <see cref="RaiseTapping"/> (or, on the
+    /// device, its Tapping handlers and TappingCommand); a long press through <see cref="RaiseLongPressed"/>.
     /// </summary>
     public class StackLayout : Xamarin.Forms.StackLayout
     {
@@ -17,11 +16,6 @@ namespace MR.Gestures
 
         public static readonly BindableProperty LongPressedCommandProperty =
             BindableProperty.Create(nameof(LongPressedCommand), typeof(ICommand), typeof(StackLayout));
-
-        public StackLayout()
-        {
-            GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(RaiseTapping) });
-        }
 
         public event EventHandler<TapEventArgs> Tapping;
 

@@ -1,0 +1,219 @@
+namespace Mobility.Tests
+{
+    using System.Linq;
+    using System.Text.Json.Nodes;
+    using Wms.Resources;
+    using Xunit;
+
+    /// <summary>
+    /// Wms documents in Mobility: the main page, the side menu, the document lists, scanning, the document form,
+    /// delete, methods, multi-select, the filter, settings and the new-data push.
+    /// </summary>
+    [Collection("phone")]
+    public class WmsDocumentTests : PhoneTest
+    {
+        string signIn()
+        {
+            Start();
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            return Phone.Tap("AuthButton");
+        }
+
+        JsonObject doc(string id) => Store.DocById(id);
+
+        string content(string id, string key) => doc(id)?["CONTENT"]?[key]?.ToString();
+
+        /// <summary>The number of the first line (nested ones too) holding the text, after the first line holding after.</summary>
+        string at(string text, string after = null)
+        {
+            var seen = after == null;
+            foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
+            {
+                if (!seen)
+                    seen = line.Contains(after);
+                else if (line.StartsWith("[") && line.Contains(text))
+                    return line.Substring(1, line.IndexOf(']') - 1);
+            }
+            throw new System.InvalidOperationException("No line holds " + text);
+        }
+
+        /// <summary>Opens a type from the side menu (its group opened if need be), half a second after the last tap.</summary>
+        string open(string type, string group)
+        {
+            System.Threading.Thread.Sleep(600);
+            if (!Phone.Menu().Contains("| " + type))
+                Phone.Tap(at("tap: " + group));
+            return Phone.Tap(at("| " + type));
+        }
+
+        /// <summary>Opens the "more" menu of the row showing the text.</summary>
+        string more(string rowText) => Phone.Tap(at("tap: (more_grey.png)", rowText));
+
+        [Fact]
+        public void W1_MainPage_OpensTheFirstTypesDocumentsWithTheMenu()
+        {
+            var screen = signIn();
+
+            Assert.Contains("== Goods receipt ==", screen);
+            Assert.Contains("R-0001", screen);
+            Assert.Contains("R-0005", screen);
+            Assert.Contains(WmsResources.Settings, Phone.Menu());
+        }
+
+        /// <summary>The document list on the screen (the current page's list).</summary>
+        static Xamarin.Forms.ListView list()
+        {
+            Xamarin.Forms.Element page = Xamarin.Forms.Application.Current.MainPage;
+            while (true)
+            {
+                if (page is Xamarin.Forms.FlyoutPage flyout)
+                    page = flyout.Detail;
+                else if (page is Xamarin.Forms.NavigationPage navigation)
+                    page = navigation.CurrentPage;
+                else if (page is Xamarin.Forms.TabbedPage tabs)
+                    page = tabs.CurrentPage;
+                else
+                    break;
+            }
+            return find(page);
+        }
+
+        static Xamarin.Forms.ListView find(Xamarin.Forms.Element element) =>
+            element as Xamarin.Forms.ListView ?? element.LogicalChildren.Select(find).FirstOrDefault(l => l != null);
+
+        /// <summary>A finger scrolls the list to its last row.</summary>
+        string scrollToEnd()
+        {
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+            {
+                var view = list();
+                view.SendCellAppearing(view.TemplatedItems.Last());
+            });
+            Phone.WaitIdle();
+            return Phone.Screen();
+        }
+
+        [Fact]
+        public void W2_SideMenu_OpensATypeAndRemembersIt()
+        {
+            signIn();
+            var screen = open("Inventory", "Warehouse");
+            Assert.Contains("== Inventory ==", screen);
+            Assert.Contains("A-01-01", screen);
+
+            screen = open("Tasks", WmsResources.Processes);
+            Assert.Contains("== Tasks ==", screen);
+            Assert.Contains("Check the dock 2 gate", screen);
+
+            screen = Start();
+            Assert.Contains("== Tasks ==", screen);
+        }
+
+        [Fact]
+        public void W3_DocumentList_SearchesAndPagesOlder_WithTotals()
+        {
+            var screen = signIn();
+            Assert.Contains("1502.5", screen);
+            Assert.DoesNotContain("R-0006", screen);
+
+            screen = scrollToEnd();
+            Assert.DoesNotContain("R-0006", screen);
+            System.Threading.Thread.Sleep(3100);
+            screen = scrollToEnd();
+            Assert.Contains("R-0007", screen);
+            Assert.Contains("2803.5", screen);
+
+            Phone.Type(Line("search:"), "Globex");
+            screen = Phone.Enter(Line("search:"));
+            Assert.Contains("R-0002", screen);
+            Assert.DoesNotContain("R-0001", screen);
+            Assert.Contains("701", screen);
+
+        }
+
+        [Fact]
+        public void W3_Totals_AValueOfAnotherKindIsAnAggregationError()
+        {
+            doc("d1")["CONTENT"]["TOTAL"] = true;
+            signIn();
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.AggregationError));
+        }
+
+        [Fact]
+        public void W4_TabSet_OpensOneListPerType()
+        {
+            Store.DocProps("INVENTORY")["SortOrder"] = 1;
+            signIn();
+            open("Goods receipt / Inventory", "Warehouse");
+            Phone.WaitIdle();
+            var screen = Phone.Screen();
+            Assert.Contains("Inventory", screen);
+            Assert.Contains("R-0001", screen);
+
+            screen = Phone.Tab("Inventory");
+            Assert.Contains("A-01-01", screen);
+        }
+
+        [Fact]
+        public void W5_C15_ScanDocument_ButtonOpensTheScannerAndTheCodeOpensTheDocument()
+        {
+            signIn();
+            Phone.Tap("(barcode.png)");
+            Phone.Scan("R-0001");
+            Phone.WaitIdle();
+            var screen = Phone.Screen();
+            Assert.Contains("Lines", screen);
+            Assert.Contains("Steel bolt M8", screen);
+        }
+
+        [Fact]
+        public void W5_ScanDocument_EmptyCodeIsIgnored()
+        {
+            signIn();
+            var count = Store.Documents.Count;
+            var screen = Phone.Enter(Line("entry: " + WmsResources.EnterBarcode));
+            Assert.Contains("== Goods receipt ==", screen);
+            Assert.Equal(count, Store.Documents.Count);
+        }
+
+        [Fact]
+        public void W6_DocumentForm_AddsADocumentWithALookup()
+        {
+            signIn();
+            Phone.Tap(WmsResources.AddDocument);
+            Phone.Type(Line("entry: Number"), "R-0100");
+            Phone.Type((int.Parse(Line("label: Supplier")) + 1).ToString(), "Glob");
+            Phone.Tap(Line("row: Globex"));
+            var screen = Phone.Tap(WmsResources.AddDocument);
+
+            var added = Store.Documents.Single(d => d["CONTENT"]?["NUMBER"]?.ToString() == "R-0100");
+            Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
+            Assert.Contains("R-0100", screen);
+        }
+
+        [Fact]
+        public void W7_DeleteDocument_AfterConfirmTheRowIsGone()
+        {
+            signIn();
+            more("R-0003");
+            Phone.Answer(WmsResources.Delete);
+            var screen = Phone.Answer(WmsResources.Yes);
+            Assert.Null(doc("d3"));
+            Assert.DoesNotContain("R-0003", screen);
+        }
+
+        [Fact]
+        public void W8_DocumentMethod_RunsAndRereads()
+        {
+            signIn();
+            open("Tasks", WmsResources.Processes);
+            more("Label the new shelves");
+            var screen = Phone.Answer("Complete");
+            Assert.Equal("true", content("d31", "DONE"));
+            Assert.Contains(Phone.Notices, n => n.Contains("Task completed"));
+            Assert.Contains("Label the new shelves / Due: 2025-06-03 / Assignee: Maria Ivanova / Done: true", screen);
+        }
+
+    }
+}
