@@ -38,10 +38,11 @@ namespace Mobility.Tests
         /// </summary>
         string settle()
         {
-            string screen = null;
-            for (var round = 0; round < 3; round++)
+            string screen = null, last = null;
+            for (var round = 0; round < 10 && (round < 3 || screen != last); round++)
             {
-                Thread.Sleep(700);
+                last = screen;
+                Thread.Sleep(600);
                 screen = Phone.Screen();
                 for (var i = 0; i < 10 && Phone.Dialog is string dialog && Regex.IsMatch(dialog, @"\[Done\]$|^permission:"); i++)
                     screen = Phone.Answer(dialog.StartsWith("permission:") ? "Allow" : "Done");
@@ -57,14 +58,20 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void B1_BelralioStart_WelcomeSignInAndTheTabs_NoChannelsShowsTheError()
+        public void B1_BelralioStart_WelcomeSignInAndTheTabs()
         {
             Assert.Contains("#WelcomeSignInBtn", Start("belralio"));
             var screen = belralio();
             Assert.Contains("tabs: [" + BelralioResources.Feed + "] | " + BelralioResources.Lists + " | " + BelralioResources.Chats + " | " + BelralioResources.Profile, screen);
             Assert.Contains("Welcome to the new season!", screen);
+            Phone.Menu();
+            Assert.Contains("Ivan's Shop", Phone.Screen());
+        }
 
-            screen = belralio("guest");
+        [Fact]
+        public void B1_UserWithoutChannels_GetsTheErrorPage()
+        {
+            var screen = belralio("guest");
             Assert.Contains(BelralioResources.NoChannelsForUser, screen);
             Assert.DoesNotContain("tabs:", screen);
         }
@@ -131,12 +138,46 @@ namespace Mobility.Tests
             return settle();
         }
 
+        /// <summary>The number of the first line after the row holding rowText that shows item: a button or tap area on that card.</summary>
+        string inside(string rowText, string item)
+        {
+            var lines = Phone.Screen().Split('\n').Where(l => l.TrimStart().StartsWith("[")).Select(l => l.Trim()).ToList();
+            var row = lines.FindIndex(l => l.Contains(rowText));
+            var line = lines.Skip(row + 1).First(l => l.Substring(l.IndexOf(": ") + 2) == item);
+            return line.Substring(1, line.IndexOf(']') - 1);
+        }
+
         [Fact]
         public void B5_PostActions_FavouriteAuthorOpen()
         {
             belralio();
-            var screen = Phone.Screen();
-            output.WriteLine(screen);
+            tap(inside("Welcome to the new season!", "Favorites"));
+            Assert.Contains(Store.Favorites, f => f.Channel == "IVAN" && f.HubId == "h1");
+
+            var screen = tap(inside("Welcome to the new season!", "Company News"));
+            Assert.Contains("@news", screen);
+            Assert.Contains("News of the company", screen);
+
+            Phone.Back();
+            screen = tap(inside("Welcome to the new season!", "Comments"));
+            Assert.Contains("== < Hub ==", screen);
+            Assert.Contains("Great news!", screen);
+        }
+
+        [Fact]
+        public void B6_PostComments_SendsAComment_BlankOneIsIgnored()
+        {
+            belralio();
+            tap(inside("Welcome to the new season!", "Comments"));
+            var before = Store.Messages.Count;
+            Phone.Type(BelralioResources.YourComment, "   ");
+            tap("(send.png)");
+            Assert.Equal(before, Store.Messages.Count);
+
+            Phone.Type(BelralioResources.YourComment, "See you there");
+            var screen = tap("(send.png)");
+            Assert.Contains(Store.Messages, m => m.ChatId == "h1" && m.Channel == "IVAN" && m.Content == "See you there");
+            Assert.Contains("See you there", screen);
         }
     }
 }
