@@ -21,9 +21,17 @@ namespace Mobility.Tests
             this.output = output;
         }
 
+        /// <summary>
+        /// The app of an earlier test in this process stays alive through its message subscriptions (its shell would
+        /// still switch the channel); a phone runs one app, so they are dropped before this one starts.
+        /// </summary>
+        static void forgetEarlierApps() =>
+            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+
         /// <summary>Belralio started and signed in (on the first launch through the welcome screen), then the tabs.</summary>
         string belralio(string login = "ivan")
         {
+            forgetEarlierApps();
             if (Start("belralio").Contains("#WelcomeSignInBtn"))
                 Phone.Tap("WelcomeSignInBtn");
             Phone.Type("LoginEntry", login);
@@ -60,6 +68,7 @@ namespace Mobility.Tests
         [Fact]
         public void B1_BelralioStart_WelcomeSignInAndTheTabs()
         {
+            forgetEarlierApps();
             Assert.Contains("#WelcomeSignInBtn", Start("belralio"));
             var screen = belralio();
             Assert.Contains("tabs: [" + BelralioResources.Feed + "] | " + BelralioResources.Lists + " | " + BelralioResources.Chats + " | " + BelralioResources.Profile, screen);
@@ -79,6 +88,7 @@ namespace Mobility.Tests
         [Fact]
         public void B2_Mobility_WmsMenuHeaderOpensFeedChatsAndProfile()
         {
+            forgetEarlierApps();
             Start();
             Phone.Type("LoginEntry", "ivan");
             Phone.Type("PasswordEntry", "ivan123");
@@ -178,6 +188,35 @@ namespace Mobility.Tests
             var screen = tap("(send.png)");
             Assert.Contains(Store.Messages, m => m.ChatId == "h1" && m.Channel == "IVAN" && m.Content == "See you there");
             Assert.Contains("See you there", screen);
+        }
+    
+        [Fact]
+        public void B25_Search_FindsPosts_NoResultNamesTheSearch()
+        {
+            belralio();
+            tap(BelralioResources.Search);
+            Phone.Tab("Hubs");
+            var screen = settle();
+            var search = Regex.Match(screen, @"\[(\d+)\] search:").Groups[1].Value;
+            Phone.Type(search, "forklifts");
+            Phone.Enter(search);
+            screen = settle();
+            Assert.Contains("New safety rules for forklifts", screen);
+            Assert.DoesNotContain("Welcome to the new season!", screen);
+
+            Phone.Type(search, "zzzz");
+            Phone.Enter(search);
+            screen = settle();
+            Assert.Contains(string.Format(BelralioResources.NoSearchResult, "zzzz"), screen);
+        }
+
+        [Fact]
+        public void B33_PageTracking_ReportsTheShownPages()
+        {
+            belralio();
+            tap(inside("Welcome to the new season!", "Comments"));
+            Assert.Contains(Store.TrackedPages, p => (string)p["PAGE"] == "HubFeedPage" && (string)p["CHANNEL"] == "IVAN" && (string)p["APPID"] == "BELRALIO");
+            Assert.Contains(Store.TrackedPages, p => (string)p["PAGE"] == "HubPage" && (string)p["EXTENDEDDATA"]["hubid"] == "h1");
         }
     }
 }

@@ -24,7 +24,8 @@ namespace Belralio.ViewModels
         public string NoSearchResultText => string.Format(BelralioResources.NoSearchResult, SearchString);
 
         /// <summary>
-        /// A new search string discards the current results so the feed reloads for it.
+        /// A new search string discards the current results so the feed reloads for it, and the
+        /// no-result text names it.
         /// </summary>
         public string SearchString
         {
@@ -34,6 +35,8 @@ namespace Belralio.ViewModels
                 SetPropertyChanged(ref _searchString, value);
                 SetPropertyChanged(nameof(NoSearchResultText));
                 Elements = new ObservableCollectionFast<HubViewModel>();
+                // The new list is empty: "nothing found" until the search brings posts.
+                State = HubsState.NoData;
             }
         }
 
