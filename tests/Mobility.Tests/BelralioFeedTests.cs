@@ -21,9 +21,17 @@ namespace Mobility.Tests
             this.output = output;
         }
 
+        /// <summary>
+        /// The app of an earlier test in this process stays alive through its message subscriptions (its shell would
+        /// still switch the channel); a phone runs one app, so they are dropped before this one starts.
+        /// </summary>
+        static void forgetEarlierApps() =>
+            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+
         /// <summary>Belralio started and signed in (on the first launch through the welcome screen), then the tabs.</summary>
         string belralio(string login = "ivan")
         {
+            forgetEarlierApps();
             if (Start("belralio").Contains("#WelcomeSignInBtn"))
                 Phone.Tap("WelcomeSignInBtn");
             Phone.Type("LoginEntry", login);
@@ -38,10 +46,11 @@ namespace Mobility.Tests
         /// </summary>
         string settle()
         {
-            string screen = null;
-            for (var round = 0; round < 3; round++)
+            string screen = null, last = null;
+            for (var round = 0; round < 10 && (round < 3 || screen != last); round++)
             {
-                Thread.Sleep(700);
+                last = screen;
+                Thread.Sleep(600);
                 screen = Phone.Screen();
                 for (var i = 0; i < 10 && Phone.Dialog is string dialog && Regex.IsMatch(dialog, @"\[Done\]$|^permission:"); i++)
                     screen = Phone.Answer(dialog.StartsWith("permission:") ? "Allow" : "Done");
@@ -57,14 +66,21 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void B1_BelralioStart_WelcomeSignInAndTheTabs_NoChannelsShowsTheError()
+        public void B1_BelralioStart_WelcomeSignInAndTheTabs()
         {
+            forgetEarlierApps();
             Assert.Contains("#WelcomeSignInBtn", Start("belralio"));
             var screen = belralio();
             Assert.Contains("tabs: [" + BelralioResources.Feed + "] | " + BelralioResources.Lists + " | " + BelralioResources.Chats + " | " + BelralioResources.Profile, screen);
             Assert.Contains("Welcome to the new season!", screen);
+            Phone.Menu();
+            Assert.Contains("Ivan's Shop", Phone.Screen());
+        }
 
-            screen = belralio("guest");
+        [Fact]
+        public void B1_UserWithoutChannels_GetsTheErrorPage()
+        {
+            var screen = belralio("guest");
             Assert.Contains(BelralioResources.NoChannelsForUser, screen);
             Assert.DoesNotContain("tabs:", screen);
         }
@@ -72,6 +88,7 @@ namespace Mobility.Tests
         [Fact]
         public void B2_Mobility_WmsMenuHeaderOpensFeedChatsAndProfile()
         {
+            forgetEarlierApps();
             Start();
             Phone.Type("LoginEntry", "ivan");
             Phone.Type("PasswordEntry", "ivan123");
@@ -131,12 +148,75 @@ namespace Mobility.Tests
             return settle();
         }
 
+        /// <summary>The number of the first line after the row holding rowText that shows item: a button or tap area on that card.</summary>
+        string inside(string rowText, string item)
+        {
+            var lines = Phone.Screen().Split('\n').Where(l => l.TrimStart().StartsWith("[")).Select(l => l.Trim()).ToList();
+            var row = lines.FindIndex(l => l.Contains(rowText));
+            var line = lines.Skip(row + 1).First(l => l.Substring(l.IndexOf(": ") + 2) == item);
+            return line.Substring(1, line.IndexOf(']') - 1);
+        }
+
         [Fact]
         public void B5_PostActions_FavouriteAuthorOpen()
         {
             belralio();
-            var screen = Phone.Screen();
-            output.WriteLine(screen);
+            tap(inside("Welcome to the new season!", "Favorites"));
+            Assert.Contains(Store.Favorites, f => f.Channel == "IVAN" && f.HubId == "h1");
+
+            var screen = tap(inside("Welcome to the new season!", "Company News"));
+            Assert.Contains("@news", screen);
+            Assert.Contains("News of the company", screen);
+
+            Phone.Back();
+            screen = tap(inside("Welcome to the new season!", "Comments"));
+            Assert.Contains("== < Hub ==", screen);
+            Assert.Contains("Great news!", screen);
+        }
+
+        [Fact]
+        public void B6_PostComments_SendsAComment_BlankOneIsIgnored()
+        {
+            belralio();
+            tap(inside("Welcome to the new season!", "Comments"));
+            var before = Store.Messages.Count;
+            Phone.Type(BelralioResources.YourComment, "   ");
+            tap("(send.png)");
+            Assert.Equal(before, Store.Messages.Count);
+
+            Phone.Type(BelralioResources.YourComment, "See you there");
+            var screen = tap("(send.png)");
+            Assert.Contains(Store.Messages, m => m.ChatId == "h1" && m.Channel == "IVAN" && m.Content == "See you there");
+            Assert.Contains("See you there", screen);
+        }
+    
+        [Fact]
+        public void B25_Search_FindsPosts_NoResultNamesTheSearch()
+        {
+            belralio();
+            tap(BelralioResources.Search);
+            Phone.Tab("Hubs");
+            var screen = settle();
+            var search = Regex.Match(screen, @"\[(\d+)\] search:").Groups[1].Value;
+            Phone.Type(search, "forklifts");
+            Phone.Enter(search);
+            screen = settle();
+            Assert.Contains("New safety rules for forklifts", screen);
+            Assert.DoesNotContain("Welcome to the new season!", screen);
+
+            Phone.Type(search, "zzzz");
+            Phone.Enter(search);
+            screen = settle();
+            Assert.Contains(string.Format(BelralioResources.NoSearchResult, "zzzz"), screen);
+        }
+
+        [Fact]
+        public void B33_PageTracking_ReportsTheShownPages()
+        {
+            belralio();
+            tap(inside("Welcome to the new season!", "Comments"));
+            Assert.Contains(Store.TrackedPages, p => (string)p["PAGE"] == "HubFeedPage" && (string)p["CHANNEL"] == "IVAN" && (string)p["APPID"] == "BELRALIO");
+            Assert.Contains(Store.TrackedPages, p => (string)p["PAGE"] == "HubPage" && (string)p["EXTENDEDDATA"]["hubid"] == "h1");
         }
     }
 }
