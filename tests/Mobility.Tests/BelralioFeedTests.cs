@@ -25,13 +25,9 @@ namespace Mobility.Tests
         /// The app of an earlier test in this process stays alive through its message subscriptions (its shell would
         /// still switch the channel); a phone runs one app, so they are dropped before this one starts.
         /// </summary>
-        static void forgetEarlierApps() =>
-            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
-
         /// <summary>Belralio started and signed in (on the first launch through the welcome screen), then the tabs.</summary>
         string belralio(string login = "ivan")
         {
-            forgetEarlierApps();
             if (Start("belralio").Contains("#WelcomeSignInBtn"))
                 Phone.Tap("WelcomeSignInBtn");
             Phone.Type("LoginEntry", login);
@@ -68,7 +64,6 @@ namespace Mobility.Tests
         [Fact]
         public void B1_BelralioStart_WelcomeSignInAndTheTabs()
         {
-            forgetEarlierApps();
             Assert.Contains("#WelcomeSignInBtn", Start("belralio"));
             var screen = belralio();
             Assert.Contains("tabs: [" + BelralioResources.Feed + "] | " + BelralioResources.Lists + " | " + BelralioResources.Chats + " | " + BelralioResources.Profile, screen);
@@ -88,7 +83,6 @@ namespace Mobility.Tests
         [Fact]
         public void B2_Mobility_WmsMenuHeaderOpensFeedChatsAndProfile()
         {
-            forgetEarlierApps();
             Start();
             Phone.Type("LoginEntry", "ivan");
             Phone.Type("PasswordEntry", "ivan123");

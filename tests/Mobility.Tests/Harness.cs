@@ -56,8 +56,13 @@ namespace Mobility.Tests
         /// </summary>
         protected string Start(string app = "mobility", bool presetUrl = true)
         {
+            // A start is a new process: the live-push services of an earlier app (which hold that app
+            // and its pages) are gone, and so are its message subscriptions once collected.
+            var services = typeof(SignalR.Core.Services.SignalServices).GetField("ServicesCache", BindingFlags.NonPublic | BindingFlags.Static);
+            ((System.Collections.IDictionary)services.GetValue(null)).Clear();
             GC.Collect();
             GC.WaitForPendingFinalizers();
+            GC.Collect();
             var head = app == "mobility" ? Assembly.Load("MobilePlatform.Droid") : typeof(BelralioActivity).Assembly;
             Phone = Phone.Start(() => AndroidStart.Launch(head), presetUrl ? Url : null, DataFolder);
             AndroidStart.Attach(Phone);
