@@ -31,8 +31,7 @@ namespace Device
         /// </summary>
         public static Xamarin.Forms.Application Launch(Assembly head)
         {
-            // A fresh start: the previous app's activities are gone, and its main page hears no more messages.
-            (Xamarin.Forms.Application.Current?.MainPage as Common.Core.ViewModel.ISubscriber)?.UnsubscribeFromMessages();
+            // A fresh start: the previous app's activities are gone.
             while (Activity.Top != null)
                 Activity.Top.Finish();
             var types = head.GetTypes();

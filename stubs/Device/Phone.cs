@@ -8,6 +8,7 @@ namespace Device
     using System.IO;
     using System.Linq;
     using System.Net.Http;
+    using System.Reflection;
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
@@ -76,6 +77,7 @@ namespace Device
                 CrossSettings.Current.AddOrUpdateValue("Url", serverUrl);
 
             current?.Detach();
+            DropOldPages();
             var phone = new Phone(platform);
             current = phone;
             phone.Attach();
@@ -85,6 +87,25 @@ namespace Device
                 return 0;
             });
             return phone;
+        }
+
+        /// <summary>
+        /// A start is a fresh process: the pages (and their hierarchy helpers) of an app started before hear no more
+        /// messages; the process-wide services keep theirs.
+        /// </summary>
+        static void DropOldPages()
+        {
+            var center = MessagingCenter.Instance;
+            var all = (System.Collections.IDictionary)center.GetType().GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(center);
+            foreach (System.Collections.IList subscriptions in all.Values)
+            {
+                for (int i = subscriptions.Count - 1; i >= 0; i--)
+                {
+                    var subscriber = ((WeakReference)subscriptions[i].GetType().GetProperty("Subscriber").GetValue(subscriptions[i])).Target;
+                    if (subscriber is Element || subscriber?.GetType().FullName == "Wms.View.HierarchyNavigation")
+                        subscriptions.RemoveAt(i);
+                }
+            }
         }
 
         /// <summary>Waits until the main thread and the app's requests have been quiet for a moment; false on timeout.</summary>

@@ -261,10 +261,25 @@ namespace Device
                 if (element is View && TextProperty(element) is PropertyInfo property)
                 {
                     Add(Kinds.Field, (string)property.GetValue(element) ?? "", element);
+                    Lists(element);
                     return;
                 }
                 foreach (var child in element.LogicalChildren)
                     Walk(child, inputsOnly);
+            }
+
+            /// <summary>The open lists inside a text field (a lookup's suggestions), whose rows a finger taps.</summary>
+            void Lists(Element element)
+            {
+                foreach (var child in element.LogicalChildren)
+                {
+                    if (child is VisualElement visual && !visual.IsVisible)
+                        continue;
+                    if (child is ListView list)
+                        Rows(list);
+                    else
+                        Lists(child);
+                }
             }
 
             void Rows(ListView list)

@@ -1,8 +1,14 @@
 namespace Mobility.Tests
 {
+    using System.IO;
     using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Text.Json.Nodes;
     using Wms.Resources;
     using Xunit;
+    using PrintSettings = Common.ZplPrinting.Helpers.Settings;
 
     /// <summary>
     /// Wms positions of a document, offline mode, sync and label printing, against the stand-in server.
@@ -10,6 +16,10 @@ namespace Mobility.Tests
     [Collection("phone")]
     public class WmsPositionTests : PhoneTest
     {
+        JsonObject item(string id) => Store.ItemById(id);
+
+        string content(string id, string key) => item(id)["CONTENT"][key]?.ToString();
+
         /// <summary>Signs in as ivan and opens the positions of the receipt R-0001.</summary>
         string openReceipt()
         {
@@ -39,6 +49,9 @@ namespace Mobility.Tests
             }
             return screen;
         }
+
+        /// <summary>Taps the row's check (shown in multi-choice mode).</summary>
+        string check(string text) => Phone.Tap(tapLine(text, -2));
 
         string tapLine(string text, int after)
         {
@@ -74,6 +87,184 @@ namespace Mobility.Tests
             Assert.Contains("Box: BX-0001", screen);
             Assert.Contains("Box: BX-0002", screen);
             Assert.DoesNotContain("Article: A200", screen);
+        }
+    
+
+        [Fact]
+        public void W13_ScanPosition_KnownCodeCountsUp_NewCodeOpensItsForm()
+        {
+            openReceipt();
+            Phone.Type(WmsResources.EnterBarcode, "4601234567890");
+            Phone.Enter(WmsResources.EnterBarcode);
+            Assert.Contains("Quantity: 11", waitFor("Quantity: 11"));
+            Assert.Equal("11", content("i1", "QTY"));
+
+            Phone.Type(WmsResources.EnterBarcode, "4601234567999");
+            var screen = Phone.Enter(WmsResources.EnterBarcode);
+
+            Assert.Contains("== < 4601234567999 ==", screen);
+            Assert.Contains(Store.Items, i => i["QRCODE"]?.ToString() == "4601234567999" && i["DOCUMENTID"]?.ToString() == "d1");
+        }
+
+        [Fact]
+        public void W14_PositionForm_EditsAndSaves_LookupMustBePickedFromTheList()
+        {
+            openReceipt();
+            Phone.Tap(WmsResources.AddPosition);
+            Phone.Type(Line("field: "), "Wash");
+            Phone.Type("Quantity", "3");
+            Phone.Tap(Line("tool: "));
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.YouMustSelectValueFromList));
+
+            Phone.Type(Line("field: "), "Wash");
+            Phone.Tap("Washer 8 mm");
+            Phone.Tap(Line("tool: "));
+
+            Assert.Contains("Article: A300 / Quantity: 3", waitFor("Article: A300"));
+            var saved = Store.Items.Single(i => i["CONTENT"]["ARTICLE"]?.ToString() == "A300" && i["DOCUMENTID"]?.ToString() == "d1");
+            Assert.Equal("3", saved["CONTENT"]["QTY"].ToString());
+        }
+
+        [Fact]
+        public void W15_MultiEdit_SetsTheQuantityOfTheCheckedLines()
+        {
+            openReceipt();
+            Phone.Tap(WmsResources.MultiChoice);
+            check("Article: A100");
+            check("Article: A200");
+            Phone.Tap(WmsResources.SelectionMenu);
+            Phone.Answer("Set quantity");
+            Phone.Type("Quantity", "7");
+            Phone.Tap(Line("tool: "));
+
+            Assert.Equal("7", content("i1", "QTY"));
+            Assert.Equal("7", content("i2", "QTY"));
+            Assert.Contains("Quantity: 7", waitFor("Quantity: 7"));
+        }
+
+        [Fact]
+        public void W15_W17_SelectionMenu_WithNothingCheckedAsksToRunForAllRows()
+        {
+            openReceipt();
+            Phone.Tap(WmsResources.MultiChoice);
+            Phone.Tap(WmsResources.SelectionMenu);
+            Phone.Answer("Check");
+            Assert.Contains(WmsResources.RunMethodForAllRows, Phone.Dialog);
+            Phone.Answer(WmsResources.No);
+            Assert.Equal("false", content("i1", "CHECKED"));
+
+            Phone.Tap(WmsResources.SelectionMenu);
+            Phone.Answer("Check");
+            Phone.Answer(WmsResources.Yes);
+            Assert.Equal("true", content("i1", "CHECKED"));
+            Assert.Equal("true", content("i2", "CHECKED"));
+            Assert.Contains(Phone.Notices, n => n.Contains("Position checked (2)"));
+        }
+
+        [Fact]
+        public void W16_DeletePosition_AfterConfirmTheRowIsGone()
+        {
+            openReceipt();
+            more("Article: A200");
+            Phone.Answer(WmsResources.Delete);
+            var screen = Phone.Answer(WmsResources.Yes);
+
+            Assert.Null(item("i2"));
+            Assert.DoesNotContain("Article: A200", screen);
+        }
+
+        [Fact]
+        public void W16_DeletePosition_ServerErrorKeepsTheRowAndSaysSo()
+        {
+            openReceipt();
+            more("Article: A200");
+            Phone.Answer(WmsResources.Delete);
+            Store.Items.Remove(item("i2"));
+            Phone.Answer(WmsResources.Yes);
+            if (Phone.Dialog != null)
+                Phone.Answer(Phone.Dialog.Contains("[OK]") ? "OK" : WmsResources.Yes);
+
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.FailedDeleteDocument));
+            Assert.Contains("Article: A200", Phone.Screen());
+        }
+
+        [Fact]
+        public void W17_C19_PositionMethod_PrintsItsLabelOnThePairedBluetoothPrinter()
+        {
+            PrintSettings.ActiveBlueToothDevice = null;
+            PrintSettings.BtConnection = null;
+            openReceipt();
+            var printer = Phone.Printer("Printer", "00:11:22:33:44:55");
+
+            more("Article: A200");
+            Phone.Answer("Print label");
+            Assert.Contains(Phone.Log, n => n.Contains("Label sent to the printer"));
+            Assert.Contains(printer.Received, data => Encoding.UTF8.GetString(data).Contains("^FDA200 x 20^FS"));
+        }
+
+        [Fact]
+        public void C20_ZplOverTcp_PrintTypeWFSendsTheLabelToTheNetworkPrinter()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                PrintSettings.ActiveBlueToothDevice = null;
+                PrintSettings.BtConnection = null;
+                openReceipt();
+                PrintSettings.PrintType = "WF";
+                PrintSettings.CustomPrintType = true;
+                PrintSettings.PrintAddress = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                var accepted = listener.AcceptTcpClientAsync();
+
+                more("Article: A200");
+                Phone.Answer("Print label");
+
+                Assert.True(accepted.Wait(5000));
+                var stream = accepted.Result.GetStream();
+                stream.ReadTimeout = 5000;
+                var received = new MemoryStream();
+                var buffer = new byte[4096];
+                int read;
+                while (!Encoding.UTF8.GetString(received.ToArray()).Contains("^XZ^XA") || !Encoding.UTF8.GetString(received.ToArray()).Contains("A200 x 20"))
+                {
+                    if ((read = stream.Read(buffer, 0, buffer.Length)) == 0)
+                        break;
+                    received.Write(buffer, 0, read);
+                }
+                Assert.Contains("^FDA200 x 20^FS", Encoding.UTF8.GetString(received.ToArray()));
+            }
+            finally
+            {
+                PrintSettings.PrintType = "BT";
+                PrintSettings.CustomPrintType = false;
+                PrintSettings.BtConnection = null;
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void W18_C23_Attachments_NoneSaysSo_APhotoIsUploadedAndOpensInTheViewer()
+        {
+            var photo = Path.Combine(DataFolder, "pallet.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            openReceipt();
+
+            more("Article: A200");
+            Phone.Answer(WmsResources.ViewAttachments);
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.NoAttachments));
+
+            more("Article: A200");
+            Phone.Answer(WmsResources.AddPhoto);
+            Phone.Answer(photo);
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.PhotoUploaded));
+            Assert.Contains(Store.Attachments, a => a.TableName == "RECEIPTLINES" && a.KeyValue == "i2" && a.FileName == "pallet.jpg");
+
+            more("Article: A200");
+            var screen = Phone.Answer(WmsResources.ViewAttachments);
+            Assert.Contains(string.Format(WmsResources.AttachmentsTo, "i2"), screen);
+            screen = Phone.Tap("pallet.jpg");
+            Assert.Contains("== < pallet.jpg ==", screen);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Threading.Tasks;
 using Wms.Model;
 using Acr.UserDialogs;
 using Wms.Resources;
@@ -66,7 +67,7 @@ namespace Wms.Repository
         /// Synced items are deleted locally rather than flagged, so a failed item stays for the
         /// next run.
         /// </summary>
-        public async void SyncItems(string documentId, string itemType)
+        public async Task SyncItems(string documentId, string itemType)
         {
             if (!ApplicationBase.IsNetworkReachable)
             {

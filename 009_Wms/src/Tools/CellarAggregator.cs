@@ -89,8 +89,8 @@ namespace Wms.Tools
         }
 
         /// <summary>
-        /// Folds one field over the items, starting from the seed; a null item or value is
-        /// converted from default(T).
+        /// Folds one field over the items, starting from the seed; the key is trimmed and
+        /// upper-cased as for the seed; a null item or value is converted from default(T).
         /// </summary>
         private static T aggregate<T>(
             IEnumerable<IItem> processCollection,
@@ -99,7 +99,7 @@ namespace Wms.Tools
             Func<T, T, T> aggregationFunction)
         {
             return processCollection
-                .Select(process => process?.Content?[fieldName] ?? default(T))
+                .Select(process => process?.Content?[fieldName.Trim().ToUpper()] ?? default(T))
                 .Select(fieldValue => (T)Convert.ChangeType(fieldValue, typeof(T)))
                 .Aggregate(result, aggregationFunction);
         }

@@ -272,7 +272,7 @@ namespace Wms.View
                     {
                         value = defaultValue;
                     }
-                    else if (!App.MemorizedProcessFields.TryGetValue(fieldName, out value) || value == null)
+                    else if (!App.MemorizedItemFields.TryGetValue(fieldName, out value) || value == null)
                     {
                         getContentFieldValue(itemViewModel, fieldName, type, out value);
                     }

@@ -281,23 +281,19 @@ namespace Wms.View
                         Icon = image
                     };
 
-                    syncItem.Clicked += (sender, args) =>
+                    syncItem.Clicked += async (sender, args) =>
                     {
-                        documentsController.SyncItems(ViewModel.DocumentId, ViewModel.PositionType);
+                        await documentsController.SyncItems(ViewModel.DocumentId, ViewModel.PositionType);
 
-                        // Select maps every row to a bool, so Any here is true whenever the
-                        // collection is non-empty, regardless of sync state.
-                        bool isPositionsLeft = ViewModel.ItemCollection.Select(p => !p.IsSync).Any();
+                        await ViewModel.LoadDocumentPositions(false);
 
-                        if (isPositionsLeft)
+                        // The button goes once the reloaded list has no unsynced row left.
+                        bool isPositionsLeft = ViewModel.ItemCollection.Any(p => !p.IsSync);
+
+                        if (!isPositionsLeft)
                         {
-                            if (syncItem != null)
-                            {
-                                ToolbarItems.Remove(syncItem);
-                            }
+                            ToolbarItems.Remove(syncItem);
                         }
-                        
-                        ViewModel.LoadDocumentPositions(false);
                     };
 
                     // The refresh is run before the button is added, so the list reflects the
@@ -393,6 +389,10 @@ namespace Wms.View
 
             MessagingCenter.Subscribe<ApplicationBase>(this, Messages.NewItemsAdded, (processesViewModel) => { NeedRefreshButton.IsVisible = ViewModel.ItemsHasChanges; });
             
+            // These two outlive a hidden page (UnsubscribeFromMessages removes them), so an earlier
+            // appearance's subscription is dropped first and each message runs once.
+            MessagingCenter.Unsubscribe<List<string>>(this, Messages.ItemPreviousPage);
+            MessagingCenter.Unsubscribe<ItemViewModel>(this, Messages.ItemSaved);
             MessagingCenter.Subscribe<List<string>>(this, Messages.ItemPreviousPage, (printLabels) =>
             {
                 if (printLabels.Any())
@@ -643,7 +643,7 @@ namespace Wms.View
                     if (result.CompareEx(WmsResources.OpenChildren))
                     {
                         Navigation.UnLockNavigation(0);
-                        MessagingCenter.Send(itemViewModel, Messages.OpenProcess);
+                        MessagingCenter.Send(itemViewModel, $"OpenChildItems{itemViewModel.Level + 1}");
                     }
 
                     if (result.CompareEx(WmsResources.Edit))
@@ -1043,8 +1043,7 @@ namespace Wms.View
         }
 
         /// <summary>
-        /// The caller locked navigation before this runs, so every exit path is expected to unlock
-        /// it. The path where no method is found returns without unlocking.
+        /// The caller locked navigation before this runs, so every exit path unlocks it.
         /// </summary>
         private async void multiChoiceMenuButtonClicked()
         {
@@ -1087,6 +1086,7 @@ namespace Wms.View
 
             if (method == null)
             {
+                Navigation.UnLockNavigation(500);
                 return;
             }
 
@@ -1374,9 +1374,18 @@ namespace Wms.View
             if (!string.IsNullOrWhiteSpace(zplLabel))
             {
                 var zplPrint = new ZplPrint();
-                // The short pause lets the result toast appear before Bluetooth printing starts.
+                // The short pause lets the result toast appear before printing starts.
                 await Task.Delay(50);
-                await zplPrint.PrintBluetooth(zplLabel);
+                // Print type WF sends the label over Wi-Fi (TCP) to the print address; any other
+                // type prints over Bluetooth.
+                if (Common.ZplPrinting.Helpers.Settings.PrintType == "WF")
+                {
+                    zplPrint.PrintTcp(Common.ZplPrinting.Helpers.Settings.PrintAddress, zplLabel);
+                }
+                else
+                {
+                    await zplPrint.PrintBluetooth(zplLabel);
+                }
             }
 
             if (methodResult.ReRead)

@@ -346,6 +346,12 @@ namespace Wms.View
                     // not yet synchronised; in every other case it is removed.
                     var anyNoSync = ViewModel.ProcessCollection.Any(p => !p.IsSync);
 
+                    // A sync button already shown is kept, so repeated NeedSync adds no second one.
+                    if (anyNoSync && ToolbarItems.Any(n => n.Text.CompareEx(WmsResources.SyncData)))
+                    {
+                        return;
+                    }
+
                     if (anyNoSync)
                     {
                         var documentsController = DocumentController.Instance;

@@ -431,7 +431,7 @@ namespace Wms.ViewModel
                 if (!ItemCollection.Select(x => x).Any(x => Text.CompareEx(x.Id, i.Id)))
                 {
                     i.ProcessType = ProcessType;
-                    var itemViewModel = new ItemViewModel(i) { AccessParams = ItemProperties.AccessParams, IsReadOnly = i.IsReadOnly, AdditionalKeys = AdditionalKeys };
+                    var itemViewModel = new ItemViewModel(i) { AccessParams = ItemProperties.AccessParams, IsReadOnly = i.IsReadOnly, Level = Level, AdditionalKeys = AdditionalKeys };
                     ItemCollection.Add(itemViewModel);
                 }
             }
@@ -485,7 +485,9 @@ namespace Wms.ViewModel
             var newLocalItem = new Item
             {
                 DocumentId = Id,
-                Type = !string.IsNullOrWhiteSpace(ParentItemId) ? ParentItemType : PositionType,
+                Type = PositionType,
+                ParentItemId = ParentItemId,
+                ParentItemType = ParentItemType,
                 ProcessType = ProcessType,
                 QrCode = qrCode,
                 Content = new ObservableDictionary<string, object>(),
@@ -531,6 +533,7 @@ namespace Wms.ViewModel
                     CanScanQr = ItemProperties.CanScanQr,
                     IsReadOnly = newLocalItem.IsReadOnly,
                     StripHexColor = newLocalItem.IsSync ? "#FFC37A" : "#77D065",
+                    Level = Level,
                     AdditionalKeys = AdditionalKeys
                 };
                 ItemCollection.Add(itemViewModel);
@@ -624,6 +627,7 @@ namespace Wms.ViewModel
                         IsReadOnly = ( item.IsReadOnly || !access.CanEdit && !access.CanDelete && !access.CanAddAttachment)  ? true : false,
                         CanScanQr = CanScanQr,
                         ShowMultiChoiceButton = ShowMultiChoiceButtons,
+                        Level = Level,
                         ParentItemId = ParentItemId,
                         AdditionalKeys = AdditionalKeys
                     };
