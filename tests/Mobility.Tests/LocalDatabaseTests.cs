@@ -31,22 +31,6 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void C21_LocalDatabase_RowsOutliveTheRepositoryThatSavedThem()
-        {
-            var writer = new LocalDatabaseRepositoryBase<Draft, int>();
-            writer.DeleteAllRecords();
-            writer.Save(new[] { new Draft { Id = 1, Json = "{\"a\":1}" }, new Draft { Id = 2, Json = "{}" } });
-            Assert.Equal(1, writer.SaveRecord(new Draft { Id = 1, Json = "{\"a\":2}" }));
-
-            var reader = new LocalDatabaseRepositoryBase<Draft, int>();
-            Assert.Equal(new[] { 1, 2 }, reader.Retrieve().Select(d => d.Id).OrderBy(i => i));
-            Assert.Equal("{\"a\":2}", reader.Retrieve(1).Json);
-
-            Assert.Equal(1, reader.DeleteRecordByKey(2));
-            Assert.Single(new LocalDatabaseRepositoryBase<Draft, int>().Retrieve());
-        }
-
-        [Fact]
         public void C21_LocalDatabase_SavingADuplicateKeyFailsTheWholeBatch()
         {
             var repository = new LocalDatabaseRepositoryBase<Draft, int>();

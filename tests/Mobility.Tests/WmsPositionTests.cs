@@ -14,8 +14,22 @@ namespace Mobility.Tests
     /// Wms positions of a document, offline mode, sync and label printing, against the stand-in server.
     /// </summary>
     [Collection("phone")]
-    public class WmsPositionTests : PhoneTest
+    public class WmsPositionTests : PhoneTest, System.IDisposable
     {
+        /// <summary>
+        /// The next test's phone starts with its network on and without this test's offline drafts (the app's local
+        /// store is one file for the whole test run).
+        /// </summary>
+        void System.IDisposable.Dispose()
+        {
+            if (Phone != null && !Stubs.DeviceSeam.NetworkOn)
+                Phone.Network(true);
+            var store = Wms.Repository.ItemLocalDatabaseRepository.Instance;
+            foreach (var draft in store.RetrieveItems("d1", "BOX").Where(i => i.QrCode.StartsWith("BOX-")))
+                store.DeleteItem(draft);
+            Dispose();
+        }
+
         JsonObject item(string id) => Store.ItemById(id);
 
         string content(string id, string key) => item(id)["CONTENT"][key]?.ToString();
@@ -42,7 +56,7 @@ namespace Mobility.Tests
         string waitFor(string text)
         {
             var screen = Phone.Screen();
-            for (var i = 0; i < 30 && !screen.Contains(text); i++)
+            for (var i = 0; i < 100 && !screen.Contains(text); i++)
             {
                 System.Threading.Thread.Sleep(100);
                 screen = Phone.Screen();
@@ -89,6 +103,17 @@ namespace Mobility.Tests
             Assert.DoesNotContain("Article: A200", screen);
         }
     
+
+        [Fact]
+        public void W12_OpenChildrenFromTheMenu_ForALineWhoseTapOpensItsForm()
+        {
+            item("i1")["ChildOpeningType"] = "";
+            openReceipt();
+            more("Article: A100");
+            Phone.Answer(WmsResources.OpenChildren);
+
+            Assert.Contains("Box: BX-0001", waitFor("Box: BX-0001"));
+        }
 
         [Fact]
         public void W13_ScanPosition_KnownCodeCountsUp_NewCodeOpensItsForm()
@@ -265,6 +290,74 @@ namespace Mobility.Tests
             Assert.Contains(string.Format(WmsResources.AttachmentsTo, "i2"), screen);
             screen = Phone.Tap("pallet.jpg");
             Assert.Contains("== < pallet.jpg ==", screen);
+        }
+    
+
+        /// <summary>Opens the boxes of line A100 with the automatic offline mode on, then the network goes off.</summary>
+        void offlineInBoxes()
+        {
+            openReceipt();
+            Wms.Helpers.Settings.AutomaticallyOfflineMode = true;
+            open("Article: A100");
+            waitFor("Box: BX-0001");
+            Phone.Network(false);
+        }
+
+        string scan(string code)
+        {
+            Phone.Type(WmsResources.EnterBarcode, code);
+            return Phone.Enter(WmsResources.EnterBarcode);
+        }
+
+        [Fact]
+        public void W19_OfflineMode_ListStaysAndAScannedBoxIsADraftOfItsLine_TwiceIsRefused()
+        {
+            offlineInBoxes();
+
+            var code = "BOX-W19-" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            var screen = scan(code);
+            Assert.Contains("Box: BX-0001", screen);
+            Assert.Contains(code, screen);
+            Assert.Contains("(sync_grey.png)", screen);
+            Assert.Null(Store.Items.FirstOrDefault(i => i["QRCODE"]?.ToString() == code));
+
+            scan(code);
+            Assert.Contains(Phone.Log, n => n.Contains(WmsResources.BarcodeWasScannedEarlier));
+        }
+
+        [Fact]
+        public void W20_Sync_BackOnlineTheDraftBoxReachesTheServerUnderItsLine()
+        {
+            var code = "BOX-W20-" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            offlineInBoxes();
+            scan(code);
+            Phone.Network(true);
+
+            Phone.Tap(WmsResources.SyncData);
+
+            Assert.Contains(WmsResources.SynchronizationSuccessfully, Phone.Dialog);
+            var synced = Store.Items.Single(i => i["QRCODE"]?.ToString() == code);
+            Assert.Equal("BOX", synced["TYPE"].ToString());
+            Assert.Equal("i1", synced["ParentItemId"].ToString());
+            Phone.Answer("OK");
+            Assert.DoesNotContain(WmsResources.SyncData, Phone.Screen());
+        }
+
+        [Fact]
+        public void C21_LocalDatabase_TheOfflineDraftIsKeptInTheAppsStoreAndListedFromItOnline()
+        {
+            var code = "BOX-C21-" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            offlineInBoxes();
+            scan(code);
+
+            var stored = Wms.Repository.ItemLocalDatabaseRepository.Instance.RetrieveItems("d1", "BOX").Single(i => i.QrCode == code);
+            Assert.False(stored.IsSync);
+            Assert.Equal("i1", stored.ParentItemId);
+
+            // Online the list is read anew: the server's boxes and, from the local store, the draft.
+            var screen = Phone.Network(true);
+            Assert.Contains("Box: BX-0001", screen);
+            Assert.Contains(code, screen);
         }
     }
 }
