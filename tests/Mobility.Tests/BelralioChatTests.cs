@@ -234,6 +234,8 @@ namespace Mobility.Tests
             Phone.Type("PasswordEntry", "maria123");
             Phone.Tap("AuthButton");
             Phone.Menu();
+            // The Wms menu ignores taps in its first half second.
+            System.Threading.Thread.Sleep(600);
             Phone.Tap(Wms.Resources.WmsResources.AccountExit);
             expect("#LoginEntry");
             Assert.DoesNotContain(Store.Sessions.Values, s => s.Active);

@@ -60,6 +60,7 @@ namespace Mobility.Tests
             // and its pages) are gone, and so are its message subscriptions once collected.
             var services = typeof(SignalR.Core.Services.SignalServices).GetField("ServicesCache", BindingFlags.NonPublic | BindingFlags.Static);
             ((System.Collections.IDictionary)services.GetValue(null)).Clear();
+            typeof(Common.Core.Tools.NavigationExtensions).GetField("_isLocked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();

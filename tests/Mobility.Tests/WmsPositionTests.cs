@@ -65,7 +65,7 @@ namespace Mobility.Tests
         }
 
         /// <summary>Taps the row's check (shown in multi-choice mode).</summary>
-        string check(string text) => Phone.Tap(tapLine(text, -2));
+        string check(string text) => Phone.Tap(tapLine(text, -1));
 
         string tapLine(string text, int after)
         {
@@ -136,12 +136,12 @@ namespace Mobility.Tests
         {
             openReceipt();
             Phone.Tap(WmsResources.AddPosition);
-            Phone.Type(Line("field: "), "Wash");
-            Phone.Type("Quantity", "3");
+            Phone.Type(Line("entry: "), "Wash");
+            Phone.Type(Line("entry: Quantity"), "3");
             Phone.Tap(Line("tool: "));
             Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.YouMustSelectValueFromList));
 
-            Phone.Type(Line("field: "), "Wash");
+            Phone.Type(Line("entry: "), "Wash");
             Phone.Tap("Washer 8 mm");
             Phone.Tap(Line("tool: "));
 
@@ -159,7 +159,7 @@ namespace Mobility.Tests
             check("Article: A200");
             Phone.Tap(WmsResources.SelectionMenu);
             Phone.Answer("Set quantity");
-            Phone.Type("Quantity", "7");
+            Phone.Type(Line("entry: Quantity"), "7");
             Phone.Tap(Line("tool: "));
 
             Assert.Equal("7", content("i1", "QTY"));
