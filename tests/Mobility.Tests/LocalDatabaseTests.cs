@@ -9,6 +9,7 @@ namespace Mobility.Tests
     using Xamarin.Forms;
     using Xunit;
 
+    [Collection("phone")]
     public class LocalDatabaseTests
     {
         public class Draft
