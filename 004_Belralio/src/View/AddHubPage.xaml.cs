@@ -54,7 +54,8 @@ namespace Belralio.View
 		{
 			var message = Message.Editor.Text;
 
-			if (string.IsNullOrWhiteSpace(message))
+			// A repost's text is optional: without it the source post is shared as is.
+			if (string.IsNullOrWhiteSpace(message) && !ViewModel.ForRepost)
 				return;
 
 			// Guards against a second tap on send while a publish is still awaited. Without it the
