@@ -69,10 +69,40 @@ namespace Mobility.Tests
             Phone.Tab(BelralioResources.Profile);
             settle();
             tap(BelralioResources.WritePost);
+            var before = Store.Posts.Count;
+            Assert.Contains("== < " + BelralioResources.NewPost, tap(BelralioResources.SendPost));
+            Assert.Equal(before, Store.Posts.Count);
             Phone.Type(BelralioResources.EnterMessage, "Hello from the test");
             var screen = tap(BelralioResources.SendPost);
             Assert.Contains(Store.Posts, p => p.Channel == "IVAN" && p.Content == "Hello from the test" && p.Type == "C");
             Assert.Contains("Hello from the test", screen);
+        }
+
+        [Fact]
+        public void B8_RepostAndQuote_FromTheFeed()
+        {
+            belralio();
+            tap(inside("Welcome to the new season!", BelralioResources.Share));
+            tap(BelralioResources.SendPost);
+            Assert.Contains(Store.Posts, p => p.Channel == "IVAN" && p.Type == "S" && p.SourceId == "h1");
+
+            tap(inside("New safety rules for forklifts", BelralioResources.Share));
+            Phone.Type(BelralioResources.RepostMessage, "Read this");
+            tap(BelralioResources.SendPost);
+            Assert.Contains(Store.Posts, p => p.Channel == "IVAN" && p.Type == "Q" && p.Content == "Read this");
+        }
+
+        [Fact]
+        public void B9_Unshare_DeletesTheReshareFromTheProfile()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Profile);
+            settle();
+            tap(inside("Quarterly results are out", BelralioResources.Share));
+            Phone.Answer(BelralioResources.Delete);
+            var screen = settle();
+            Assert.DoesNotContain(Store.Posts, p => p.Id == "h12");
+            Assert.DoesNotContain("Quarterly results are out", screen);
         }
     }
 }
