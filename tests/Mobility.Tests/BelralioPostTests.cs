@@ -104,5 +104,23 @@ namespace Mobility.Tests
             Assert.DoesNotContain(Store.Posts, p => p.Id == "h12");
             Assert.DoesNotContain("Quarterly results are out", screen);
         }
+
+        [Fact]
+        public void B10_Lists_PullShowsNewOnes_DeleteRemoves()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            var screen = settle();
+            Assert.Contains("Company and warehouse news", screen);
+            Assert.Contains("Everything on sale", screen);
+
+            Store.Lists.Add(new Server.PostList { Id = 9, Name = "Drivers", Info = "Notes for drivers", Owner = "IVAN", Subscribers = { "IVAN" } });
+            Phone.Pull(Line("Everything on sale"));
+            Assert.Contains("Notes for drivers", settle());
+
+            screen = tap(inside("Everything on sale", BelralioResources.Delete));
+            Assert.DoesNotContain(Store.Lists, l => l.Id == 2);
+            Assert.DoesNotContain("Everything on sale", screen);
+        }
     }
 }
