@@ -1,0 +1,100 @@
+namespace Mobility.Tests
+{
+    using System.Linq;
+    using System.Text.RegularExpressions;
+    using System.Threading;
+    using Xunit;
+    using Xunit.Abstractions;
+    using BelralioResources = Belralio.Resources.BelralioResources;
+
+    /// <summary>
+    /// Belralio's profile, avatar, favourites, notifications, channel page, followers and channel types, against the
+    /// stand-in server.
+    /// </summary>
+    [Collection("phone")]
+    public class BelralioProfileTests : PhoneTest
+    {
+        readonly ITestOutputHelper output;
+
+        public BelralioProfileTests(ITestOutputHelper output)
+        {
+            this.output = output;
+        }
+
+        /// <summary>Belralio started and signed in (on the first launch through the welcome screen), then the tabs.</summary>
+        string belralio(string login = "ivan")
+        {
+            if (Start("belralio").Contains("#WelcomeSignInBtn"))
+                Phone.Tap("WelcomeSignInBtn");
+            Phone.Type("LoginEntry", login);
+            Phone.Type("PasswordEntry", login + "123");
+            Phone.Tap("AuthButton");
+            return settle();
+        }
+
+        /// <summary>Lets the pages' delayed loads run and closes the tips and the calendar permission.</summary>
+        string settle()
+        {
+            string screen = null, last = null;
+            for (var round = 0; round < 10 && (round < 3 || screen != last); round++)
+            {
+                last = screen;
+                Thread.Sleep(600);
+                screen = Phone.Screen();
+                for (var i = 0; i < 10 && Phone.Dialog is string dialog && Regex.IsMatch(dialog, @"\[Done\]$|^permission:"); i++)
+                    screen = Phone.Answer(dialog.StartsWith("permission:") ? "Allow" : "Done");
+            }
+            output.WriteLine(screen);
+            return screen;
+        }
+
+        string tap(string target)
+        {
+            Phone.Tap(target);
+            return settle();
+        }
+
+        string tab(string title)
+        {
+            Phone.Tab(title);
+            return settle();
+        }
+
+        [Fact]
+        public void B18_Profile_ShowsTheCardCountersOwnPostsAndOpensTheWorkplace()
+        {
+            belralio();
+            var screen = tab(BelralioResources.Profile);
+            Assert.Contains("@ivan", screen);
+            Assert.Contains(BelralioResources.FollowersCaps, screen);
+            Assert.Contains(BelralioResources.FavoritesCaps, screen);
+            Assert.Contains("First day at the warehouse", screen);
+            Assert.DoesNotContain("Welcome to the new season!", screen);
+
+            screen = tap(BelralioResources.MyWorkplace);
+            Assert.Contains("/Widget/WORKPLACE_STOREKEEPER", screen);
+        }
+
+        /// <summary>The avatar as it shows on the screen: its image address.</summary>
+        string avatar(string icon) => "(" + Url + "/Files/" + icon + ")";
+
+        [Fact]
+        public void B19_Avatar_PickedPhotoBecomesTheChannelsIcon()
+        {
+            belralio();
+            tab(BelralioResources.Profile);
+            var photo = System.IO.Path.Combine(DataFolder, "me.png");
+            System.IO.File.WriteAllBytes(photo, new byte[] { 137, 80, 78, 71, 1, 2, 3 });
+
+            Phone.Tap(avatar("ivan.png"));
+            Phone.Answer(BelralioResources.PickPhoto);
+            Phone.Answer(photo);
+            var screen = settle();
+            var icon = Store.Channels.Single(c => c.Code == "IVAN").Icon;
+            Assert.NotEqual("ivan.png", icon);
+            Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, Store.Files[icon].Data);
+            Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.ProfilePhotoSuccessfullyUpdated));
+            Assert.Contains(avatar(icon), screen);
+        }
+    }
+}
