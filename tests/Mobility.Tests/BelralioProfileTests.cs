@@ -96,5 +96,39 @@ namespace Mobility.Tests
             Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.ProfilePhotoSuccessfullyUpdated));
             Assert.Contains(avatar(icon), screen);
         }
+
+        [Fact]
+        public void B20_Favourites_ProfileOpensTheFavouritePosts()
+        {
+            belralio();
+            tab(BelralioResources.Profile);
+            var screen = tap(BelralioResources.FavoritesCaps);
+            Assert.Contains("== < " + BelralioResources.Favorites + " ==", screen);
+            Assert.Contains("Inventory on Friday", screen);
+            Assert.Contains("New safety rules for forklifts", screen);
+            Assert.DoesNotContain("Welcome to the new season!", screen);
+        }
+
+        [Fact]
+        public void B21_Notifications_ListedAndATapOpensThePost()
+        {
+            belralio();
+            tab(BelralioResources.Profile);
+            var screen = tap(BelralioResources.NotificationsCaps);
+            Assert.Contains("Maria Ivanova commented: Welcome!", screen);
+            screen = tap(Line("Maria Ivanova commented: Welcome!"));
+            Assert.Contains("== < Hub ==", screen);
+            Assert.Contains("First day at the warehouse", screen);
+        }
+
+        [Fact]
+        public void B21_Notifications_NoneShowsNoNotifications()
+        {
+            belralio();
+            Store.Notices.RemoveAll(n => n.Channel == "IVAN");
+            tab(BelralioResources.Profile);
+            var screen = tap(BelralioResources.NotificationsCaps);
+            Assert.Contains(BelralioResources.NoNotifications, screen);
+        }
     }
 }
