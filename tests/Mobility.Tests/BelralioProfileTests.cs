@@ -130,5 +130,52 @@ namespace Mobility.Tests
             var screen = tap(BelralioResources.NotificationsCaps);
             Assert.Contains(BelralioResources.NoNotifications, screen);
         }
+
+        /// <summary>The number of the first line after the row holding rowText that shows item: a button or tap area on that card.</summary>
+        string inside(string rowText, string item)
+        {
+            var lines = Phone.Screen().Split('\n').Where(l => l.TrimStart().StartsWith("[")).Select(l => l.Trim()).ToList();
+            var row = lines.FindIndex(l => l.Contains(rowText));
+            var line = lines.Skip(row + 1).First(l => l.Substring(l.IndexOf(": ") + 2) == item);
+            return line.Substring(1, line.IndexOf(']') - 1);
+        }
+
+        Server.Follow follow(string follower, string following) =>
+            Store.Follows.SingleOrDefault(f => f.Follower == follower && f.Following == following);
+
+        [Fact]
+        public void B22_Channel_UnsubscribeSubscribeNotifyAndMessage()
+        {
+            belralio();
+            var screen = tap(inside("Big #sale", "Maria Ivanova"));
+            Assert.Contains("@maria", screen);
+            Assert.Contains("The coffee machine on floor 2 is fixed", screen);
+
+            Phone.Tap(BelralioResources.UnSubscribe);
+            Phone.Answer("Yes");
+            settle();
+            Assert.Null(follow("IVAN", "MARIA"));
+            screen = tap(BelralioResources.Subscribe);
+            Assert.NotNull(follow("IVAN", "MARIA"));
+            Assert.Contains(BelralioResources.UnSubscribe, screen);
+
+            Phone.Tap(BelralioResources.Notifications);
+            Phone.Answer(BelralioResources.ReceiveNotifications);
+            settle();
+            Assert.True(follow("IVAN", "MARIA").Notify);
+
+            screen = tap(BelralioResources.SendPost);
+            Assert.Contains("== < Chat ==", screen);
+            Assert.Contains("Hi Ivan! Are you coming today?", screen);
+        }
+
+        [Fact]
+        public void B22_OwnChannel_IsNotOpened()
+        {
+            belralio();
+            var screen = tap(inside("First day at the warehouse", "Ivan Petrov"));
+            Assert.Contains("== < Feed ==", screen);
+            Assert.DoesNotContain("== < Channel ==", screen);
+        }
     }
 }
