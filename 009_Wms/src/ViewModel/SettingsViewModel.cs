@@ -103,9 +103,9 @@ namespace Wms.ViewModel
         {
             this.LanguageDictionary = new Dictionary<string, string>
             {
-                { "ru", WmsResources.Russian },
-                { "uk", WmsResources.Ukrainian },
-                { "en", WmsResources.English }
+                { "ru-RU", WmsResources.Russian },
+                { "uk-UA", WmsResources.Ukrainian },
+                { "en-US", WmsResources.English }
             };
 
             this.PrintTypesDictionary = new Dictionary<string, string>

@@ -16,9 +16,8 @@ namespace Wms.View.Settings
             InitializeComponent();
 
             loadLanguageOptions();
-            // The indexer throws if the saved culture has no entry in LanguageDictionary. If that
-            // entry is missing from LanguageOptions, IndexOf returns -1 and the picker shows no
-            // selection.
+            // The saved culture (default "ru-RU") is a key of LanguageDictionary; the indexer throws
+            // for any other value.
             var culture = ViewModel.LanguageDictionary[Common.Core.Helpers.Settings.Culture];
             // The initial index is set before the handler below is attached, so restoring the
             // saved language does not trigger SelectNewLanguage or the restart toast.

@@ -1,0 +1,58 @@
+namespace Mobility.Tests
+{
+    using System.Linq;
+    using Wms.Resources;
+    using Xunit;
+
+    /// <summary>Wms in Mobility: settings, the filter, multi-select and the new-data push.</summary>
+    [Collection("phone")]
+    public class WmsMoreTests : PhoneTest
+    {
+        string signIn()
+        {
+            Start();
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            return Phone.Tap("AuthButton");
+        }
+
+        /// <summary>The number of the first line (nested ones too) holding the text, after the first line holding after.</summary>
+        string at(string text, string after = null)
+        {
+            var seen = after == null;
+            foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
+            {
+                if (!seen)
+                    seen = line.Contains(after);
+                else if (line.StartsWith("[") && line.Contains(text))
+                    return line.Substring(1, line.IndexOf(']') - 1);
+            }
+            throw new System.InvalidOperationException("No line holds " + text);
+        }
+
+        /// <summary>Taps a side-menu item, half a second after opening the menu.</summary>
+        string menu(string item)
+        {
+            Phone.Menu();
+            System.Threading.Thread.Sleep(600);
+            return Phone.Tap(at(item));
+        }
+
+        [Fact]
+        public void W22_Settings_MainPrintAndScanTabs()
+        {
+            signIn();
+            var screen = menu(WmsResources.Settings);
+            Assert.Contains(WmsResources.MainSettings, screen);
+            Assert.Contains("= " + WmsResources.Russian, screen);
+            Phone.Pick(at("picker: " + WmsResources.ChooseLanguage), WmsResources.English);
+            Assert.Equal("en-US", Common.Core.Helpers.Settings.Culture);
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.NeedReloadApp));
+
+            screen = Phone.Tab(WmsResources.PrintSettings);
+            Assert.Contains(WmsResources.ChoosePrintType, screen);
+            screen = Phone.Tab(WmsResources.ScanSettings);
+            Assert.Contains(WmsResources.SoundOnScan, screen);
+        }
+    }
+}
