@@ -54,5 +54,20 @@ namespace Mobility.Tests
             screen = Phone.Tab(WmsResources.ScanSettings);
             Assert.Contains(WmsResources.SoundOnScan, screen);
         }
+
+        [Fact]
+        public void W22_PrintSettings_BluetoothWithNoDeviceSaysCheckBluetooth()
+        {
+            signIn();
+            menu(WmsResources.Settings);
+            Phone.Tab(WmsResources.PrintSettings);
+            Phone.Tap(at("switch: "));
+            Phone.Pick(at("picker: " + WmsResources.ChoosePrintType), WmsResources.Bluetooth);
+            Phone.Type(at("entry:"), "AA:BB:CC:DD:EE:FF");
+            Phone.Tap(WmsResources.Bluetooth);
+            Phone.WaitIdle();
+            Assert.Equal("BT", Common.ZplPrinting.Helpers.Settings.PrintType);
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.CheckBluetooth));
+        }
     }
 }
