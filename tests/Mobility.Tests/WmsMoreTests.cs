@@ -69,5 +69,21 @@ namespace Mobility.Tests
             Assert.Equal("BT", Common.ZplPrinting.Helpers.Settings.PrintType);
             Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.CheckBluetooth));
         }
+
+        [Fact]
+        public void W10_Filter_NarrowsTheList()
+        {
+            signIn();
+            Phone.Tap(WmsResources.Filter);
+            Phone.Pick(at("picker:", "Total"), WmsResources.More);
+            Phone.Type(at("entry", "Total"), "350");
+            Phone.Tap(WmsResources.Apply);
+            Phone.WaitIdle();
+            var screen = Phone.Screen();
+            Assert.Contains("R-0004", screen);
+            Assert.Contains("R-0007", screen);
+            Assert.DoesNotContain("R-0003", screen);
+            Assert.Contains("2202.0", screen);
+        }
     }
 }
