@@ -85,5 +85,34 @@ namespace Mobility.Tests
             Assert.DoesNotContain("R-0003", screen);
             Assert.Contains("2202.0", screen);
         }
+
+        [Fact]
+        public void W9_MultiSelect_RunsAMethodOnTheCheckedDocuments()
+        {
+            signIn();
+            Phone.Tap(WmsResources.MultiChoice);
+            Phone.Tap(at("(empty_circle.png)", "R-0001"));
+            Phone.Tap(at("(empty_circle.png)", "R-0002"));
+            Phone.Tap(WmsResources.SelectionMenu);
+            Phone.Answer("Confirm");
+            Phone.WaitIdle();
+            Assert.Equal("Confirmed", Store.DocById("d1")["CONTENT"]["STATUS"].ToString());
+            Assert.Equal("Confirmed", Store.DocById("d2")["CONTENT"]["STATUS"].ToString());
+            Assert.Equal("New", Store.DocById("d3")["CONTENT"]["STATUS"].ToString());
+            Assert.Contains("R-0002 / Date: 2025-03-12 / Supplier: Globex / Total: 200.5 / Status: Confirmed", Phone.Screen());
+        }
+
+        [Fact]
+        public void W9_MultiSelect_NoneCheckedAsksToRunForAllDocuments()
+        {
+            signIn();
+            Phone.Tap(WmsResources.MultiChoice);
+            Phone.Tap(WmsResources.SelectionMenu);
+            var screen = Phone.Answer("Confirm");
+            Assert.Contains(WmsResources.RunMethodForAllDocuments, screen);
+            Phone.Answer(WmsResources.No);
+            Phone.WaitIdle();
+            Assert.Equal("New", Store.DocById("d1")["CONTENT"]["STATUS"].ToString());
+        }
     }
 }
