@@ -114,5 +114,59 @@ namespace Mobility.Tests
             Phone.WaitIdle();
             Assert.Equal("New", Store.DocById("d1")["CONTENT"]["STATUS"].ToString());
         }
+
+        /// <summary>The server pushes NewProcessAdded{type} for a document of the type, stamped at the time.</summary>
+        void pushNewDocument(System.DateTime stamp) =>
+            Store.Push(new[] { "1" }, "NewProcessAddedRECEIPT", "New document", new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["TIMESTAMP"] = stamp, ["ID"] = "d1", ["TYPE"] = "RECEIPT"
+            });
+
+        const string viewNew = "Посмотреть новые процессы";
+
+        /// <summary>Waits up to five seconds for the screen to hold the text.</summary>
+        string waitFor(string text)
+        {
+            for (var i = 0; i < 50 && !Phone.Screen().Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Phone.WaitIdle();
+            }
+            return Phone.Screen();
+        }
+
+        [Fact]
+        public void W23_NewDataPush_ShowsViewNewThatReloadsTheList()
+        {
+            signIn();
+            var saved = Store.DocById("d1").ToJsonString().Replace("R-0001", "R-0100").Replace("\"d1\"", "\"d100\"");
+            Store.Documents.Add(System.Text.Json.Nodes.JsonNode.Parse(saved).AsObject());
+            pushNewDocument(System.DateTime.Now);
+            var screen = waitFor(viewNew);
+            Assert.Contains(viewNew, screen);
+            Assert.DoesNotContain("R-0100", screen);
+
+            Phone.Tap(viewNew);
+            Phone.WaitIdle();
+            screen = Phone.Screen();
+            Assert.Contains("R-0100", screen);
+            Assert.DoesNotContain(viewNew, screen);
+        }
+
+        [Fact]
+        public void W23_NewDataPush_AnOlderStampIsIgnored()
+        {
+            signIn();
+            var now = System.DateTime.Now;
+            pushNewDocument(now);
+            waitFor(viewNew);
+            Phone.Tap(viewNew);
+            Phone.WaitIdle();
+
+            pushNewDocument(now.AddMinutes(-1));
+            System.Threading.Thread.Sleep(1000);
+            Phone.WaitIdle();
+            Assert.DoesNotContain(viewNew, Phone.Screen());
+        }
     }
 }
