@@ -1,0 +1,172 @@
+namespace Mobility.Tests
+{
+    using System.Linq;
+    using Wms.Resources;
+    using Xunit;
+
+    /// <summary>Wms in Mobility: settings, the filter, multi-select and the new-data push.</summary>
+    [Collection("phone")]
+    public class WmsMoreTests : PhoneTest
+    {
+        string signIn()
+        {
+            Start();
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            return Phone.Tap("AuthButton");
+        }
+
+        /// <summary>The number of the first line (nested ones too) holding the text, after the first line holding after.</summary>
+        string at(string text, string after = null)
+        {
+            var seen = after == null;
+            foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
+            {
+                if (!seen)
+                    seen = line.Contains(after);
+                else if (line.StartsWith("[") && line.Contains(text))
+                    return line.Substring(1, line.IndexOf(']') - 1);
+            }
+            throw new System.InvalidOperationException("No line holds " + text);
+        }
+
+        /// <summary>Taps a side-menu item, half a second after opening the menu.</summary>
+        string menu(string item)
+        {
+            Phone.Menu();
+            System.Threading.Thread.Sleep(600);
+            return Phone.Tap(at(item));
+        }
+
+        [Fact]
+        public void W22_Settings_MainPrintAndScanTabs()
+        {
+            signIn();
+            var screen = menu(WmsResources.Settings);
+            Assert.Contains(WmsResources.MainSettings, screen);
+            Assert.Contains("= " + WmsResources.Russian, screen);
+            Phone.Pick(at("picker: " + WmsResources.ChooseLanguage), WmsResources.English);
+            Assert.Equal("en-US", Common.Core.Helpers.Settings.Culture);
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.NeedReloadApp));
+
+            screen = Phone.Tab(WmsResources.PrintSettings);
+            Assert.Contains(WmsResources.ChoosePrintType, screen);
+            screen = Phone.Tab(WmsResources.ScanSettings);
+            Assert.Contains(WmsResources.SoundOnScan, screen);
+        }
+
+        [Fact]
+        public void W22_PrintSettings_BluetoothWithNoDeviceSaysCheckBluetooth()
+        {
+            signIn();
+            menu(WmsResources.Settings);
+            Phone.Tab(WmsResources.PrintSettings);
+            Phone.Tap(at("switch: "));
+            Phone.Pick(at("picker: " + WmsResources.ChoosePrintType), WmsResources.Bluetooth);
+            Phone.Type(at("entry:"), "AA:BB:CC:DD:EE:FF");
+            Phone.Tap(WmsResources.Bluetooth);
+            Phone.WaitIdle();
+            Assert.Equal("BT", Common.ZplPrinting.Helpers.Settings.PrintType);
+            Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.CheckBluetooth));
+        }
+
+        [Fact]
+        public void W10_Filter_NarrowsTheList()
+        {
+            signIn();
+            Phone.Tap(WmsResources.Filter);
+            Phone.Pick(at("picker:", "Total"), WmsResources.More);
+            Phone.Type(at("entry", "Total"), "350");
+            Phone.Tap(WmsResources.Apply);
+            Phone.WaitIdle();
+            var screen = Phone.Screen();
+            Assert.Contains("R-0004", screen);
+            Assert.Contains("R-0007", screen);
+            Assert.DoesNotContain("R-0003", screen);
+            Assert.Contains("2202.0", screen);
+        }
+
+        [Fact]
+        public void W9_MultiSelect_RunsAMethodOnTheCheckedDocuments()
+        {
+            signIn();
+            Phone.Tap(WmsResources.MultiChoice);
+            Phone.Tap(at("(empty_circle.png)", "R-0001"));
+            Phone.Tap(at("(empty_circle.png)", "R-0002"));
+            Phone.Tap(WmsResources.SelectionMenu);
+            Phone.Answer("Confirm");
+            Phone.WaitIdle();
+            Assert.Equal("Confirmed", Store.DocById("d1")["CONTENT"]["STATUS"].ToString());
+            Assert.Equal("Confirmed", Store.DocById("d2")["CONTENT"]["STATUS"].ToString());
+            Assert.Equal("New", Store.DocById("d3")["CONTENT"]["STATUS"].ToString());
+            Assert.Contains("R-0002 / Date: 2025-03-12 / Supplier: Globex / Total: 200.5 / Status: Confirmed", Phone.Screen());
+        }
+
+        [Fact]
+        public void W9_MultiSelect_NoneCheckedAsksToRunForAllDocuments()
+        {
+            signIn();
+            Phone.Tap(WmsResources.MultiChoice);
+            Phone.Tap(WmsResources.SelectionMenu);
+            var screen = Phone.Answer("Confirm");
+            Assert.Contains(WmsResources.RunMethodForAllDocuments, screen);
+            Phone.Answer(WmsResources.No);
+            Phone.WaitIdle();
+            Assert.Equal("New", Store.DocById("d1")["CONTENT"]["STATUS"].ToString());
+        }
+
+        /// <summary>The server pushes NewProcessAdded{type} for a document of the type, stamped at the time.</summary>
+        void pushNewDocument(System.DateTime stamp) =>
+            Store.Push(new[] { "1" }, "NewProcessAddedRECEIPT", "New document", new System.Collections.Generic.Dictionary<string, object>
+            {
+                ["TIMESTAMP"] = stamp, ["ID"] = "d1", ["TYPE"] = "RECEIPT"
+            });
+
+        const string viewNew = "Посмотреть новые процессы";
+
+        /// <summary>Waits up to five seconds for the screen to hold the text.</summary>
+        string waitFor(string text)
+        {
+            for (var i = 0; i < 50 && !Phone.Screen().Contains(text); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Phone.WaitIdle();
+            }
+            return Phone.Screen();
+        }
+
+        [Fact]
+        public void W23_NewDataPush_ShowsViewNewThatReloadsTheList()
+        {
+            signIn();
+            var saved = Store.DocById("d1").ToJsonString().Replace("R-0001", "R-0100").Replace("\"d1\"", "\"d100\"");
+            Store.Documents.Add(System.Text.Json.Nodes.JsonNode.Parse(saved).AsObject());
+            pushNewDocument(System.DateTime.Now);
+            var screen = waitFor(viewNew);
+            Assert.Contains(viewNew, screen);
+            Assert.DoesNotContain("R-0100", screen);
+
+            Phone.Tap(viewNew);
+            Phone.WaitIdle();
+            screen = Phone.Screen();
+            Assert.Contains("R-0100", screen);
+            Assert.DoesNotContain(viewNew, screen);
+        }
+
+        [Fact]
+        public void W23_NewDataPush_AnOlderStampIsIgnored()
+        {
+            signIn();
+            var now = System.DateTime.Now;
+            pushNewDocument(now);
+            waitFor(viewNew);
+            Phone.Tap(viewNew);
+            Phone.WaitIdle();
+
+            pushNewDocument(now.AddMinutes(-1));
+            System.Threading.Thread.Sleep(1000);
+            Phone.WaitIdle();
+            Assert.DoesNotContain(viewNew, Phone.Screen());
+        }
+    }
+}
