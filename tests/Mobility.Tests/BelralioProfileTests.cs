@@ -177,5 +177,28 @@ namespace Mobility.Tests
             Assert.Contains("== < Feed ==", screen);
             Assert.DoesNotContain("== < Channel ==", screen);
         }
+
+        [Fact]
+        public void B23_FollowersAndFollowing_ListTheChannels_SubscribeAndOpen()
+        {
+            belralio();
+            tab(BelralioResources.Profile);
+            var screen = tap(BelralioResources.FollowingCaps);
+            Assert.Contains("@news", screen);
+            Assert.Contains("@warehouse", screen);
+            Assert.DoesNotContain("@petr", screen);
+
+            Phone.Back();
+            settle();
+            screen = tap(BelralioResources.FollowersCaps);
+            Assert.Contains("@maria", screen);
+            Assert.DoesNotContain("@news", screen);
+            screen = tap(inside("Petr Sidorov", "(schannel.png)"));
+            Assert.NotNull(follow("IVAN", "PETR"));
+
+            screen = tap(Line("Petr Sidorov"));
+            Assert.Contains("== < Channel ==", screen);
+            Assert.Contains("@petr", screen);
+        }
     }
 }
