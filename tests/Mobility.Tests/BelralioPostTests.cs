@@ -122,5 +122,25 @@ namespace Mobility.Tests
             Assert.DoesNotContain(Store.Lists, l => l.Id == 2);
             Assert.DoesNotContain("Everything on sale", screen);
         }
+
+        [Fact]
+        public void B11_ListFeed_ShowsItsPosts_NotificationsOffAndOn()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            settle();
+            var screen = tap("Everything on sale");
+            Assert.Contains("Big #sale in our shop this weekend", screen);
+            Assert.DoesNotContain("Welcome to the new season!", screen);
+
+            Phone.Tap(BelralioResources.Notifications);
+            Phone.Answer($"{BelralioResources.DoNot} {BelralioResources.ReceiveLowerCase} {BelralioResources.NotificationsLowerCase}");
+            settle();
+            Assert.DoesNotContain("IVAN", Store.Lists.First(l => l.Id == 2).Notify);
+            Phone.Tap(BelralioResources.Notifications);
+            Phone.Answer($"{BelralioResources.Receive} {BelralioResources.NotificationsLowerCase}");
+            settle();
+            Assert.Contains("IVAN", Store.Lists.First(l => l.Id == 2).Notify);
+        }
     }
 }
