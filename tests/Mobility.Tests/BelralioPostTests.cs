@@ -142,5 +142,28 @@ namespace Mobility.Tests
             settle();
             Assert.Contains("IVAN", Store.Lists.First(l => l.Id == 2).Notify);
         }
+
+        [Fact]
+        public void B12_NewList_ThreeStepWizard_BlankNameIsRefused()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            settle();
+            tap(BelralioResources.AddNewList);
+            var screen = tap(BelralioResources.Next);
+            Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.NeedToSetListName));
+            Assert.Contains(BelralioResources.ListName, screen);
+
+            Phone.Type(BelralioResources.ListName, "Drivers");
+            Phone.Type(BelralioResources.ListDescription, "For drivers");
+            tap(BelralioResources.Next);
+            Phone.Type(BelralioResources.SearchChannels, "news");
+            settle();
+            tap("@NEWS");
+            tap(BelralioResources.Next);
+            screen = tap(BelralioResources.Done);
+            Assert.Contains(Store.Lists, l => l.Name == "Drivers" && l.Info == "For drivers" && l.Owner == "IVAN" && l.Tags.Any(t => t.Channel == "NEWS"));
+            Assert.Contains("For drivers", screen);
+        }
     }
 }
