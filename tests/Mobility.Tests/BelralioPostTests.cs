@@ -165,5 +165,23 @@ namespace Mobility.Tests
             Assert.Contains(Store.Lists, l => l.Name == "Drivers" && l.Info == "For drivers" && l.Owner == "IVAN" && l.Tags.Any(t => t.Channel == "NEWS"));
             Assert.Contains("For drivers", screen);
         }
+
+        [Fact]
+        public void B12_CorrectList_SavesTheNewName()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            settle();
+            tap("Everything on sale");
+            Phone.Tap("More");
+            Phone.Answer(BelralioResources.CorrectList);
+            settle();
+            Phone.Type(BelralioResources.ListName, "Big sales");
+            tap(BelralioResources.Next);
+            tap(BelralioResources.Next);
+            tap(BelralioResources.Done);
+            Assert.Equal("Big sales", Store.Lists.First(l => l.Id == 2).Name);
+            Assert.Contains(Store.Lists.First(l => l.Id == 2).Tags, t => t.Hashtag == "#sale");
+        }
     }
 }
