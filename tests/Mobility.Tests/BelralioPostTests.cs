@@ -122,5 +122,66 @@ namespace Mobility.Tests
             Assert.DoesNotContain(Store.Lists, l => l.Id == 2);
             Assert.DoesNotContain("Everything on sale", screen);
         }
+
+        [Fact]
+        public void B11_ListFeed_ShowsItsPosts_NotificationsOffAndOn()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            settle();
+            var screen = tap("Everything on sale");
+            Assert.Contains("Big #sale in our shop this weekend", screen);
+            Assert.DoesNotContain("Welcome to the new season!", screen);
+
+            Phone.Tap(BelralioResources.Notifications);
+            Phone.Answer($"{BelralioResources.DoNot} {BelralioResources.ReceiveLowerCase} {BelralioResources.NotificationsLowerCase}");
+            settle();
+            Assert.DoesNotContain("IVAN", Store.Lists.First(l => l.Id == 2).Notify);
+            Phone.Tap(BelralioResources.Notifications);
+            Phone.Answer($"{BelralioResources.Receive} {BelralioResources.NotificationsLowerCase}");
+            settle();
+            Assert.Contains("IVAN", Store.Lists.First(l => l.Id == 2).Notify);
+        }
+
+        [Fact]
+        public void B12_NewList_ThreeStepWizard_BlankNameIsRefused()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            settle();
+            tap(BelralioResources.AddNewList);
+            var screen = tap(BelralioResources.Next);
+            Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.NeedToSetListName));
+            Assert.Contains(BelralioResources.ListName, screen);
+
+            Phone.Type(BelralioResources.ListName, "Drivers");
+            Phone.Type(BelralioResources.ListDescription, "For drivers");
+            tap(BelralioResources.Next);
+            Phone.Type(BelralioResources.SearchChannels, "news");
+            settle();
+            tap("@NEWS");
+            tap(BelralioResources.Next);
+            screen = tap(BelralioResources.Done);
+            Assert.Contains(Store.Lists, l => l.Name == "Drivers" && l.Info == "For drivers" && l.Owner == "IVAN" && l.Tags.Any(t => t.Channel == "NEWS"));
+            Assert.Contains("For drivers", screen);
+        }
+
+        [Fact]
+        public void B12_CorrectList_SavesTheNewName()
+        {
+            belralio();
+            Phone.Tab(BelralioResources.Lists);
+            settle();
+            tap("Everything on sale");
+            Phone.Tap("More");
+            Phone.Answer(BelralioResources.CorrectList);
+            settle();
+            Phone.Type(BelralioResources.ListName, "Big sales");
+            tap(BelralioResources.Next);
+            tap(BelralioResources.Next);
+            tap(BelralioResources.Done);
+            Assert.Equal("Big sales", Store.Lists.First(l => l.Id == 2).Name);
+            Assert.Contains(Store.Lists.First(l => l.Id == 2).Tags, t => t.Hashtag == "#sale");
+        }
     }
 }
