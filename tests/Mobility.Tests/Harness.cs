@@ -64,6 +64,12 @@ namespace Mobility.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
+            Stubs.DeviceSeam.NetworkOn = true;
+            Stubs.DeviceSeam.Printers.Clear();
+            Common.ZplPrinting.Helpers.Settings.ActiveBlueToothDevice = null;
+            Common.ZplPrinting.Helpers.Settings.BtConnection = null;
+            foreach (var cache in new[] { "_maximazedMenuList", "_downloadedIconPaths" })
+                typeof(Wms.Helpers.Settings).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var head = app == "mobility" ? Assembly.Load("MobilePlatform.Droid") : typeof(BelralioActivity).Assembly;
             Phone = Phone.Start(() => AndroidStart.Launch(head), presetUrl ? Url : null, DataFolder);
             AndroidStart.Attach(Phone);
