@@ -97,16 +97,27 @@ namespace Mobility.Tests
         [Fact]
         public void W2_SideMenu_OpensATypeAndRemembersIt()
         {
+            // The screen once the opened list has loaded.
+            string ready(string screen)
+            {
+                for (var i = 0; i < 50 && screen.Contains("(busy)"); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    screen = Phone.Screen();
+                }
+                return screen;
+            }
+
             signIn();
-            var screen = open("Inventory", "Warehouse");
+            var screen = ready(open("Inventory", "Warehouse"));
             Assert.Contains("== Inventory ==", screen);
             Assert.Contains("A-01-01", screen);
 
-            screen = open("Tasks", WmsResources.Processes);
+            screen = ready(open("Tasks", WmsResources.Processes));
             Assert.Contains("== Tasks ==", screen);
             Assert.Contains("Check the dock 2 gate", screen);
 
-            screen = Start();
+            screen = ready(Start());
             Assert.Contains("== Tasks ==", screen);
         }
 
