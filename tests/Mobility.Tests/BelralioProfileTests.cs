@@ -155,5 +155,24 @@ namespace Mobility.Tests
             Assert.Contains("== < Channel ==", screen);
             Assert.Contains("@petr", screen);
         }
+
+        [Fact]
+        public void B24_ChannelTypes_FromTheMenu_ListTheTypesChannels()
+        {
+            belralio();
+            Phone.Menu();
+            var screen = tap(BelralioResources.Types);
+            Assert.Contains("Company", screen);
+            Assert.Contains("Bots", screen);
+            Assert.DoesNotContain("System", screen);
+            Assert.True(screen.IndexOf("People") < screen.IndexOf("Bots"));
+
+            // The tap area inside the type's row.
+            screen = tap((int.Parse(Line("Company")) + 1).ToString());
+            Assert.Contains("== < Company ==", screen);
+            Assert.Contains("Company News", screen);
+            Assert.Contains("Warehouse", screen);
+            Assert.DoesNotContain("Petr Sidorov", screen);
+        }
     }
 }

@@ -41,6 +41,13 @@ namespace Belralio.View
             LogoutUser();
         }
 
+        protected virtual void TypesTapped(object sender, System.EventArgs e)
+        {
+            var shell = (MasterDetailPage)Parent;
+            shell.IsPresented = false;
+            shell.Detail.Navigation.PushAsync(new ChannelTypesPage());
+        }
+
         protected virtual void HelpTapped(object sender, System.EventArgs e)
         {
             MessagingCenter.Send<ApplicationBase>(ApplicationBase.Current, "OpenHelpAction");

@@ -43,6 +43,9 @@ namespace Belralio.ViewModel
         protected override int GetLastKeyValue() => 0;
 
         protected override int GetKeyValue(ChannelTypeViewModel element) => element.Sort;
+
+        // Kept in LoadPrevious's Sort order rather than the base's newest-key-first.
+        protected override List<ChannelTypeViewModel> OrderElements(IEnumerable<ChannelTypeViewModel> elements) => elements.ToList();
     }
 
     public class ChannelTypeViewModel : Common.Core.ViewModel.BaseViewModel
