@@ -306,5 +306,35 @@ namespace Mobility.Tests
             Assert.Equal("The scanner beeps twice", (string)appeal["MESSAGE"]);
             Assert.Equal(2, (int)appeal["APPEALTYPE"]);
         }
+
+        [Fact]
+        public void B31_WebAndErrorPages_OpenFromTheirMessages()
+        {
+            belralio();
+            void send(string message, string text)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.MessagingCenter.Send(Common.Core.ApplicationBase.Current, message, text));
+                Phone.WaitIdle();
+            }
+
+            send(Common.Core.Tools.Messages.OpenBrowserUri, "");
+            Assert.DoesNotContain("web:", Phone.Screen());
+            send(Common.Core.Tools.Messages.OpenBrowserUri, Url + "/Files/rules.txt");
+            expect("web: " + Url + "/Files/rules.txt");
+            Phone.Back();
+
+            // A request the server refuses (the session has ended) opens the error page.
+            foreach (var session in Store.Sessions.Values)
+                session.Active = false;
+            Phone.Pull(Line("Receiving dock 2 is closed"));
+            expect(Common.Core.Properties.Resources.ConnectionErrorLongText);
+
+            // Each failed request opened its page; once the server answers again, Done closes them.
+            foreach (var session in Store.Sessions.Values)
+                session.Active = true;
+            for (int i = 0; i < 5 && Phone.Screen().Contains(Common.Core.Properties.Resources.ConnectionErrorLongText); i++)
+                Phone.Tap(Line("button: " + Common.Core.Properties.Resources.Done));
+            Assert.Contains("Receiving dock 2 is closed", Phone.Screen());
+        }
     }
 }

@@ -60,5 +60,61 @@ namespace Mobility.Tests
             Assert.DoesNotContain(Resources.ConnectionErrorLongText, screen);
             Assert.Contains("#WelcomeSignInBtn", screen);
         }
+
+        /// <summary>
+        /// The user pickers, which no page of the first commit opens yet, pushed over Mobility's main page as a
+        /// caller would: a picked user is handed back and the page closes; Done with nobody picked keeps the
+        /// multi picker open.
+        /// </summary>
+        [Fact]
+        public void C22_UserPickers_HandBackThePickedUsers_EmptyMultiPickStays()
+        {
+            Start();
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            Phone.Tap("AuthButton");
+            var users = new Common.Core.Tools.ObservableCollectionFast<Common.Core.Model.User>();
+            users.Add(new Common.Core.Model.User { Name = "Ivan Petrov" });
+            users.Add(new Common.Core.Model.User { Name = "Maria Ivanova" });
+            var navigation = ((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail.Navigation;
+            void onMain(System.Action action)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
+                Phone.WaitIdle();
+            }
+            Syncfusion.SfAutoComplete.XForms.SfAutoComplete box(Xamarin.Forms.Page page) =>
+                (Syncfusion.SfAutoComplete.XForms.SfAutoComplete)page.FindByName("autoComplete");
+
+            Common.Core.View.ChooseUserPage single = null;
+            Common.Core.Model.User picked = null;
+            onMain(() =>
+            {
+                single = new Common.Core.View.ChooseUserPage(users);
+                single.OnUserChoosed += (sender, e) => picked = e.CurrentUser;
+                navigation.PushAsync(single);
+            });
+            Assert.Contains("== < " + Resources.ChooseUser, Phone.Screen());
+            onMain(() => box(single).Select(users[1]));
+            Assert.Same(users[1], picked);
+            Assert.DoesNotContain(single, navigation.NavigationStack);
+
+            Common.Core.View.ChooseUsersPage multi = null;
+            System.Collections.ObjectModel.ObservableCollection<Common.Core.Model.User> chosen = null;
+            onMain(() =>
+            {
+                multi = new Common.Core.View.ChooseUsersPage(users, null, "Members");
+                multi.OnUsersChoosed += (sender, e) => chosen = e.SelectedItems;
+                navigation.PushAsync(multi);
+            });
+            Phone.Tap(Resources.Done);
+            Assert.Null(chosen);
+            Assert.Contains("== < Members", Phone.Screen());
+
+            onMain(() => box(multi).Select(users[0]));
+            Assert.DoesNotContain(users[0], multi.ViewModel.AvailableUsers);
+            Phone.Tap(Resources.Done);
+            Assert.Equal(new[] { "Ivan Petrov" }, chosen.Select(u => u.Name));
+            Assert.DoesNotContain("== < Members", Phone.Screen());
+        }
     }
 }
