@@ -20,7 +20,8 @@ namespace Device
     /// <summary>The phone the app runs on: its screen as text and the inputs a finger gives.</summary>
     public partial class Phone
     {
-        const int QuietMilliseconds = 100;
+        // Longer than the short delays pages wait before their first load (100 ms), with room for a busy machine.
+        const int QuietMilliseconds = 250;
         const int RecentNotices = 10;
 
         static Phone current;
