@@ -336,5 +336,19 @@ namespace Mobility.Tests
                 Phone.Tap(Line("button: " + Common.Core.Properties.Resources.Done));
             Assert.Contains("Receiving dock 2 is closed", Phone.Screen());
         }
+
+        [Fact]
+        public void B32_Reminders_GoIntoTheCalendarOnce_DisabledOnesLeaveIt()
+        {
+            string[] events() => Stubs.DeviceSeam.CalendarEvents.Select(e => e.Name).OrderBy(n => n).ToArray();
+            belralio();
+            Assert.Equal(new[] { "Inventory day", "Safety briefing" }, events());
+
+            // The next start of the app syncs again.
+            Store.Reminders.Single(r => r.Name == "Safety briefing").Active = false;
+            Start("belralio");
+            dismissTips();
+            Assert.Equal(new[] { "Inventory day" }, events());
+        }
     }
 }

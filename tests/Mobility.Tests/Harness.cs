@@ -40,6 +40,8 @@ namespace Mobility.Tests
             DataFolder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
             // The phone's personal folder (the app's database lives there) is this test's own.
             Directory.CreateDirectory(DataFolder);
+            Stubs.DeviceSeam.Calendars.Clear();
+            Stubs.DeviceSeam.CalendarEvents.Clear();
             Environment.SetEnvironmentVariable("HOME", DataFolder);
         }
 
@@ -70,6 +72,7 @@ namespace Mobility.Tests
             Common.ZplPrinting.Helpers.Settings.BtConnection = null;
             foreach (var cache in new[] { "_maximazedMenuList", "_downloadedIconPaths" })
                 typeof(Wms.Helpers.Settings).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(Belralio.View.MainPage).GetField("_remindersSynchronized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             var head = app == "mobility" ? Assembly.Load("MobilePlatform.Droid") : typeof(BelralioActivity).Assembly;
             Phone = Phone.Start(() => AndroidStart.Launch(head), presetUrl ? Url : null, DataFolder);
             AndroidStart.Attach(Phone);
