@@ -113,6 +113,14 @@ namespace Mobility.Tests
             Assert.Contains("== Inventory ==", screen);
             Assert.Contains("A-01-01", screen);
 
+            // A tap within half a second of the type just opened is ignored.
+            System.Threading.Thread.Sleep(600);
+            if (!Phone.Menu().Contains("| Tasks"))
+                Phone.Tap(at("tap: " + WmsResources.Processes));
+            ((Wms.View.MenuPage)((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Master).DateTimeTap = System.DateTime.Now;
+            Assert.DoesNotContain("== Tasks ==", Phone.Tap(at("| Tasks")));
+            Phone.Menu();
+
             screen = ready(open("Tasks", WmsResources.Processes));
             Assert.Contains("== Tasks ==", screen);
             Assert.Contains("Check the dock 2 gate", screen);
@@ -164,6 +172,11 @@ namespace Mobility.Tests
 
             screen = Phone.Tab("Inventory");
             Assert.Contains("A-01-01", screen);
+
+            // The next start opens the tab set again.
+            Start();
+            Phone.WaitIdle();
+            Assert.Contains("A-01-01", Phone.Tab("Inventory"));
         }
 
         [Fact]

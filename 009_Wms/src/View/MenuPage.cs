@@ -306,6 +306,10 @@ namespace Wms.View
             Menu.ItemSelected += (sender, args) =>
             {
                 var dt = DateTime.Now;
+                // Clearing the selection lets the same row be tapped again, because ItemSelected
+                // fires only when the selection changes; an ignored tap clears it too.
+                Menu.SelectedItem = null;
+
                 // Taps within 500 ms of the last opened process are ignored, which stops a double
                 // tap from opening the same screen twice. DateTimeTap is set only after a process
                 // is sent, so account items do not start this window.
@@ -314,9 +318,6 @@ namespace Wms.View
                     return;
                 }
 
-                // Clearing the selection lets the same row be tapped again, because ItemSelected
-                // fires only when the selection changes.
-                Menu.SelectedItem = null;
                 (args.SelectedItem as WmsMenuItem)?.TappedCommand?.Invoke(sender, args);
             };
         }
