@@ -168,5 +168,18 @@ namespace Mobility.Tests
             Phone.WaitIdle();
             Assert.DoesNotContain(viewNew, Phone.Screen());
         }
+
+        /// <summary>Wms.View.MainPage, which nothing in the first commit opens, pushed over the main page.</summary>
+        [Fact]
+        public void W24_EmptyMainPage_ShowsItsTitleAndNoTabs()
+        {
+            signIn();
+            var detail = ((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail;
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => detail.Navigation.PushAsync(new Wms.View.MainPage()));
+            Phone.WaitIdle();
+            var screen = Phone.Screen();
+            Assert.Contains("== < WMS ==", screen);
+            Assert.Contains("tabs: \n", screen);
+        }
     }
 }
