@@ -206,6 +206,9 @@ namespace Mobility.Tests
             Phone.Tap(BelralioResources.Settings);
             dismissTips();
             expect(BelralioResources.AddMembers);
+            var members = Phone.Tap(BelralioResources.AddMembers);
+            Assert.Single(members.Split('\n'), l => l.EndsWith(": " + BelralioResources.Done));
+            Phone.Tap(BelralioResources.Done);
             Phone.Type(Line("Warehouse team"), "Night shift");
             Phone.Tap(Common.Core.Properties.Resources.Done);
             for (var i = 0; i < 50 && Store.ChatById("c2").Theme != "Night shift"; i++)

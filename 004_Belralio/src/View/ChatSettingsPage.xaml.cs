@@ -54,7 +54,6 @@ namespace Belralio.View
 		async void addMembers(object sender, EventArgs arguments)
 		{
 			var page = new AddMembersPage(ViewModel);
-			page.AddDoneButton(BelralioResources.Done);
 			await Navigation.PushModalAsync(page.WithinNavigationPage());
 		}
 
