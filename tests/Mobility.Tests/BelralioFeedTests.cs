@@ -19,9 +19,12 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void B1_BelralioStart_WelcomeSignInAndTheTabs()
+        public void B1_C2_BelralioStart_WelcomeSignInAndTheTabs()
         {
-            Assert.Contains("#WelcomeSignInBtn", Start("belralio"));
+            var welcome = Start("belralio");
+            Assert.Contains("#WelcomeSignInBtn", welcome);
+            Assert.Contains(BelralioResources.BelralioDescription, welcome);
+            Assert.Contains(BelralioResources.EnterCaps, welcome);
             var screen = belralio();
             Assert.Contains("tabs: [" + BelralioResources.Feed + "] | " + BelralioResources.Lists + " | " + BelralioResources.Chats + " | " + BelralioResources.Profile, screen);
             Assert.Contains("Welcome to the new season!", screen);
