@@ -137,6 +137,9 @@ namespace Belralio
 
         public override void StartRegistrationFlow()
         {
+            // A shell shown over the sign-in pages stops listening before they replace it.
+            foreach (var shell in MainPage?.Navigation.ModalStack.OfType<BelralioNavigationPage>().ToList() ?? Enumerable.Empty<BelralioNavigationPage>())
+                shell.UnsubscribeMessages();
             base.StartRegistrationFlow();
 
             // The first launch only clears the flag and keeps the page set by the base flow; later

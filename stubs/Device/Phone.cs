@@ -91,6 +91,8 @@ namespace Device
                     if (e.PropertyName == nameof(Application.MainPage))
                     {
                         var proxy = ((Application)sender).NavigationProxy;
+                        foreach (var modal in proxy.ModalStack)
+                            modal.Parent = null;
                         proxy.Inner = new NavigationProxy();
                         proxy.Inner = null;
                     }

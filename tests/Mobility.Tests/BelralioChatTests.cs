@@ -232,6 +232,18 @@ namespace Mobility.Tests
             expect("#LoginEntry");
             Assert.DoesNotContain(Store.Sessions.Values, s => s.Active);
 
+            // Signed in again, the app asks about a link once: the shell signed out of hears no more.
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            Phone.Tap("AuthButton");
+            dismissTips();
+            Phone.OpenLink("mobilityapp://subscribechannelnf?code=PETR");
+            Phone.WaitIdle();
+            Phone.Answer("Cancel");
+            Assert.Null(Phone.Dialog);
+            Phone.Menu();
+            Phone.Tap(BelralioResources.Exit);
+
             Start();
             Phone.Type("LoginEntry", "maria");
             Phone.Type("PasswordEntry", "maria123");
