@@ -112,7 +112,12 @@ namespace Mobility.Tests
             Assert.Contains("Help Bot", Phone.Screen());
             Assert.DoesNotContain("Lunch?", Phone.Screen());
 
-            Phone.Tap(actionOf("Maria Ivanova", "Delete"));
+            // A chat others have added ivan to comes with a pull of the list.
+            Store.ChatById("c4").Members.Add("IVAN");
+            Phone.Pull(Line("Maria Ivanova"));
+            Assert.Contains("Lunch?", waitFor("Lunch?"));
+
+            Phone.Tap(actionOf("Great, see you", "Delete"));
             Phone.Answer(BelralioResources.Yes);
 
             for (var i = 0; i < 50 && Store.ChatById("c1") != null; i++)

@@ -10,6 +10,9 @@ namespace Belralio.ViewModel
 {
     public class ChatsViewModel : TimelineViewModelBase<ChatViewModel>
     {
+        // Chats have no paging forward, so a pull reads the whole list again.
+        protected override bool ClearBeforeRefresh => true;
+
         public override async Task RefreshElements()
         {
             // Stops a second refresh starting while one is running.
