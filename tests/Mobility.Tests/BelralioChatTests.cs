@@ -192,6 +192,10 @@ namespace Mobility.Tests
             Phone.Tap("(send.png)");
             expect("It is ");
 
+            Phone.Type(entry(), "/echo two words");
+            Phone.Tap("(send.png)");
+            expect("You said: two words");
+
             Phone.Tap("Order boxes");
             expect("How many boxes?");
             Phone.Type(entry(), "many");

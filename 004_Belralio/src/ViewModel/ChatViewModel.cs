@@ -579,16 +579,15 @@ namespace Belralio.ViewModel
                         messageText);
                 }
 
-                // A slash command like "/price 42" splits into "price" and "42"; with more than
-                // one space only the first and last words are used, so "/a b c" sends "a" with
-                // argument "c".
+                // A slash command like "/price 42" splits into "price" and "42"; "/a b c" sends "a"
+                // with the argument "b c".
                 var result = messageText.Split();
                 return await MessagesRepository.TryExecuteCommand(
                     Settings.CurrentChannelCode,
                     botChatMember.Code,
                     result.FirstOrDefault().Replace("/", string.Empty),
                     ChatId,
-                    result.Length > 1 ? result.LastOrDefault() : string.Empty);
+                    string.Join(" ", result.Skip(1)));
             }
         }
 
