@@ -179,6 +179,16 @@ namespace Mobility.Tests
 
             expect("On my way");
             Assert.Contains(Store.Messages, m => m.ChatId == "c1" && m.Channel == "IVAN" && m.Content == "On my way");
+
+            // Maria answers from her phone: the message appears live in the open chat.
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                System.Text.Json.Nodes.JsonNode post(string path, object body) => System.Text.Json.Nodes.JsonNode.Parse(
+                    http.PostAsync(Url + path, System.Net.Http.Json.JsonContent.Create(body)).Result.Content.ReadAsStringAsync().Result);
+                var ticket = (string)post("/Login", new { Login = "maria", Password = "maria123", AppId = "BELRALIO" })["Ticket"];
+                post("/Execute", new { Method = "MESSANGER.MESSAGE.SR.ADD", Ticket = ticket, Parameters = new { CHANNEL = "MARIA", CHATID = "c1", CONTENT = "See you at the gate" } });
+            }
+            expect("See you at the gate");
         }
 
         [Fact]
