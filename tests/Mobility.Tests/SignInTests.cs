@@ -187,23 +187,34 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void C16_LivePush_ReachesTheApp()
+        public void C16_LivePush_ReachesTheApp_AlsoAfterSigningOutAndIn()
         {
             Start();
             signIn("ivan", "ivan123");
-            NotificationPayload received = null;
-            MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, ApplicationBase.IncomingPayloadReceived, (app, payload) => received = payload);
-
-            Store.Push(new[] { "1" }, "HubIncome", "hello", new System.Collections.Generic.Dictionary<string, object> { ["HUBID"] = "h1" });
-            for (var i = 0; i < 50 && received == null; i++)
+            var received = new System.Collections.Generic.List<NotificationPayload>();
+            MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, ApplicationBase.IncomingPayloadReceived, (app, payload) => received.Add(payload));
+            void push(string text)
             {
-                System.Threading.Thread.Sleep(100);
-                Phone.WaitIdle();
+                received.Clear();
+                Store.Push(new[] { "1" }, "HubIncome", text, new System.Collections.Generic.Dictionary<string, object> { ["HUBID"] = "h1" });
+                for (var i = 0; i < 30 && received.Count == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    Phone.WaitIdle();
+                }
             }
 
+            push("hello");
+            Assert.Equal("hello", Assert.Single(received).Message);
+            Assert.Equal("h1", received[0].Payload["HUBID"]);
+
+            Phone.Menu();
+            System.Threading.Thread.Sleep(600);
+            Phone.Tap(Wms.Resources.WmsResources.AccountExit);
+            signIn("ivan", "ivan123");
+            push("again");
             MessagingCenter.Unsubscribe<ApplicationBase, NotificationPayload>(this, ApplicationBase.IncomingPayloadReceived);
-            Assert.Equal("hello", received?.Message);
-            Assert.Equal("h1", received.Payload["HUBID"]);
+            Assert.Equal("again", Assert.Single(received).Message);
         }
     }
 }

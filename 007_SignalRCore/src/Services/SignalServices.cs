@@ -17,6 +17,9 @@ namespace SignalR.Core.Services
 
     private readonly string _appId;
 
+    // The session the service was made for; a new sign-in gets a new service.
+    private readonly string _ticket = Settings.Ticket;
+
     private static readonly Dictionary<string, SignalServices> ServicesCache = new Dictionary<string, SignalServices>();
 
     private int _triesLeft = 3;
@@ -35,12 +38,12 @@ namespace SignalR.Core.Services
     }
 
     /// <summary>
-    /// Returns one shared service per app id, creating it on first request.
+    /// Returns one shared service per app id and session, creating it on first request.
     /// </summary>
     public static SignalServices CreateServiceForApp(string appId)
     {
       SignalServices cachedService;
-      if (!ServicesCache.TryGetValue(appId, out cachedService))
+      if (!ServicesCache.TryGetValue(appId, out cachedService) || cachedService._ticket != Settings.Ticket)
       {
         cachedService = ServicesCache[appId] = new SignalServices(appId);
       }
