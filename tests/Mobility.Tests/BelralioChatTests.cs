@@ -345,11 +345,8 @@ namespace Mobility.Tests
         public void B31_WebAndErrorPages_OpenFromTheirMessages()
         {
             belralio();
-            void send(string message, string text)
-            {
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.MessagingCenter.Send(Common.Core.ApplicationBase.Current, message, text));
-                Phone.WaitIdle();
-            }
+            void send(string message, string text) =>
+                OnMain(() => Xamarin.Forms.MessagingCenter.Send(Common.Core.ApplicationBase.Current, message, text));
 
             send(Common.Core.Tools.Messages.OpenBrowserUri, "");
             Assert.DoesNotContain("web:", Phone.Screen());

@@ -43,10 +43,7 @@ namespace Mobility.Tests
         [Fact]
         public void B2_Mobility_WmsMenuHeaderOpensFeedChatsAndProfile()
         {
-            Start();
-            Phone.Type("LoginEntry", "ivan");
-            Phone.Type("PasswordEntry", "ivan123");
-            Phone.Tap("AuthButton");
+            SignInToMobility();
             settle();
 
             Phone.Menu();

@@ -69,38 +69,30 @@ namespace Mobility.Tests
         [Fact]
         public void C22_UserPickers_HandBackThePickedUsers_EmptyMultiPickStays()
         {
-            Start();
-            Phone.Type("LoginEntry", "ivan");
-            Phone.Type("PasswordEntry", "ivan123");
-            Phone.Tap("AuthButton");
+            SignInToMobility();
             var users = new Common.Core.Tools.ObservableCollectionFast<Common.Core.Model.User>();
             users.Add(new Common.Core.Model.User { Name = "Ivan Petrov" });
             users.Add(new Common.Core.Model.User { Name = "Maria Ivanova" });
             var navigation = ((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail.Navigation;
-            void onMain(System.Action action)
-            {
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
-                Phone.WaitIdle();
-            }
             Syncfusion.SfAutoComplete.XForms.SfAutoComplete box(Xamarin.Forms.Page page) =>
                 (Syncfusion.SfAutoComplete.XForms.SfAutoComplete)page.FindByName("autoComplete");
 
             Common.Core.View.ChooseUserPage single = null;
             Common.Core.Model.User picked = null;
-            onMain(() =>
+            OnMain(() =>
             {
                 single = new Common.Core.View.ChooseUserPage(users);
                 single.OnUserChoosed += (sender, e) => picked = e.CurrentUser;
                 navigation.PushAsync(single);
             });
             Assert.Contains("== < " + Resources.ChooseUser, Phone.Screen());
-            onMain(() => box(single).Select(users[1]));
+            OnMain(() => box(single).Select(users[1]));
             Assert.Same(users[1], picked);
             Assert.DoesNotContain(single, navigation.NavigationStack);
 
             Common.Core.View.ChooseUsersPage multi = null;
             System.Collections.ObjectModel.ObservableCollection<Common.Core.Model.User> chosen = null;
-            onMain(() =>
+            OnMain(() =>
             {
                 multi = new Common.Core.View.ChooseUsersPage(users, null, "Members");
                 multi.OnUsersChoosed += (sender, e) => chosen = e.SelectedItems;
@@ -110,7 +102,7 @@ namespace Mobility.Tests
             Assert.Null(chosen);
             Assert.Contains("== < Members", Phone.Screen());
 
-            onMain(() => box(multi).Select(users[0]));
+            OnMain(() => box(multi).Select(users[0]));
             Assert.DoesNotContain(users[0], multi.ViewModel.AvailableUsers);
             Phone.Tap(Resources.Done);
             Assert.Equal(new[] { "Ivan Petrov" }, chosen.Select(u => u.Name));

@@ -80,14 +80,36 @@ namespace Mobility.Tests
         }
 
         /// <summary>
-        /// The number of the first line of the screen that holds the text, to tap or type into.
+        /// The number of the first line of the screen (nested ones too) that holds the text, to tap or type into;
+        /// with after, the first such line after the first line holding after.
         /// </summary>
-        protected string Line(string text)
+        protected string Line(string text, string after = null)
         {
+            var seen = after == null;
             foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
-                if (line.StartsWith("[") && line.Contains(text))
+            {
+                if (!seen)
+                    seen = line.Contains(after);
+                else if (line.StartsWith("[") && line.Contains(text))
                     return line.Substring(1, line.IndexOf(']') - 1);
+            }
             throw new InvalidOperationException("No line holds " + text);
+        }
+
+        /// <summary>Mobility started and signed in as ivan: the main page.</summary>
+        protected string SignInToMobility()
+        {
+            Start();
+            Phone.Type("LoginEntry", "ivan");
+            Phone.Type("PasswordEntry", "ivan123");
+            return Phone.Tap("AuthButton");
+        }
+
+        /// <summary>Runs the action on the app's main thread, as a caller inside the app would, and lets the app settle.</summary>
+        protected void OnMain(Action action)
+        {
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
+            Phone.WaitIdle();
         }
 
         public void Dispose()

@@ -12,48 +12,26 @@ namespace Mobility.Tests
     [Collection("phone")]
     public class WmsDocumentTests : PhoneTest
     {
-        string signIn()
-        {
-            Start();
-            Phone.Type("LoginEntry", "ivan");
-            Phone.Type("PasswordEntry", "ivan123");
-            return Phone.Tap("AuthButton");
-        }
-
         JsonObject doc(string id) => Store.DocById(id);
 
         string content(string id, string key) => doc(id)?["CONTENT"]?[key]?.ToString();
-
-        /// <summary>The number of the first line (nested ones too) holding the text, after the first line holding after.</summary>
-        string at(string text, string after = null)
-        {
-            var seen = after == null;
-            foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
-            {
-                if (!seen)
-                    seen = line.Contains(after);
-                else if (line.StartsWith("[") && line.Contains(text))
-                    return line.Substring(1, line.IndexOf(']') - 1);
-            }
-            throw new System.InvalidOperationException("No line holds " + text);
-        }
 
         /// <summary>Opens a type from the side menu (its group opened if need be), half a second after the last tap.</summary>
         string open(string type, string group)
         {
             System.Threading.Thread.Sleep(600);
             if (!Phone.Menu().Contains("| " + type))
-                Phone.Tap(at("tap: " + group));
-            return Phone.Tap(at("| " + type));
+                Phone.Tap(Line("tap: " + group));
+            return Phone.Tap(Line("| " + type));
         }
 
         /// <summary>Opens the "more" menu of the row showing the text.</summary>
-        string more(string rowText) => Phone.Tap(at("tap: (more_grey.png)", rowText));
+        string more(string rowText) => Phone.Tap(Line("tap: (more_grey.png)", rowText));
 
         [Fact]
         public void W1_MainPage_OpensTheFirstTypesDocumentsWithTheMenu()
         {
-            var screen = signIn();
+            var screen = SignInToMobility();
 
             Assert.Contains("== Goods receipt ==", screen);
             Assert.Contains("R-0001", screen);
@@ -85,12 +63,11 @@ namespace Mobility.Tests
         /// <summary>A finger scrolls the list to its last row.</summary>
         string scrollToEnd()
         {
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+            OnMain(() =>
             {
                 var view = list();
                 view.SendCellAppearing(view.TemplatedItems.Last());
             });
-            Phone.WaitIdle();
             return Phone.Screen();
         }
 
@@ -108,7 +85,7 @@ namespace Mobility.Tests
                 return screen;
             }
 
-            signIn();
+            SignInToMobility();
             var screen = ready(open("Inventory", "Warehouse"));
             Assert.Contains("== Inventory ==", screen);
             Assert.Contains("A-01-01", screen);
@@ -116,9 +93,9 @@ namespace Mobility.Tests
             // A tap within half a second of the type just opened is ignored.
             System.Threading.Thread.Sleep(600);
             if (!Phone.Menu().Contains("| Tasks"))
-                Phone.Tap(at("tap: " + WmsResources.Processes));
+                Phone.Tap(Line("tap: " + WmsResources.Processes));
             ((Wms.View.MenuPage)((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Master).DateTimeTap = System.DateTime.Now;
-            Assert.DoesNotContain("== Tasks ==", Phone.Tap(at("| Tasks")));
+            Assert.DoesNotContain("== Tasks ==", Phone.Tap(Line("| Tasks")));
             Phone.Menu();
 
             screen = ready(open("Tasks", WmsResources.Processes));
@@ -132,7 +109,7 @@ namespace Mobility.Tests
         [Fact]
         public void W3_DocumentList_SearchesAndPagesOlder_WithTotals()
         {
-            var screen = signIn();
+            var screen = SignInToMobility();
             Assert.Contains("1502.5", screen);
             Assert.DoesNotContain("R-0006", screen);
 
@@ -155,7 +132,7 @@ namespace Mobility.Tests
         public void W3_Totals_AValueOfAnotherKindIsAnAggregationError()
         {
             doc("d1")["CONTENT"]["TOTAL"] = true;
-            signIn();
+            SignInToMobility();
             Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.AggregationError));
         }
 
@@ -163,7 +140,7 @@ namespace Mobility.Tests
         public void W4_TabSet_OpensOneListPerType()
         {
             Store.DocProps("INVENTORY")["SortOrder"] = 1;
-            signIn();
+            SignInToMobility();
             open("Goods receipt / Inventory", "Warehouse");
             Phone.WaitIdle();
             var screen = Phone.Screen();
@@ -182,7 +159,7 @@ namespace Mobility.Tests
         [Fact]
         public void W5_C15_ScanDocument_ButtonOpensTheScannerAndTheCodeOpensTheDocument()
         {
-            signIn();
+            SignInToMobility();
             Phone.Tap("(barcode.png)");
             Phone.Scan("R-0001");
             Phone.WaitIdle();
@@ -194,7 +171,7 @@ namespace Mobility.Tests
         [Fact]
         public void W5_ScanDocument_EmptyCodeIsIgnored()
         {
-            signIn();
+            SignInToMobility();
             var count = Store.Documents.Count;
             var screen = Phone.Enter(Line("entry: " + WmsResources.EnterBarcode));
             Assert.Contains("== Goods receipt ==", screen);
@@ -204,7 +181,7 @@ namespace Mobility.Tests
         [Fact]
         public void W6_DocumentForm_AddsADocumentWithALookup()
         {
-            signIn();
+            SignInToMobility();
             Phone.Tap(WmsResources.AddDocument);
             Phone.Type(Line("entry: Number"), "R-0100");
             Phone.Type((int.Parse(Line("label: Supplier")) + 1).ToString(), "Glob");
@@ -219,7 +196,7 @@ namespace Mobility.Tests
         [Fact]
         public void W7_DeleteDocument_AfterConfirmTheRowIsGone()
         {
-            signIn();
+            SignInToMobility();
             more("R-0003");
             Phone.Answer(WmsResources.Delete);
             var screen = Phone.Answer(WmsResources.Yes);
@@ -230,7 +207,7 @@ namespace Mobility.Tests
         [Fact]
         public void W8_DocumentMethod_RunsAndRereads()
         {
-            signIn();
+            SignInToMobility();
             open("Tasks", WmsResources.Processes);
             more("Label the new shelves");
             var screen = Phone.Answer("Complete");

@@ -8,44 +8,22 @@ namespace Mobility.Tests
     [Collection("phone")]
     public class WmsMoreTests : PhoneTest
     {
-        string signIn()
-        {
-            Start();
-            Phone.Type("LoginEntry", "ivan");
-            Phone.Type("PasswordEntry", "ivan123");
-            return Phone.Tap("AuthButton");
-        }
-
-        /// <summary>The number of the first line (nested ones too) holding the text, after the first line holding after.</summary>
-        string at(string text, string after = null)
-        {
-            var seen = after == null;
-            foreach (var line in Phone.Screen().Split('\n').Select(l => l.TrimStart()))
-            {
-                if (!seen)
-                    seen = line.Contains(after);
-                else if (line.StartsWith("[") && line.Contains(text))
-                    return line.Substring(1, line.IndexOf(']') - 1);
-            }
-            throw new System.InvalidOperationException("No line holds " + text);
-        }
-
         /// <summary>Taps a side-menu item, half a second after opening the menu.</summary>
         string menu(string item)
         {
             Phone.Menu();
             System.Threading.Thread.Sleep(600);
-            return Phone.Tap(at(item));
+            return Phone.Tap(Line(item));
         }
 
         [Fact]
         public void W22_Settings_MainPrintAndScanTabs()
         {
-            signIn();
+            SignInToMobility();
             var screen = menu(WmsResources.Settings);
             Assert.Contains(WmsResources.MainSettings, screen);
             Assert.Contains("= " + WmsResources.Russian, screen);
-            Phone.Pick(at("picker: " + WmsResources.ChooseLanguage), WmsResources.English);
+            Phone.Pick(Line("picker: " + WmsResources.ChooseLanguage), WmsResources.English);
             Assert.Equal("en-US", Common.Core.Helpers.Settings.Culture);
             Assert.Contains(Phone.Notices, n => n.Contains(WmsResources.NeedReloadApp));
 
@@ -58,12 +36,12 @@ namespace Mobility.Tests
         [Fact]
         public void W22_PrintSettings_BluetoothWithNoDeviceSaysCheckBluetooth()
         {
-            signIn();
+            SignInToMobility();
             menu(WmsResources.Settings);
             Phone.Tab(WmsResources.PrintSettings);
-            Phone.Tap(at("switch: "));
-            Phone.Pick(at("picker: " + WmsResources.ChoosePrintType), WmsResources.Bluetooth);
-            Phone.Type(at("entry:"), "AA:BB:CC:DD:EE:FF");
+            Phone.Tap(Line("switch: "));
+            Phone.Pick(Line("picker: " + WmsResources.ChoosePrintType), WmsResources.Bluetooth);
+            Phone.Type(Line("entry:"), "AA:BB:CC:DD:EE:FF");
             Phone.Tap(WmsResources.Bluetooth);
             Phone.WaitIdle();
             Assert.Equal("BT", Common.ZplPrinting.Helpers.Settings.PrintType);
@@ -73,10 +51,10 @@ namespace Mobility.Tests
         [Fact]
         public void W10_Filter_NarrowsTheList()
         {
-            signIn();
+            SignInToMobility();
             Phone.Tap(WmsResources.Filter);
-            Phone.Pick(at("picker:", "Total"), WmsResources.More);
-            Phone.Type(at("entry", "Total"), "350");
+            Phone.Pick(Line("picker:", "Total"), WmsResources.More);
+            Phone.Type(Line("entry", "Total"), "350");
             Phone.Tap(WmsResources.Apply);
             Phone.WaitIdle();
             var screen = Phone.Screen();
@@ -89,10 +67,10 @@ namespace Mobility.Tests
         [Fact]
         public void W9_MultiSelect_RunsAMethodOnTheCheckedDocuments()
         {
-            signIn();
+            SignInToMobility();
             Phone.Tap(WmsResources.MultiChoice);
-            Phone.Tap(at("(empty_circle.png)", "R-0001"));
-            Phone.Tap(at("(empty_circle.png)", "R-0002"));
+            Phone.Tap(Line("(empty_circle.png)", "R-0001"));
+            Phone.Tap(Line("(empty_circle.png)", "R-0002"));
             Phone.Tap(WmsResources.SelectionMenu);
             Phone.Answer("Confirm");
             Phone.WaitIdle();
@@ -105,7 +83,7 @@ namespace Mobility.Tests
         [Fact]
         public void W9_MultiSelect_NoneCheckedAsksToRunForAllDocuments()
         {
-            signIn();
+            SignInToMobility();
             Phone.Tap(WmsResources.MultiChoice);
             Phone.Tap(WmsResources.SelectionMenu);
             var screen = Phone.Answer("Confirm");
@@ -138,7 +116,7 @@ namespace Mobility.Tests
         [Fact]
         public void W23_NewDataPush_ShowsViewNewThatReloadsTheList()
         {
-            signIn();
+            SignInToMobility();
             var saved = Store.DocById("d1").ToJsonString().Replace("R-0001", "R-0100").Replace("\"d1\"", "\"d100\"");
             Store.Documents.Add(System.Text.Json.Nodes.JsonNode.Parse(saved).AsObject());
             pushNewDocument(System.DateTime.Now);
@@ -156,7 +134,7 @@ namespace Mobility.Tests
         [Fact]
         public void W23_NewDataPush_AnOlderStampIsIgnored()
         {
-            signIn();
+            SignInToMobility();
             var now = System.DateTime.Now;
             pushNewDocument(now);
             waitFor(viewNew);
@@ -173,10 +151,9 @@ namespace Mobility.Tests
         [Fact]
         public void W24_EmptyMainPage_ShowsItsTitleAndNoTabs()
         {
-            signIn();
+            SignInToMobility();
             var detail = ((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail;
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => detail.Navigation.PushAsync(new Wms.View.MainPage()));
-            Phone.WaitIdle();
+            OnMain(() => detail.Navigation.PushAsync(new Wms.View.MainPage()));
             var screen = Phone.Screen();
             Assert.Contains("== < WMS ==", screen);
             Assert.Contains("tabs: \n", screen);

@@ -37,10 +37,7 @@ namespace Mobility.Tests
         /// <summary>Signs in as ivan and opens the positions of the receipt R-0001.</summary>
         string openReceipt()
         {
-            Start();
-            Phone.Type("LoginEntry", "ivan");
-            Phone.Type("PasswordEntry", "ivan123");
-            Phone.Tap("AuthButton");
+            SignInToMobility();
             waitFor("Number: R-0001");
             open("Number: R-0001");
             return waitFor("Article: A100");
