@@ -138,7 +138,7 @@ namespace Belralio
         public override void StartRegistrationFlow()
         {
             // A shell shown over the sign-in pages stops listening before they replace it.
-            foreach (var shell in MainPage?.Navigation.ModalStack.OfType<BelralioNavigationPage>().ToList() ?? Enumerable.Empty<BelralioNavigationPage>())
+            foreach (var shell in MainPage?.Navigation.ModalStack.OfType<BelralioNavigationPage>() ?? Enumerable.Empty<BelralioNavigationPage>())
                 shell.UnsubscribeMessages();
             base.StartRegistrationFlow();
 
