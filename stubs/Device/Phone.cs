@@ -173,7 +173,7 @@ namespace Device
         /// <summary>A link is opened with the app (OnOpenLink).</summary>
         public string OpenLink(string url)
         {
-            Record("> link " + url);
+            Record("> open " + url);
             var open = OnOpenLink ?? throw new InvalidOperationException("Links are not wired: set Phone.OnOpenLink.");
             OnMain(() => open(url));
             return Screen();

@@ -10,7 +10,7 @@ namespace Device
     {
         const string Help =
             "tap N|text, type N|text words, enter [N|text], pick N|text choice, scroll N|row, pull N|row, menu, back, tab title, answer text, cancel, " +
-            "scan code, network on|off, push json, link url, printer name mac, screen, log, quit";
+            "scan code, network on|off, push json, notification text, open url, printer name mac, screen, log, quit";
 
         /// <summary>How each app starts, by name ("mobility", "belralio"); filled in by Wire.</summary>
         public static Dictionary<string, Func<Application>> Launchers { get; } = new Dictionary<string, Func<Application>>(StringComparer.OrdinalIgnoreCase);
@@ -85,7 +85,8 @@ namespace Device
                 case "scan": return phone.Scan(rest);
                 case "network": return phone.Network(rest.Equals("on", StringComparison.OrdinalIgnoreCase));
                 case "push": return phone.Push(rest);
-                case "link": return phone.OpenLink(rest);
+                case "notification": return phone.TapNotification(rest);
+                case "open": return phone.OpenLink(rest);
                 case "printer":
                     phone.Printer(first, second);
                     return phone.Screen();
