@@ -7,9 +7,12 @@ using Common.Core.Interfaces;
 using Common.Core.View;
 using Common.Core.ViewModel;
 using Common.Core.WebService;
+using Common.EUSign;
 using FrazzApps.Xamarin.AnalyticsConnector;
 using Plugin.Connectivity;
 using Xamarin.Forms;
+using ZXing;
+using ZXing.Mobile;
 
 namespace Common.Core
 {
@@ -145,6 +148,9 @@ namespace Common.Core
             LoginInfo info = null;
             try
             {
+                // As every sign-in does, a saved secure gateway is opened first.
+                if (Settings.IsSecureConnection && !SignatureManager.IsSecureClientRunning())
+                    await ConnectionHelper.EstablishSecureConnection(Settings.Url);
                 info = await LoginHelper.TryLoginFromCurrentSessionOrSecureStorage();
             }
             catch (Exception e)
@@ -175,6 +181,9 @@ namespace Common.Core
 
         public void OnIncomingPayload(NotificationPayload payload)
         {
+            // A payload read from the push's JSON keeps its URI as text; its receivers take a Uri.
+            if (payload.Payload != null && payload.Payload.TryGetValue("URI", out var uri) && uri is string text)
+                payload.Payload["URI"] = new Uri(text);
             MessagingCenter.Send(this, IncomingPayloadReceived, payload);
         }
 
@@ -194,11 +203,13 @@ namespace Common.Core
         /// </summary>
         void openScanner(Action<string> onScanned)
         {
-            var scanner = new CustomZXingScannerPage();
+            var scanner = new CustomZXingScannerPage(scanningOptions());
             scanner.OnScanResult += result => Device.BeginInvokeOnMainThread(async () =>
             {
                 if (result == null || !scanner.ScannedQr.Add(result.Text))
                     return;
+                if (Settings.SoundOnScan)
+                    DependencyService.Get<IScanSound>()?.Play();
                 if (!Settings.ReScan)
                 {
                     scanner.IsScanning = false;
@@ -207,6 +218,25 @@ namespace Common.Core
                 onScanned?.Invoke(result.Text);
             });
             Device.BeginInvokeOnMainThread(() => MainPage.Navigation.PushModalAsync(scanner));
+        }
+
+        /// <summary>
+        /// The formats that the Scan settings allow; all when AvailableAllBarcodeFormats is on.
+        /// </summary>
+        static MobileBarcodeScanningOptions scanningOptions()
+        {
+            var options = new MobileBarcodeScanningOptions();
+            if (Settings.AvailableAllBarcodeFormats)
+                return options;
+            if (Settings.QrCodeAvailable)
+                options.PossibleFormats.Add(BarcodeFormat.QR_CODE);
+            if (Settings.Barcode128Available)
+                options.PossibleFormats.Add(BarcodeFormat.CODE_128);
+            if (Settings.BarcodeEAN13Available)
+                options.PossibleFormats.Add(BarcodeFormat.EAN_13);
+            if (Settings.BarcodeEAN8Available)
+                options.PossibleFormats.Add(BarcodeFormat.EAN_8);
+            return options;
         }
     }
 }

@@ -61,6 +61,7 @@ namespace Device
             };
             NotificationManager.NotificationPosted += (sender, notification) =>
                 phone.Notice($"notification: {notification.ContentTitle} — {notification.ContentText}");
+            Android.Media.ToneGenerator.TonePlayed += (sender, tone) => phone.Notice("beep");
         }
     }
 

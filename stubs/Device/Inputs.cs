@@ -207,6 +207,25 @@ namespace Device
             return Screen();
         }
 
+        /// <summary>
+        /// The arrow in the title bar: the navigation page on top goes back one page, as Android's toolbar does (the
+        /// page's back handler is not asked).
+        /// </summary>
+        public string Up()
+        {
+            Record("> up");
+            OnMain(() =>
+            {
+                Unfocus();
+                var navigation = Chain(Root(Application.Current)).OfType<NavigationPage>().LastOrDefault();
+                if (navigation == null || navigation.Navigation.NavigationStack.Count < 2 || !NavigationPage.GetHasBackButton(navigation.CurrentPage))
+                    Notice("up: this screen has no back arrow");
+                else
+                    navigation.PopAsync();
+            });
+            return Screen();
+        }
+
         /// <summary>Selects a tab by its title.</summary>
         public string Tab(string title)
         {

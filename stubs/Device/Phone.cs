@@ -97,6 +97,8 @@ namespace Device
                         proxy.Inner = null;
                     }
                 };
+                // As Android does when a modal page closes: the page below is told at once that it shows again.
+                Application.Current.ModalPopped += (sender, e) => phone.Sync();
                 return 0;
             });
             return phone;
@@ -144,12 +146,12 @@ namespace Device
             return false;
         }
 
-        /// <summary>The camera reads a code.</summary>
-        public string Scan(string code)
+        /// <summary>The camera reads a code, a QR code unless another format is named.</summary>
+        public string Scan(string code, ZXing.BarcodeFormat format = ZXing.BarcodeFormat.QR_CODE)
         {
-            Record("> scan " + code);
-            if (!DeviceSeam.Scan(code))
-                Notice("scan: no scanner is open");
+            Record("> scan " + code + " " + format);
+            if (!DeviceSeam.Scan(code, format))
+                Notice("scan: no open scanner reads it");
             return Screen();
         }
 

@@ -9,8 +9,8 @@ namespace Device
     public static partial class Program
     {
         const string Help =
-            "tap N|text, type N|text words, enter [N|text], pick N|text choice, scroll N|row, pull N|row, menu, back, tab title, answer text, cancel, " +
-            "scan code, network on|off, push json, notification text, open url, printer name mac, screen, log, quit";
+            "tap N|text, type N|text words, enter [N|text], pick N|text choice, scroll N|row, pull N|row, menu, back, up, tab title, answer text, cancel, " +
+            "scan code [QR_CODE|CODE_128|EAN_13|EAN_8], network on|off, push json, notification text, open url, printer name mac, screen, log, quit";
 
         /// <summary>How each app starts, by name ("mobility", "belralio"); filled in by Wire.</summary>
         public static Dictionary<string, Func<Application>> Launchers { get; } = new Dictionary<string, Func<Application>>(StringComparer.OrdinalIgnoreCase);
@@ -63,6 +63,8 @@ namespace Device
                     Console.WriteLine("! " + e.Message);
                 }
             }
+            // The app finishes what it is doing before the phone's program ends, so its preferences are on disk.
+            phone.WaitIdle();
             return 0;
         }
 
@@ -79,10 +81,13 @@ namespace Device
                 case "pull": return phone.Pull(rest);
                 case "menu": return phone.Menu();
                 case "back": return phone.Back();
+                case "up": return phone.Up();
                 case "tab": return phone.Tab(rest);
                 case "answer": return phone.Answer(rest);
                 case "cancel": return phone.Cancel();
-                case "scan": return phone.Scan(rest);
+                case "scan":
+                    var format = Array.Find(Enum.GetNames(typeof(ZXing.BarcodeFormat)), name => name.Equals(second, StringComparison.OrdinalIgnoreCase));
+                    return format == null ? phone.Scan(rest) : phone.Scan(first, (ZXing.BarcodeFormat)Enum.Parse(typeof(ZXing.BarcodeFormat), format));
                 case "network": return phone.Network(rest.Equals("on", StringComparison.OrdinalIgnoreCase));
                 case "push": return phone.Push(rest);
                 case "notification": return phone.TapNotification(rest);

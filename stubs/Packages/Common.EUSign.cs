@@ -52,7 +52,7 @@ namespace Common.EUSign
 {
     public static class SignatureManager
     {
-        static readonly Dictionary<string, int> tunnels = new Dictionary<string, int>();
+        static readonly Dictionary<string, TcpListener> tunnels = new Dictionary<string, TcpListener>();
 
         public static List<KCC> GetKCCs()
         {
@@ -107,15 +107,14 @@ namespace Common.EUSign
             var gateway = gatewayAddress.Trim() + ":" + gatewayPort;
             lock (tunnels)
             {
-                if (!tunnels.TryGetValue(gateway, out var localPort))
+                if (!tunnels.TryGetValue(gateway, out var listener))
                 {
-                    var listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener = new TcpListener(IPAddress.Loopback, 0);
                     listener.Start();
-                    localPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-                    tunnels[gateway] = localPort;
+                    tunnels[gateway] = listener;
                     Accept(listener, gatewayAddress.Trim(), gatewayPort);
                 }
-                return Task.FromResult(new SecureConnectResult { Success = true, LocalPort = localPort });
+                return Task.FromResult(new SecureConnectResult { Success = true, LocalPort = ((IPEndPoint)listener.LocalEndpoint).Port });
             }
         }
 
@@ -123,7 +122,15 @@ namespace Common.EUSign
         {
             while (true)
             {
-                var local = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
+                TcpClient local;
+                try
+                {
+                    local = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
+                }
+                catch (Exception)
+                {
+                    return; // the tunnel is closed (the process that opened it has ended)
+                }
                 Forward(local, host, port);
             }
         }

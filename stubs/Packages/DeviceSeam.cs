@@ -126,9 +126,6 @@ namespace Stubs
         public static string Model { get; set; } = "Stand-in phone";
         public static string Version { get; set; } = "10";
 
-        /// <summary>Names of the permissions granted on the device (Plugin.Permissions.Abstractions.Permission).</summary>
-        public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
-
         public static List<Calendar> Calendars { get; } = new List<Calendar>();
         public static List<CalendarEvent> CalendarEvents { get; } = new List<CalendarEvent>();
 

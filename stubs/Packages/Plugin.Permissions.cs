@@ -1,7 +1,8 @@
-// Stand-in: Plugin.Permissions (the person allows or denies on the device).
+// Stand-in: Plugin.Permissions (the person allows or denies on the device; a grant is kept in the phone's preferences).
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Permissions.Abstractions;
+using Plugin.Settings;
 using Stubs;
 
 namespace Plugin.Permissions.Abstractions
@@ -48,25 +49,18 @@ namespace Plugin.Permissions
                         var options = new[] { "Allow", "Deny" };
                         var answer = await DeviceSeam.Ask(new DeviceRequest { Kind = DeviceRequestKind.Permission, Text = permission.ToString(), Options = options });
                         if (answer == options[0])
-                        {
-                            lock (DeviceSeam.GrantedPermissions)
-                            {
-                                DeviceSeam.GrantedPermissions.Add(permission.ToString());
-                            }
-                        }
+                            CrossSettings.Current.AddOrUpdateValue(Key(permission), true);
                     }
                     result[permission] = Status(permission);
                 }
                 return result;
             }
 
-            static PermissionStatus Status(Permission permission)
-            {
-                lock (DeviceSeam.GrantedPermissions)
-                {
-                    return DeviceSeam.GrantedPermissions.Contains(permission.ToString()) ? PermissionStatus.Granted : PermissionStatus.Denied;
-                }
-            }
+            /// <summary>A granted permission is kept in the phone's preferences, as a phone keeps it across starts.</summary>
+            static PermissionStatus Status(Permission permission) =>
+                CrossSettings.Current.GetValueOrDefault(Key(permission), false) ? PermissionStatus.Granted : PermissionStatus.Denied;
+
+            static string Key(Permission permission) => "PermissionGranted." + permission;
         }
     }
 }

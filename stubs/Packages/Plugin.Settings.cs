@@ -114,8 +114,13 @@ namespace Plugin.Settings
 
             void Save()
             {
+                // Written beside and then moved over the old file, so that a program ending mid-write never leaves half a file.
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(loadedPath)));
-                File.WriteAllText(loadedPath, JsonConvert.SerializeObject(values, Formatting.Indented));
+                File.WriteAllText(loadedPath + ".new", JsonConvert.SerializeObject(values, Formatting.Indented));
+                if (File.Exists(loadedPath))
+                    File.Replace(loadedPath + ".new", loadedPath, null);
+                else
+                    File.Move(loadedPath + ".new", loadedPath);
             }
         }
     }

@@ -215,6 +215,12 @@ namespace Mobility.Tests
             Phone.Type(entry(), "5");
             Phone.Tap("(send.png)");
             expect("The order for 5 boxes is placed.");
+
+            Phone.Tap("Check a barcode");
+            expect("Scan the barcode");
+            Phone.Tap(BelralioResources.ScanBarcode);
+            Phone.Scan("4600001");
+            expect("Barcode 4600001 is in stock.");
         }
 
         [Fact]
@@ -310,6 +316,11 @@ namespace Mobility.Tests
             dismissTips();
 
             expect("Great, see you");
+
+            Phone.Push("{\"Message\": \"Maria's channel\", \"Payload\": {\"Action\": \"OpenUrl\", \"Id\": 8, \"Payload\": {\"URI\": \"mobilityapp://channel?code=MARIA\"}}}");
+            Phone.TapNotification("Maria's channel");
+            dismissTips();
+            expect("Shift manager");
         }
 
         [Fact]

@@ -41,12 +41,17 @@ namespace Mobility.Tests
             Assert.Contains("(user_security.png) | Secure", screen);
             Assert.StartsWith("http://localhost:", Common.Core.Helpers.Settings.Url);
             Assert.NotEqual(port, new System.Uri(Common.Core.Helpers.Settings.Url).Port.ToString());
+            var tunnel = Common.Core.Helpers.Settings.Url;
 
             Phone.Back();
             Phone.Type("LoginEntry", "petr");
             Phone.Type("PasswordEntry", "petr123");
             Phone.Tap("AuthButton");
             Assert.Contains(Store.Sessions.Values, s => s.Active && s.UserId == "3");
+
+            // A restart: the tunnel has ended; the stored session signs in through a new one on another port.
+            Assert.DoesNotContain("#AuthButton", Start("belralio", presetUrl: false));
+            Assert.NotEqual(tunnel, Common.Core.Helpers.Settings.Url);
         }
 
         [Fact]

@@ -66,6 +66,11 @@ namespace Mobility.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
+            // The secure gateway's tunnels end with the process that opened them.
+            var tunnels = (System.Collections.IDictionary)typeof(Common.EUSign.SignatureManager).GetField("tunnels", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (TcpListener tunnel in tunnels.Values)
+                tunnel.Stop();
+            tunnels.Clear();
             Stubs.DeviceSeam.NetworkOn = true;
             Stubs.DeviceSeam.Printers.Clear();
             Common.ZplPrinting.Helpers.Settings.ActiveBlueToothDevice = null;

@@ -107,9 +107,9 @@ namespace Mobility.Tests
             Phone.Answer("");
             Assert.Contains(Phone.Notices, n => n.Contains("Error ="));
 
-            Phone.Tap("(facebook.png)");
-            Phone.Answer("maria.ivanova.fb");
-            Assert.True(signedIn("maria"));
+            Phone.Tap("(google.png)");
+            Phone.Answer("ivan.petrov@gmail.com");
+            Assert.True(signedIn("ivan"));
         }
 
         [Fact]

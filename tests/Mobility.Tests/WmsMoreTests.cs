@@ -34,6 +34,27 @@ namespace Mobility.Tests
         }
 
         [Fact]
+        public void W22_C15_ScanSettings_TheScannerReadsTheAllowedFormatsAndBeepsWithSound()
+        {
+            SignInToMobility();
+            Phone.Tap("(barcode.png)");
+            Phone.Scan("R-0001");
+            Assert.Contains("beep", Phone.Notices);
+            Phone.Up();
+
+            menu(WmsResources.Settings);
+            Phone.Tab(WmsResources.ScanSettings);
+            Phone.Tap(Line("switch: on", WmsResources.SoundOnScan));
+            Phone.Tap(Line("switch: on", WmsResources.AvailableAllBarcodeFormats));
+            Phone.Tap(Line("switch: on", WmsResources.QrCodeAvailable));
+            Phone.Up();
+            Phone.Tap("(barcode.png)");
+            Assert.Contains("scan: no open scanner reads it", Phone.Scan("R-0002"));
+            Assert.Contains("tabs: [Lines]", Phone.Scan("R-0002", ZXing.BarcodeFormat.CODE_128));
+            Assert.Single(Phone.Log, l => l == "beep");
+        }
+
+        [Fact]
         public void W22_PrintSettings_BluetoothWithNoDeviceSaysCheckBluetooth()
         {
             SignInToMobility();

@@ -98,6 +98,10 @@ namespace Mobility.Tests
             Assert.Contains("Box: BX-0001", screen);
             Assert.Contains("Box: BX-0002", screen);
             Assert.DoesNotContain("Article: A200", screen);
+
+            // Android's back key is Wms's own; the arrow in the title bar goes up a level.
+            Assert.Contains("Article: A200", Phone.Up());
+            Assert.Contains("Number: R-0002", Phone.Up());
         }
     
 
@@ -287,6 +291,8 @@ namespace Mobility.Tests
             Assert.Contains(string.Format(WmsResources.AttachmentsTo, "i2"), screen);
             screen = Phone.Tap("pallet.jpg");
             Assert.Contains("== < pallet.jpg ==", screen);
+            screen = Phone.Tap(Common.Core.Properties.Resources.Done);
+            Assert.Contains(string.Format(WmsResources.AttachmentsTo, "i2"), screen);
         }
     
 

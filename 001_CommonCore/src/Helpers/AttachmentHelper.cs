@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Common.Core.Model;
 using Common.Core.View;
+using Common.Core.ViewModel;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -12,7 +13,8 @@ namespace Common.Core.Helpers
     public static class AttachmentHelper
     {
         /// <summary>
-        /// Saves the file into the temporary folder and shows it: images and PDF in the app's viewers, anything
+        /// Saves the file into the temporary folder and shows it: images and PDF in the app's viewers (modal pages
+        /// that close with Done), anything
         /// else at its server address. A failed fetch shows its error.
         /// </summary>
         public static async Task Open(AttachmentTempFile file)
@@ -29,10 +31,10 @@ namespace Common.Core.Helpers
                 case "JPG":
                 case "JPEG":
                 case "PNG":
-                    await currentNavigation().PushAsync(new ImageViewerPage(file.FileName, path));
+                    await currentNavigation().PushModalAsync(new ImageViewerPage(file.FileName, path).WithinNavigationPage());
                     break;
                 case "PDF":
-                    await currentNavigation().PushAsync(new PdfViewerPage(file.FileName, path));
+                    await currentNavigation().PushModalAsync(new PdfViewerPage(file.FileName, path).WithinNavigationPage());
                     break;
                 default:
                     Device.OpenUri(new Uri(file.Url));

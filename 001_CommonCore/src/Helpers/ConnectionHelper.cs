@@ -37,7 +37,8 @@ namespace Common.Core.Helpers
         /// </summary>
         public static async Task<string> EstablishSecureConnection(string url)
         {
-            var service = Settings.Urls.FirstOrDefault(u => u.IsCurrent && u.IsSecure);
+            var urls = Settings.Urls;
+            var service = urls.FirstOrDefault(u => u.IsCurrent && u.IsSecure);
             if (service == null)
                 return string.Empty;
 
@@ -52,6 +53,12 @@ namespace Common.Core.Helpers
                 UserDialogs.Instance.Toast(connection.Error);
                 return string.Empty;
             }
+
+            // A new tunnel listens on a new local port: the saved address follows it, as when it was first connected.
+            service.FullWebServiceUrl = new UriBuilder(service.FullWebServiceUrl) { Port = connection.LocalPort }.Uri.ToString();
+            service.LocalPort = connection.LocalPort;
+            Settings.Urls = urls;
+            Settings.Url = service.FullWebServiceUrl;
             return connection.LocalPort.ToString();
         }
     }

@@ -63,4 +63,12 @@ namespace Common.Core.Interfaces
 
         string AssemblyCode { get; }
     }
+
+    /// <summary>
+    /// The short sound that confirms a scanned code.
+    /// </summary>
+    public interface IScanSound
+    {
+        void Play();
+    }
 }

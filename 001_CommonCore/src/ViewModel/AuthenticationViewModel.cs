@@ -470,7 +470,7 @@ namespace Common.Core.ViewModel
 					clientSecret: null, // NOTE: DO NOT use client secret for a mobile app
 					scope: "https://www.googleapis.com/auth/userinfo.email",
 					authorizeUrl: new Uri("https://accounts.google.com/o/oauth2/auth"),
-					redirectUrl: new Uri("com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID:/oauth2redirect"),
+					redirectUrl: new Uri("com.googleusercontent.apps.YOUR-GOOGLE-CLIENT-ID:/oauth2redirect"),
 					accessTokenUrl: new Uri("https://accounts.google.com/o/oauth2/token"),
 					getUsernameAsync: null,
 					isUsingNativeUI: true);

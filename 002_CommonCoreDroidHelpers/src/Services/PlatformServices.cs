@@ -30,6 +30,7 @@ namespace Common.CoreDroid
             DependencyService.Register<IFileSystemHelper, FileSystemHelper>();
             DependencyService.Register<IFileDeleter, FileDeleter>();
             DependencyService.Register<ILocalize, Localize>();
+            DependencyService.Register<IScanSound, ScanSound>();
         }
     }
 
@@ -91,5 +92,10 @@ namespace Common.CoreDroid
             Thread.CurrentThread.CurrentCulture = info;
             Thread.CurrentThread.CurrentUICulture = info;
         }
+    }
+
+    public class ScanSound : IScanSound
+    {
+        public void Play() => new Android.Media.ToneGenerator(Android.Media.Stream.Notification, 100).StartTone(Android.Media.Tone.PropBeep, 150);
     }
 }

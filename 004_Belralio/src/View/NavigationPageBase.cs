@@ -473,8 +473,7 @@ namespace Belralio.View
             if (payload.Action == Actions.OpenUrl)
             {
                 object uri;
-                // If the value stored under "URI" is not a Uri, null is sent, and the IncomingUrl
-                // handler then dereferences it.
+                // ApplicationBase.OnIncomingPayload has turned the URI's text into a Uri.
                 if (args.TryGetValue("URI", out uri))
                 {
                     MessagingCenter.Send(ApplicationBase.Current, Messages.IncomingUrl, uri as Uri);
