@@ -361,7 +361,9 @@ namespace Mobility.Tests
 
             send(Common.Core.Tools.Messages.OpenBrowserUri, "");
             Assert.DoesNotContain("web:", Phone.Screen());
-            send(Common.Core.Tools.Messages.OpenBrowserUri, Url + "/Files/rules.txt");
+            // A pushed web address opens in the browser page when its notification is tapped.
+            Phone.Push("{\"Message\": \"The rules\", \"Payload\": {\"Action\": \"OpenUrl\", \"Id\": 9, \"Payload\": {\"URI\": \"" + Url + "/Files/rules.txt\"}}}");
+            Phone.TapNotification("The rules");
             expect("web: " + Url + "/Files/rules.txt");
             Phone.Back();
 

@@ -473,10 +473,14 @@ namespace Belralio.View
             if (payload.Action == Actions.OpenUrl)
             {
                 object uri;
-                // ApplicationBase.OnIncomingPayload has turned the URI's text into a Uri.
+                // ApplicationBase.OnIncomingPayload has turned the URI's text into a Uri. A web address
+                // opens in the browser page; the app's own links go to their handlers.
                 if (args.TryGetValue("URI", out uri))
                 {
-                    MessagingCenter.Send(ApplicationBase.Current, Messages.IncomingUrl, uri as Uri);
+                    if (uri is Uri web && (web.Scheme == Uri.UriSchemeHttp || web.Scheme == Uri.UriSchemeHttps))
+                        MessagingCenter.Send(ApplicationBase.Current, Messages.OpenBrowserUri, web.ToString());
+                    else
+                        MessagingCenter.Send(ApplicationBase.Current, Messages.IncomingUrl, uri as Uri);
                 }
             }
             else if (payload.Action == Belralio.Helpers.Actions.HubIncome || payload.Action == Belralio.Helpers.Actions.InChannelHubIncome || payload.Action == Belralio.Helpers.Actions.Reference)
