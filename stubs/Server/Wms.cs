@@ -359,7 +359,7 @@ namespace Server
             var found = docs.Where(d => Matches(d, Str(p["Query"])) && (string.IsNullOrEmpty(Str(p["Qr"])) || Same(Str(d["QRCODE"]), Str(p["Qr"]))) &&
                                         Passes(d, p["AdditionalFilter"] as JsonObject)).ToList();
             var (page, remaining) = Page(found, Call.Date(Str(p["SearchDateTime"])), (int?)p["Direction"] ?? 0);
-            return Ok(("COLLECTION", page.Select(d => d.DeepClone()).ToList()), ("PROCESSESPROPERTIES", new Dictionary<string, object>()),
+            return Ok(("COLLECTION", page.Select(d => d.DeepClone()).ToList()),
                       ("HASMOREDATA", remaining > 0), ("PROCQT", found.Count), ("RMPROCQT", remaining), ("SHOWLOAD", true), ("LOADTITLE", "Documents"));
         }
 
@@ -372,7 +372,7 @@ namespace Server
                                          (string.IsNullOrEmpty(Str(p["ItemId"])) || Str(i["ID"]) == Str(p["ItemId"])) &&
                                          Matches(i, Str(p["SearchQuery"])) && Passes(i, p["AdditionalFilter"] as JsonObject)).ToList();
             var (page, remaining) = Page(found, Call.Date(Str(p["SearchDateTime"])), (int?)p["Direction"] ?? 0);
-            return Ok(("COLLECTION", page.Select(ItemJson).ToList()), ("PROCESSITEMSPROPERTIES", new Dictionary<string, object>()),
+            return Ok(("COLLECTION", page.Select(ItemJson).ToList()),
                       ("HASMOREDATA", remaining > 0), ("POSQT", found.Count), ("RMPOSQT", remaining), ("SHOWLOAD", true), ("LOADTITLE", "Positions"));
         }
 
@@ -383,8 +383,9 @@ namespace Server
             return copy;
         }
 
-        private static object Collection(string key, IEnumerable<JsonObject> records) =>
-            Ok(("COLLECTION", records.ToList()), (key, new Dictionary<string, object>()), ("HASMOREDATA", false), ("SHOWLOAD", false));
+        /// <summary>No per-record field properties are kept, so their key is left out (the client reads a missing one as none).</summary>
+        private static object Collection(IEnumerable<JsonObject> records) =>
+            Ok(("COLLECTION", records.ToList()), ("HASMOREDATA", false), ("SHOWLOAD", false));
 
         /// <summary>Defaults of the fields, with the scanned code in the first field that takes scans (else the first field).</summary>
         private JsonObject NewContent(JsonObject props, string code, User user)
@@ -429,7 +430,7 @@ namespace Server
                 Documents.Add(doc);
                 PushDocument(doc);
             }
-            return Ok(("PROCESSCOLLECTION", Collection("PROCESSESPROPERTIES", new[] { (JsonObject)doc.DeepClone() })), ("PROCESSTOLOCATE", doc.DeepClone()),
+            return Ok(("PROCESSCOLLECTION", Collection(new[] { (JsonObject)doc.DeepClone() })), ("PROCESSTOLOCATE", doc.DeepClone()),
                       ("REREAD", created), ("SHOWEDITSCREEN", created || openType == 2), ("OPENPOSITIONS", !created && openType == 0));
         }
 
@@ -469,7 +470,7 @@ namespace Server
             }
             Describe(item, props);
             PushItem(item);
-            return Ok(("ITEMCOLLECTION", Collection("PROCESSITEMSPROPERTIES", new[] { ItemJson(item) })), ("ITEMTOLOCATE", ItemJson(item)),
+            return Ok(("ITEMCOLLECTION", Collection(new[] { ItemJson(item) })), ("ITEMTOLOCATE", ItemJson(item)),
                       ("REREAD", true), ("SHOWEDITSCREEN", created));
         }
 

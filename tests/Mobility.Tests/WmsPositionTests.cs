@@ -27,6 +27,8 @@ namespace Mobility.Tests
             var store = Wms.Repository.ItemLocalDatabaseRepository.Instance;
             foreach (var draft in store.RetrieveItems("d1", "BOX").Where(i => i.QrCode.StartsWith("BOX-")))
                 store.DeleteItem(draft);
+            foreach (var draft in Wms.Repository.DocumentLocalDatabaseRepository.Instance.RetrieveDocuments("RECEIPT").Where(d => d.QrCode.StartsWith("R-W")))
+                Wms.Repository.DocumentLocalDatabaseRepository.Instance.DeleteDocument(draft);
             Dispose();
         }
 
@@ -338,6 +340,25 @@ namespace Mobility.Tests
             Assert.Equal("i1", synced["ParentItemId"].ToString());
             Phone.Answer("OK");
             Assert.DoesNotContain(WmsResources.SyncData, Phone.Screen());
+        }
+
+        [Fact]
+        public void W19_W20_DocumentDraftsScannedOfflineShowAfterARestartAndSync()
+        {
+            var code = "R-W20-" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            SignInToMobility();
+            Wms.Helpers.Settings.AutomaticallyOfflineMode = true;
+            Phone.Network(false);
+            scan(code);
+            scan(code + "B");
+
+            Start();
+            var screen = waitFor(code + "B");
+            Assert.Contains("Number: R-0001", screen);
+            Assert.Contains(code, screen);
+            Phone.Tap(WmsResources.SyncData);
+            Assert.Contains(WmsResources.SynchronizationSuccessfully, Phone.Dialog);
+            Assert.Equal(2, Store.Documents.Count(d => d["QRCODE"].ToString().StartsWith(code)));
         }
 
         [Fact]
