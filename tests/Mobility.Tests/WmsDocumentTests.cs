@@ -92,7 +92,9 @@ namespace Mobility.Tests
 
             // A tap within half a second of the type just opened is ignored.
             System.Threading.Thread.Sleep(600);
-            if (!Phone.Menu().Contains("| Tasks"))
+            var menu = Phone.Menu();
+            Assert.Contains("receipt.png) | Goods receipt", menu);
+            if (!menu.Contains("| Tasks"))
                 Phone.Tap(Line("tap: " + WmsResources.Processes));
             ((Wms.View.MenuPage)((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Master).DateTimeTap = System.DateTime.Now;
             Assert.DoesNotContain("== Tasks ==", Phone.Tap(Line("| Tasks")));

@@ -203,7 +203,7 @@ namespace Wms.View
                         var item = new WmsMenuItem()
                         {
                             Text = groupName,
-                            IconUrl = processIconUrlContent,
+                            IconUrl = string.IsNullOrWhiteSpace(availableType.MenuImage) ? "menusample".GetContentFileUrl() : availableType.MenuImage.GetContentFileUrl(),
                             Type = availableType.Id,
                             TappedCommand = delegate(object sender, EventArgs args)
                             {
