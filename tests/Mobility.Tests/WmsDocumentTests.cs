@@ -141,21 +141,20 @@ namespace Mobility.Tests
         [Fact]
         public void W4_TabSet_OpensOneListPerType()
         {
-            Store.DocProps("INVENTORY")["SortOrder"] = 1;
             SignInToMobility();
-            open("Goods receipt / Inventory", "Warehouse");
+            open("Picking / Shipments", "Shipping");
             Phone.WaitIdle();
             var screen = Phone.Screen();
-            Assert.Contains("Inventory", screen);
-            Assert.Contains("R-0001", screen);
+            Assert.Contains("Shipments", screen);
+            Assert.Contains("P-0002", screen);
 
-            screen = Phone.Tab("Inventory");
-            Assert.Contains("A-01-01", screen);
+            screen = Phone.Tab("Shipments");
+            Assert.Contains("SH-0001", screen);
 
             // The next start opens the tab set again.
             Start();
             Phone.WaitIdle();
-            Assert.Contains("A-01-01", Phone.Tab("Inventory"));
+            Assert.Contains("SH-0002", Phone.Tab("Shipments"));
         }
 
         [Fact]
