@@ -97,6 +97,8 @@ namespace Device
                         proxy.Inner = null;
                     }
                 };
+                // As Android does when a modal page closes: the page below is told at once that it shows again.
+                Application.Current.ModalPopped += (sender, e) => phone.Sync();
                 return 0;
             });
             return phone;

@@ -118,9 +118,10 @@ namespace Mobility.Tests
         public void W13_ScanPosition_KnownCodeCountsUp_NewCodeOpensItsForm()
         {
             openReceipt();
-            Phone.Type(WmsResources.EnterBarcode, "4601234567890");
-            Phone.Enter(WmsResources.EnterBarcode);
+            Phone.Tap("(barcode.png)");
+            Phone.Scan("4601234567890");
             Assert.Contains("Quantity: 11", waitFor("Quantity: 11"));
+            Assert.Contains("label: 31", Phone.Screen());
             Assert.Equal("11", content("i1", "QTY"));
 
             Phone.Type(WmsResources.EnterBarcode, "4601234567999");
