@@ -191,7 +191,15 @@ namespace Mobility.Tests
 
             var added = Store.Documents.Single(d => d["CONTENT"]?["NUMBER"]?.ToString() == "R-0100");
             Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
-            Assert.Contains("R-0100", screen);
+            Assert.Contains("Supplier: Globex", screen.Split('\n').First(l => l.Contains("R-0100")));
+
+            // Its form shows the picked supplier, which saves again.
+            more("R-0100");
+            Phone.Answer(WmsResources.Edit);
+            Phone.Type(Line("entry: Total"), "15");
+            Phone.Tap(Line("tool: "));
+            Assert.Equal("15", added["CONTENT"]["TOTAL"].ToString());
+            Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
         }
 
         [Fact]

@@ -135,6 +135,12 @@ namespace Mobility.Tests
         public void W14_PositionForm_EditsAndSaves_LookupMustBePickedFromTheList()
         {
             openReceipt();
+            // A line's stored article counts as picked: its form saves again.
+            open("Article: A200");
+            Phone.Type(Line("entry: Quantity"), "25");
+            Phone.Tap(Line("tool: "));
+            Assert.Equal("25", content("i2", "QTY"));
+
             Phone.Tap(WmsResources.AddPosition);
             Phone.Type(Line("entry: "), "Wash");
             Phone.Type(Line("entry: Quantity"), "3");
@@ -145,7 +151,7 @@ namespace Mobility.Tests
             Phone.Tap("Washer 8 mm");
             Phone.Tap(Line("tool: "));
 
-            Assert.Contains("Article: A300 / Quantity: 3", waitFor("Article: A300"));
+            Assert.Contains("Article: Washer 8 mm / Quantity: 3", waitFor("Article: Washer 8 mm"));
             var saved = Store.Items.Single(i => i["CONTENT"]["ARTICLE"]?.ToString() == "A300" && i["DOCUMENTID"]?.ToString() == "d1");
             Assert.Equal("3", saved["CONTENT"]["QTY"].ToString());
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
@@ -6,15 +7,16 @@ namespace Common.Core.Controls
 {
     /// <summary>
     /// A lookup field: an Entry whose typed text lists suggestions below it. Choosing one sets
-    /// SelectedItem and shows its text (ViewModel.GetValue); typing clears SelectedItem again, so
-    /// SelectedItem is set only while the text comes from the list. The other properties carry the
-    /// field's description for the page that reads the form.
+    /// SelectedItem and shows the text its suggestion row shows; typing clears SelectedItem again, so
+    /// SelectedItem is set only while the text comes from the list. A text set by the page (a stored
+    /// value, a scan) is looked up and counts as chosen when a suggestion's value (ViewModel.GetValue)
+    /// is that text. The other properties carry the field's description for the page that reads the form.
     /// </summary>
     public class ContextHelpEntry : ContextHelpView
     {
         public static readonly BindableProperty TextProperty =
             BindableProperty.Create(nameof(Text), typeof(string), typeof(ContextHelpEntry), null, BindingMode.TwoWay,
-                propertyChanged: (bindable, oldValue, newValue) => ((ContextHelpEntry)bindable).Entry.Text = (string)newValue);
+                propertyChanged: (bindable, oldValue, newValue) => ((ContextHelpEntry)bindable).onTextSet((string)newValue));
 
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ContextHelpEntry), null, BindingMode.TwoWay);
@@ -121,7 +123,7 @@ namespace Common.Core.Controls
         protected override void OnSuggestionSelected(object item)
         {
             SelectedItem = item;
-            SetTextWithoutSuggestions(ViewModel?.GetValue(item));
+            SetTextWithoutSuggestions(textOf(item));
             Entry.Unfocus();
             base.OnSuggestionSelected(item);
         }
@@ -133,6 +135,49 @@ namespace Common.Core.Controls
             if (propertyName == IsEnabledProperty.PropertyName)
             {
                 Entry.IsEnabled = IsEnabled;
+            }
+        }
+
+        /// <summary>
+        /// The text the item's suggestion row shows (the first label of SuggestionItemDataTemplate),
+        /// else ViewModel.GetValue.
+        /// </summary>
+        private string textOf(object item)
+        {
+            var view = (SuggestionItemDataTemplate?.CreateContent() as ViewCell)?.View;
+            if (view != null)
+            {
+                view.BindingContext = item;
+            }
+
+            var label = view as Label ?? view?.LogicalChildren.OfType<Label>().FirstOrDefault();
+            return label?.Text ?? ViewModel?.GetValue(item);
+        }
+
+        /// <summary>
+        /// A text set by the page rather than typed (the entry echoes typing back into Text): shown
+        /// without suggestions, then chosen if a suggestion's value is that text, else listed as if typed.
+        /// </summary>
+        private async void onTextSet(string text)
+        {
+            if (Entry.Text == text)
+            {
+                return;
+            }
+
+            SelectedItem = null;
+            SetTextWithoutSuggestions(text);
+            var viewModel = ViewModel;
+            if (viewModel == null || string.IsNullOrEmpty(text) || !ContextHelpEnabled)
+            {
+                return;
+            }
+
+            await viewModel.ReReadSuggestions(text);
+            var chosen = viewModel.Suggestions.FirstOrDefault(item => viewModel.GetValue(item) == text);
+            if (chosen != null && Entry.Text == text)
+            {
+                OnSuggestionSelected(chosen);
             }
         }
 

@@ -59,7 +59,7 @@ namespace Wms.Model
         public ObservableDictionary<string, object> Content { get; set; }
 
         [JsonProperty("AUTOCOMPLETECONTENT")]
-        public Dictionary<object, object> AutoCompleteContent { get; set; }
+        public Dictionary<object, object> AutoCompleteContent { get; set; } = new Dictionary<object, object>();
 
         /// <summary>
         /// Stored as DateAdd in the local row.

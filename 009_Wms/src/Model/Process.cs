@@ -29,7 +29,7 @@ namespace Wms.Model
         public ObservableDictionary<string, object> Content { get; set; }
 
         [JsonProperty("AUTOCOMPLETECONTENT")]
-        public Dictionary<object, object> AutoCompleteContent { get; set; }
+        public Dictionary<object, object> AutoCompleteContent { get; set; } = new Dictionary<object, object>();
 
         [JsonProperty("TITLE")]
         public string Title { get; set; }
