@@ -104,6 +104,25 @@ namespace Server
             return content;
         }
 
+        /// <summary>A value kept in its field's type, as the seed keeps it: a number field's as a number (with a decimal point
+        /// when the field has decimals, so a whole one reads as a fraction too), a date field's as yyyy-MM-dd (with the time
+        /// for a date-time field); others as given.</summary>
+        private static JsonNode Typed(JsonObject field, JsonNode value)
+        {
+            var text = Str(value);
+            if (Str(field?["TYPE"]) == "N" && decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
+            {
+                return JsonValue.Create(((int?)field["PRECISION"] ?? 0) > 0 ? number + 0.0m : number);
+            }
+            if (Str(field?["TYPE"]) == "D" && Call.Date(text) != DateTime.MinValue)
+            {
+                return Call.Date(text).ToString(((int?)field["DATETIMEFORMAT"] ?? 0) == 0 ? "yyyy-MM-dd" : "yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+            }
+            return value?.DeepClone();
+        }
+
+        private static JsonNode Typed(JsonObject props, string key, JsonNode value) => Typed(FieldsOf(props).FirstOrDefault(f => Same(FieldKey(f), key)), value);
+
         /// <summary>Fills what the server derives: description and grid from the fields shown in it, title, key value, sync flag.</summary>
         private static void Describe(JsonObject record, JsonObject props)
         {
@@ -202,7 +221,7 @@ namespace Server
                     foreach (var key in keys)
                     {
                         var value = (given["CONTENT"] as JsonObject)?.FirstOrDefault(p => Same(p.Key, key)).Value;
-                        ContentOf(item)[key] = value?.DeepClone();
+                        ContentOf(item)[key] = Typed(ItemProps(Str(item["PROCESSTYPE"]), Str(item["TYPE"])), key, value);
                     }
                     Describe(item, ItemProps(Str(item["PROCESSTYPE"]), Str(item["TYPE"])));
                 }
@@ -395,7 +414,7 @@ namespace Server
             {
                 if (field["DEFAULTVALUE"] != null)
                 {
-                    content[FieldKey(field)] = field["DEFAULTVALUE"].DeepClone();
+                    content[FieldKey(field)] = Typed(field, field["DEFAULTVALUE"]);
                 }
             }
             var target = FieldsOf(props).FirstOrDefault(f => Flag(f["CANSCANQR"])) ?? FieldsOf(props).FirstOrDefault();
@@ -507,7 +526,7 @@ namespace Server
             {
                 return Fail("The document cannot be changed");
             }
-            doc["CONTENT"] = content.DeepClone();
+            doc["CONTENT"] = new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
             if (given["AUTOCOMPLETECONTENT"] is JsonObject auto)
             {
                 doc["AUTOCOMPLETECONTENT"] = auto.DeepClone();
@@ -551,7 +570,7 @@ namespace Server
             {
                 return Fail("The position cannot be changed");
             }
-            item["CONTENT"] = content.DeepClone();
+            item["CONTENT"] = new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
             if (given["AUTOCOMPLETECONTENT"] is JsonObject auto)
             {
                 item["AUTOCOMPLETECONTENT"] = auto.DeepClone();

@@ -187,18 +187,22 @@ namespace Mobility.Tests
             Phone.Type(Line("entry: Number"), "R-0100");
             Phone.Type((int.Parse(Line("label: Supplier")) + 1).ToString(), "Glob");
             Phone.Tap(Line("row: Globex"));
+            Phone.Type(Line("entry: Total"), "10");
             var screen = Phone.Tap(WmsResources.AddDocument);
 
             var added = Store.Documents.Single(d => d["CONTENT"]?["NUMBER"]?.ToString() == "R-0100");
             Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
             Assert.Contains("Supplier: Globex", screen.Split('\n').First(l => l.Contains("R-0100")));
+            // Kept in their fields' types: the date as the seed writes dates, the total a number in the footer's sum.
+            Assert.Contains("Date: " + System.DateTime.Today.ToString("yyyy-MM-dd") + " /", screen);
+            Assert.Contains("label: 1012.0", screen);
 
             // Its form shows the picked supplier, which saves again.
             more("R-0100");
             Phone.Answer(WmsResources.Edit);
             Phone.Type(Line("entry: Total"), "15");
             Phone.Tap(Line("tool: "));
-            Assert.Equal("15", added["CONTENT"]["TOTAL"].ToString());
+            Assert.Equal("15.0", added["CONTENT"]["TOTAL"].ToString());
             Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
         }
 

@@ -140,6 +140,7 @@ namespace Mobility.Tests
             Phone.Type(Line("entry: Quantity"), "25");
             Phone.Tap(Line("tool: "));
             Assert.Equal("25", content("i2", "QTY"));
+            Assert.Contains("label: 35", waitFor("label: 35"));
 
             Phone.Tap(WmsResources.AddPosition);
             Phone.Type(Line("entry: "), "Wash");
@@ -171,6 +172,7 @@ namespace Mobility.Tests
             Assert.Equal("7", content("i1", "QTY"));
             Assert.Equal("7", content("i2", "QTY"));
             Assert.Contains("Quantity: 7", waitFor("Quantity: 7"));
+            Assert.Contains("label: 14", waitFor("label: 14"));
         }
 
         [Fact]
@@ -366,6 +368,7 @@ namespace Mobility.Tests
             Phone.Tap(WmsResources.SyncData);
             Assert.Contains(WmsResources.SynchronizationSuccessfully, Phone.Dialog);
             Assert.Equal(2, Store.Documents.Count(d => d["QRCODE"].ToString().StartsWith(code)));
+            Assert.Equal(System.DateTime.Today.ToString("yyyy-MM-dd"), Store.Documents.Last()["CONTENT"]["DATE"].ToString());
         }
 
         [Fact]
