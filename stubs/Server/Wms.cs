@@ -104,6 +104,25 @@ namespace Server
             return content;
         }
 
+        /// <summary>A value kept in its field's type, as the seed keeps it: a number field's as a number (with a decimal point
+        /// when the field has decimals, so a whole one reads as a fraction too), a date field's as yyyy-MM-dd (with the time
+        /// for a date-time field); others as given.</summary>
+        private static JsonNode Typed(JsonObject field, JsonNode value)
+        {
+            var text = Str(value);
+            if (Str(field?["TYPE"]) == "N" && decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
+            {
+                return JsonValue.Create(((int?)field["PRECISION"] ?? 0) > 0 ? number + 0.0m : number);
+            }
+            if (Str(field?["TYPE"]) == "D" && Call.Date(text) != DateTime.MinValue)
+            {
+                return Call.Date(text).ToString(((int?)field["DATETIMEFORMAT"] ?? 0) == 0 ? "yyyy-MM-dd" : "yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+            }
+            return value?.DeepClone();
+        }
+
+        private static JsonNode Typed(JsonObject props, string key, JsonNode value) => Typed(FieldsOf(props).FirstOrDefault(f => Same(FieldKey(f), key)), value);
+
         /// <summary>Fills what the server derives: description and grid from the fields shown in it, title, key value, sync flag.</summary>
         private static void Describe(JsonObject record, JsonObject props)
         {
@@ -202,7 +221,7 @@ namespace Server
                     foreach (var key in keys)
                     {
                         var value = (given["CONTENT"] as JsonObject)?.FirstOrDefault(p => Same(p.Key, key)).Value;
-                        ContentOf(item)[key] = value?.DeepClone();
+                        ContentOf(item)[key] = Typed(ItemProps(Str(item["PROCESSTYPE"]), Str(item["TYPE"])), key, value);
                     }
                     Describe(item, ItemProps(Str(item["PROCESSTYPE"]), Str(item["TYPE"])));
                 }
@@ -359,7 +378,7 @@ namespace Server
             var found = docs.Where(d => Matches(d, Str(p["Query"])) && (string.IsNullOrEmpty(Str(p["Qr"])) || Same(Str(d["QRCODE"]), Str(p["Qr"]))) &&
                                         Passes(d, p["AdditionalFilter"] as JsonObject)).ToList();
             var (page, remaining) = Page(found, Call.Date(Str(p["SearchDateTime"])), (int?)p["Direction"] ?? 0);
-            return Ok(("COLLECTION", page.Select(d => d.DeepClone()).ToList()), ("PROCESSESPROPERTIES", new Dictionary<string, object>()),
+            return Ok(("COLLECTION", page.Select(d => d.DeepClone()).ToList()),
                       ("HASMOREDATA", remaining > 0), ("PROCQT", found.Count), ("RMPROCQT", remaining), ("SHOWLOAD", true), ("LOADTITLE", "Documents"));
         }
 
@@ -372,7 +391,7 @@ namespace Server
                                          (string.IsNullOrEmpty(Str(p["ItemId"])) || Str(i["ID"]) == Str(p["ItemId"])) &&
                                          Matches(i, Str(p["SearchQuery"])) && Passes(i, p["AdditionalFilter"] as JsonObject)).ToList();
             var (page, remaining) = Page(found, Call.Date(Str(p["SearchDateTime"])), (int?)p["Direction"] ?? 0);
-            return Ok(("COLLECTION", page.Select(ItemJson).ToList()), ("PROCESSITEMSPROPERTIES", new Dictionary<string, object>()),
+            return Ok(("COLLECTION", page.Select(ItemJson).ToList()),
                       ("HASMOREDATA", remaining > 0), ("POSQT", found.Count), ("RMPOSQT", remaining), ("SHOWLOAD", true), ("LOADTITLE", "Positions"));
         }
 
@@ -383,8 +402,9 @@ namespace Server
             return copy;
         }
 
-        private static object Collection(string key, IEnumerable<JsonObject> records) =>
-            Ok(("COLLECTION", records.ToList()), (key, new Dictionary<string, object>()), ("HASMOREDATA", false), ("SHOWLOAD", false));
+        /// <summary>No per-record field properties are kept, so their key is left out (the client reads a missing one as none).</summary>
+        private static object Collection(IEnumerable<JsonObject> records) =>
+            Ok(("COLLECTION", records.ToList()), ("HASMOREDATA", false), ("SHOWLOAD", false));
 
         /// <summary>Defaults of the fields, with the scanned code in the first field that takes scans (else the first field).</summary>
         private JsonObject NewContent(JsonObject props, string code, User user)
@@ -394,7 +414,7 @@ namespace Server
             {
                 if (field["DEFAULTVALUE"] != null)
                 {
-                    content[FieldKey(field)] = field["DEFAULTVALUE"].DeepClone();
+                    content[FieldKey(field)] = Typed(field, field["DEFAULTVALUE"]);
                 }
             }
             var target = FieldsOf(props).FirstOrDefault(f => Flag(f["CANSCANQR"])) ?? FieldsOf(props).FirstOrDefault();
@@ -429,7 +449,7 @@ namespace Server
                 Documents.Add(doc);
                 PushDocument(doc);
             }
-            return Ok(("PROCESSCOLLECTION", Collection("PROCESSESPROPERTIES", new[] { (JsonObject)doc.DeepClone() })), ("PROCESSTOLOCATE", doc.DeepClone()),
+            return Ok(("PROCESSCOLLECTION", Collection(new[] { (JsonObject)doc.DeepClone() })), ("PROCESSTOLOCATE", doc.DeepClone()),
                       ("REREAD", created), ("SHOWEDITSCREEN", created || openType == 2), ("OPENPOSITIONS", !created && openType == 0));
         }
 
@@ -469,7 +489,7 @@ namespace Server
             }
             Describe(item, props);
             PushItem(item);
-            return Ok(("ITEMCOLLECTION", Collection("PROCESSITEMSPROPERTIES", new[] { ItemJson(item) })), ("ITEMTOLOCATE", ItemJson(item)),
+            return Ok(("ITEMCOLLECTION", Collection(new[] { ItemJson(item) })), ("ITEMTOLOCATE", ItemJson(item)),
                       ("REREAD", true), ("SHOWEDITSCREEN", created));
         }
 
@@ -506,7 +526,7 @@ namespace Server
             {
                 return Fail("The document cannot be changed");
             }
-            doc["CONTENT"] = content.DeepClone();
+            doc["CONTENT"] = new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
             if (given["AUTOCOMPLETECONTENT"] is JsonObject auto)
             {
                 doc["AUTOCOMPLETECONTENT"] = auto.DeepClone();
@@ -550,7 +570,7 @@ namespace Server
             {
                 return Fail("The position cannot be changed");
             }
-            item["CONTENT"] = content.DeepClone();
+            item["CONTENT"] = new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
             if (given["AUTOCOMPLETECONTENT"] is JsonObject auto)
             {
                 item["AUTOCOMPLETECONTENT"] = auto.DeepClone();

@@ -92,7 +92,9 @@ namespace Mobility.Tests
 
             // A tap within half a second of the type just opened is ignored.
             System.Threading.Thread.Sleep(600);
-            if (!Phone.Menu().Contains("| Tasks"))
+            var menu = Phone.Menu();
+            Assert.Contains("receipt.png) | Goods receipt", menu);
+            if (!menu.Contains("| Tasks"))
                 Phone.Tap(Line("tap: " + WmsResources.Processes));
             ((Wms.View.MenuPage)((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Master).DateTimeTap = System.DateTime.Now;
             Assert.DoesNotContain("== Tasks ==", Phone.Tap(Line("| Tasks")));
@@ -139,21 +141,20 @@ namespace Mobility.Tests
         [Fact]
         public void W4_TabSet_OpensOneListPerType()
         {
-            Store.DocProps("INVENTORY")["SortOrder"] = 1;
             SignInToMobility();
-            open("Goods receipt / Inventory", "Warehouse");
+            open("Picking / Shipments", "Shipping");
             Phone.WaitIdle();
             var screen = Phone.Screen();
-            Assert.Contains("Inventory", screen);
-            Assert.Contains("R-0001", screen);
+            Assert.Contains("Shipments", screen);
+            Assert.Contains("P-0002", screen);
 
-            screen = Phone.Tab("Inventory");
-            Assert.Contains("A-01-01", screen);
+            screen = Phone.Tab("Shipments");
+            Assert.Contains("SH-0001", screen);
 
             // The next start opens the tab set again.
             Start();
             Phone.WaitIdle();
-            Assert.Contains("A-01-01", Phone.Tab("Inventory"));
+            Assert.Contains("SH-0002", Phone.Tab("Shipments"));
         }
 
         [Fact]
@@ -186,11 +187,23 @@ namespace Mobility.Tests
             Phone.Type(Line("entry: Number"), "R-0100");
             Phone.Type((int.Parse(Line("label: Supplier")) + 1).ToString(), "Glob");
             Phone.Tap(Line("row: Globex"));
+            Phone.Type(Line("entry: Total"), "10");
             var screen = Phone.Tap(WmsResources.AddDocument);
 
             var added = Store.Documents.Single(d => d["CONTENT"]?["NUMBER"]?.ToString() == "R-0100");
             Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
-            Assert.Contains("R-0100", screen);
+            Assert.Contains("Supplier: Globex", screen.Split('\n').First(l => l.Contains("R-0100")));
+            // Kept in their fields' types: the date as the seed writes dates, the total a number in the footer's sum.
+            Assert.Contains("Date: " + System.DateTime.Today.ToString("yyyy-MM-dd") + " /", screen);
+            Assert.Contains("label: 1012.0", screen);
+
+            // Its form shows the picked supplier, which saves again.
+            more("R-0100");
+            Phone.Answer(WmsResources.Edit);
+            Phone.Type(Line("entry: Total"), "15");
+            Phone.Tap(Line("tool: "));
+            Assert.Equal("15.0", added["CONTENT"]["TOTAL"].ToString());
+            Assert.Equal("S003", added["CONTENT"]["SUPPLIER"].ToString());
         }
 
         [Fact]

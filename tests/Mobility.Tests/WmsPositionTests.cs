@@ -27,6 +27,8 @@ namespace Mobility.Tests
             var store = Wms.Repository.ItemLocalDatabaseRepository.Instance;
             foreach (var draft in store.RetrieveItems("d1", "BOX").Where(i => i.QrCode.StartsWith("BOX-")))
                 store.DeleteItem(draft);
+            foreach (var draft in Wms.Repository.DocumentLocalDatabaseRepository.Instance.RetrieveDocuments("RECEIPT").Where(d => d.QrCode.StartsWith("R-W")))
+                Wms.Repository.DocumentLocalDatabaseRepository.Instance.DeleteDocument(draft);
             Dispose();
         }
 
@@ -120,9 +122,10 @@ namespace Mobility.Tests
         public void W13_ScanPosition_KnownCodeCountsUp_NewCodeOpensItsForm()
         {
             openReceipt();
-            Phone.Type(WmsResources.EnterBarcode, "4601234567890");
-            Phone.Enter(WmsResources.EnterBarcode);
+            Phone.Tap("(barcode.png)");
+            Phone.Scan("4601234567890");
             Assert.Contains("Quantity: 11", waitFor("Quantity: 11"));
+            Assert.Contains("label: 31", Phone.Screen());
             Assert.Equal("11", content("i1", "QTY"));
 
             Phone.Type(WmsResources.EnterBarcode, "4601234567999");
@@ -136,6 +139,13 @@ namespace Mobility.Tests
         public void W14_PositionForm_EditsAndSaves_LookupMustBePickedFromTheList()
         {
             openReceipt();
+            // A line's stored article counts as picked: its form saves again.
+            open("Article: A200");
+            Phone.Type(Line("entry: Quantity"), "25");
+            Phone.Tap(Line("tool: "));
+            Assert.Equal("25", content("i2", "QTY"));
+            Assert.Contains("label: 35", waitFor("label: 35"));
+
             Phone.Tap(WmsResources.AddPosition);
             Phone.Type(Line("entry: "), "Wash");
             Phone.Type(Line("entry: Quantity"), "3");
@@ -146,7 +156,7 @@ namespace Mobility.Tests
             Phone.Tap("Washer 8 mm");
             Phone.Tap(Line("tool: "));
 
-            Assert.Contains("Article: A300 / Quantity: 3", waitFor("Article: A300"));
+            Assert.Contains("Article: Washer 8 mm / Quantity: 3", waitFor("Article: Washer 8 mm"));
             var saved = Store.Items.Single(i => i["CONTENT"]["ARTICLE"]?.ToString() == "A300" && i["DOCUMENTID"]?.ToString() == "d1");
             Assert.Equal("3", saved["CONTENT"]["QTY"].ToString());
         }
@@ -166,6 +176,7 @@ namespace Mobility.Tests
             Assert.Equal("7", content("i1", "QTY"));
             Assert.Equal("7", content("i2", "QTY"));
             Assert.Contains("Quantity: 7", waitFor("Quantity: 7"));
+            Assert.Contains("label: 14", waitFor("label: 14"));
         }
 
         [Fact]
@@ -344,6 +355,26 @@ namespace Mobility.Tests
             Assert.Equal("i1", synced["ParentItemId"].ToString());
             Phone.Answer("OK");
             Assert.DoesNotContain(WmsResources.SyncData, Phone.Screen());
+        }
+
+        [Fact]
+        public void W19_W20_DocumentDraftsScannedOfflineShowAfterARestartAndSync()
+        {
+            var code = "R-W20-" + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            SignInToMobility();
+            Wms.Helpers.Settings.AutomaticallyOfflineMode = true;
+            Phone.Network(false);
+            scan(code);
+            scan(code + "B");
+
+            Start();
+            var screen = waitFor(code + "B");
+            Assert.Contains("Number: R-0001", screen);
+            Assert.Contains(code, screen);
+            Phone.Tap(WmsResources.SyncData);
+            Assert.Contains(WmsResources.SynchronizationSuccessfully, Phone.Dialog);
+            Assert.Equal(2, Store.Documents.Count(d => d["QRCODE"].ToString().StartsWith(code)));
+            Assert.Equal(System.DateTime.Today.ToString("yyyy-MM-dd"), Store.Documents.Last()["CONTENT"]["DATE"].ToString());
         }
 
         [Fact]
