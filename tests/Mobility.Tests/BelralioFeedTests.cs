@@ -120,7 +120,10 @@ namespace Mobility.Tests
         public void B6_PostComments_SendsAComment_BlankOneIsIgnored()
         {
             belralio();
-            tap(inside("Welcome to the new season!", "Comments"));
+            var opened = tap(inside("Welcome to the new season!", "Comments"));
+            // Each comment is listed once: the first load and the comments' first read do not both fill the list.
+            Assert.Single(Regex.Matches(opened, "row: .*Great news!"));
+            Assert.Single(Regex.Matches(opened, "row: .*Agree"));
             var before = Store.Messages.Count;
             Phone.Type(BelralioResources.YourComment, "   ");
             tap("(send.png)");

@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace Common.Core.ViewModel
 {
     /// <summary>
-    /// The base of the app's pages: OnLoaded on the first appearance, page tracking and tips on each,
+    /// The base of the app's pages: OnLoaded once the first appearance is done, page tracking and tips on each,
     /// orientation changes, and incoming payloads while the page lives.
     /// </summary>
     public class MainBaseContentPage : ContentPage, ISubscriber
@@ -32,12 +32,19 @@ namespace Common.Core.ViewModel
         {
             MessagingCenter.Subscribe<ApplicationBase, NotificationPayload>(this, ApplicationBase.IncomingPayloadReceived,
                 (app, payload) => OnIncomingPayload(payload));
+            // Appearing is raised after the whole OnAppearing chain, so a page's own appearing work (e.g. the
+            // comments' first read) has started before its first load, rather than racing it.
+            Appearing += (sender, args) => loadOnce();
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
             TrackPage();
+        }
+
+        void loadOnce()
+        {
             if (HasInitialized)
                 return;
             HasInitialized = true;
