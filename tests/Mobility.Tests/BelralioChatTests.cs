@@ -215,6 +215,13 @@ namespace Mobility.Tests
             Phone.Type(entry(), "5");
             Phone.Tap("(send.png)");
             expect("The order for 5 boxes is placed.");
+
+            // A message just sent (shown from the live push) is deleted.
+            Phone.Tap(Line("tap: /echo two words"));
+            Phone.Answer(BelralioResources.Delete);
+            Phone.WaitIdle();
+            Assert.DoesNotContain(Store.Messages, m => m.Content == "/echo two words");
+            Assert.DoesNotContain("/echo two words", waitGone("/echo two words"));
         }
 
         [Fact]

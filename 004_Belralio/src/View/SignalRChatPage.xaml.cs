@@ -547,6 +547,7 @@ namespace Belralio.View
 			var newMessage = new MessageViewModel
 				             {
 					             Id = messageId.ToString(),
+					             ChatId = sourceChatId,
 					             TimeStamp = messageTimeStamp,
 					             Description = messageDescription.ToString(),
 					             ChannelCode = channelCode.ToString(),
