@@ -50,10 +50,13 @@ namespace Common.CoreDroid
         }
 
         /// <summary>
-        /// A push arrived: it is posted as a notification whose tap brings its payload to the activity.
+        /// A push arrived: it is posted as a notification whose tap brings its payload to the activity, unless
+        /// notifications are switched off in the settings ("receive_notifications").
         /// </summary>
         public void OnPushReceived(NotificationPayload payload)
         {
+            if (!Plugin.Settings.CrossSettings.Current.GetValueOrDefault("receive_notifications", true))
+                return;
             var parameters = GetNotificationParameters(payload);
             var intent = new Intent(this, parameters.ActivityType);
             intent.PutExtra(MainActivityBase.PayloadExtra, JsonConvert.SerializeObject(payload));

@@ -333,6 +333,8 @@ namespace Mobility.Tests
             expect(BelralioResources.Language);
             Phone.Pick(Line("picker:"), "English");
             Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.NeedReloadApp));
+            Phone.Tap(BelralioResources.StudyMode);
+            Phone.Tap(BelralioResources.Notifications);
             Phone.Back();
 
             Phone.Menu();
@@ -346,6 +348,18 @@ namespace Mobility.Tests
             var appeal = Assert.Single(Store.Appeals);
             Assert.Equal("The scanner beeps twice", (string)appeal["MESSAGE"]);
             Assert.Equal(2, (int)appeal["APPEALTYPE"]);
+
+            // Study mode and notifications are off, also after a restart: a page not seen yet shows no tips, a push
+            // posts no notification.
+            Start("belralio");
+            Phone.WaitIdle();
+            if (Phone.Dialog?.StartsWith("permission") == true)
+                Phone.Answer("Allow");
+            Phone.Tab(BelralioResources.Lists);
+            Phone.WaitIdle();
+            Assert.Null(Phone.Dialog);
+            Phone.Push("{\"Message\": \"Are you there?\", \"Payload\": {\"Action\": \"MessageIncome\", \"Id\": 7, \"Payload\": {\"CHATID\": \"c1\"}}}");
+            Assert.DoesNotContain(Phone.Notices, n => n.StartsWith("notification:"));
         }
 
         [Fact]

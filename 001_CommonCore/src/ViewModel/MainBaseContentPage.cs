@@ -95,13 +95,13 @@ namespace Common.Core.ViewModel
         }
 
         /// <summary>
-        /// Each page's tips are shown once, one after another.
+        /// Each page's tips are shown once, one after another, while the study mode of the settings ("show_tips") is on.
         /// </summary>
         async void showTips()
         {
             var tips = Tips;
             var key = "tips_" + TipsKey;
-            if (tips == null || !tips.Any() || CrossSettings.Current.GetValueOrDefault(key, false))
+            if (tips == null || !tips.Any() || CrossSettings.Current.GetValueOrDefault(key, false) || !CrossSettings.Current.GetValueOrDefault("show_tips", true))
                 return;
             CrossSettings.Current.AddOrUpdateValue(key, true);
             foreach (var tip in tips)
