@@ -262,7 +262,8 @@ namespace Server
                 ["ISDIALOG"] = chat.IsDialog,
                 ["MEMBERS"] = Ok(("CHATMEMBERS", chat.Members.Select(Ch).Where(ch => ch != null).Select(ch => new Dictionary<string, object>
                 {
-                    ["CHANNEL"] = ch.Code,
+                    // Members go out in lower case, as the client keeps the channels it compares them with.
+                    ["CHANNEL"] = ch.Code.ToLowerInvariant(),
                     ["CHANNELNAME"] = ch.Name,
                     ["ICON"] = ch.Icon,
                     ["ISBOT"] = ch.IsBot

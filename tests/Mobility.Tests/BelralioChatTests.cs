@@ -235,11 +235,22 @@ namespace Mobility.Tests
             var members = Phone.Tap(BelralioResources.AddMembers);
             Assert.Single(members.Split('\n'), l => l.EndsWith(": " + BelralioResources.Done));
             Phone.Tap(BelralioResources.Done);
+            Phone.Tap(Line("Maria Ivanova"));
+            Phone.Answer(BelralioResources.Yes);
             Phone.Type(Line("Warehouse team"), "Night shift");
             Phone.Tap(Common.Core.Properties.Resources.Done);
             for (var i = 0; i < 50 && Store.ChatById("c2").Theme != "Night shift"; i++)
                 Thread.Sleep(100);
             Assert.Equal("Night shift", Store.ChatById("c2").Theme);
+            Assert.DoesNotContain("MARIA", Store.ChatById("c2").Members);
+
+            // Reopened, the settings no longer list the removed member, and a second Done keeps her out.
+            Phone.Tap(BelralioResources.Settings);
+            dismissTips();
+            Assert.DoesNotContain("Maria Ivanova", expect(BelralioResources.AddMembers));
+            Phone.Tap(Common.Core.Properties.Resources.Done);
+            Phone.WaitIdle();
+            Assert.DoesNotContain("MARIA", Store.ChatById("c2").Members);
 
             expect(BelralioResources.LeaveChat);
             Phone.Tap(BelralioResources.LeaveChat);
