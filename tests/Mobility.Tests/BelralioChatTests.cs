@@ -313,7 +313,7 @@ namespace Mobility.Tests
 
             Phone.OpenLink("mobilityapp://subscribechannelnf?code=PETR");
             Phone.WaitIdle();
-            Assert.Contains(Phone.Notices, n => n.Contains(string.Format(BelralioResources.AlreadySubscribed, "PETR")));
+            Assert.Contains(Phone.Notices, n => n.Contains(string.Format(BelralioResources.AlreadySubscribed, "PETR")) && n.Contains("PETR"));
         }
 
         [Fact]

@@ -149,6 +149,12 @@ namespace Mobility.Tests
             Assert.Contains("New safety rules for forklifts", screen);
             Assert.DoesNotContain("Welcome to the new season!", screen);
 
+            // A hashtag's suggestion shows the number of its posts.
+            Phone.Type(search, "#saf");
+            screen = settle();
+            Assert.Contains("row: #safety | " + string.Format(BelralioResources.HubsQtMask, 2), screen);
+            Assert.Matches(@"row: #safety \| .*2", screen);
+
             Phone.Type(search, "zzzz");
             Phone.Enter(search);
             screen = settle();

@@ -183,6 +183,9 @@ namespace Mobility.Tests
         {
             SignInToMobility();
             Phone.Tap(WmsResources.AddDocument);
+            // Saved with the required number empty: the error names the field.
+            Phone.Tap(WmsResources.AddDocument);
+            Assert.Contains(Phone.Notices, n => n.Contains(string.Format(WmsResources.RequiredField, "Number")) && n.Contains("Number"));
             Phone.Type(Line("entry: Number"), "R-0100");
             Phone.Type((int.Parse(Line("label: Supplier")) + 1).ToString(), "Glob");
             Phone.Tap(Line("row: Globex"));
