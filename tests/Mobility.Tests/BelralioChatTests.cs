@@ -221,6 +221,13 @@ namespace Mobility.Tests
             Phone.Tap(BelralioResources.ScanBarcode);
             Phone.Scan("4600001");
             expect("Barcode 4600001 is in stock.");
+
+            // A message just sent (shown from the live push) is deleted.
+            Phone.Tap(Line("tap: /echo two words"));
+            Phone.Answer(BelralioResources.Delete);
+            Phone.WaitIdle();
+            Assert.DoesNotContain(Store.Messages, m => m.Content == "/echo two words");
+            Assert.DoesNotContain("/echo two words", waitGone("/echo two words"));
         }
 
         [Fact]
@@ -234,11 +241,22 @@ namespace Mobility.Tests
             var members = Phone.Tap(BelralioResources.AddMembers);
             Assert.Single(members.Split('\n'), l => l.EndsWith(": " + BelralioResources.Done));
             Phone.Tap(BelralioResources.Done);
+            Phone.Tap(Line("Maria Ivanova"));
+            Phone.Answer(BelralioResources.Yes);
             Phone.Type(Line("Warehouse team"), "Night shift");
             Phone.Tap(Common.Core.Properties.Resources.Done);
             for (var i = 0; i < 50 && Store.ChatById("c2").Theme != "Night shift"; i++)
                 Thread.Sleep(100);
             Assert.Equal("Night shift", Store.ChatById("c2").Theme);
+            Assert.DoesNotContain("MARIA", Store.ChatById("c2").Members);
+
+            // Reopened, the settings no longer list the removed member, and a second Done keeps her out.
+            Phone.Tap(BelralioResources.Settings);
+            dismissTips();
+            Assert.DoesNotContain("Maria Ivanova", expect(BelralioResources.AddMembers));
+            Phone.Tap(Common.Core.Properties.Resources.Done);
+            Phone.WaitIdle();
+            Assert.DoesNotContain("MARIA", Store.ChatById("c2").Members);
 
             expect(BelralioResources.LeaveChat);
             Phone.Tap(BelralioResources.LeaveChat);
@@ -301,7 +319,7 @@ namespace Mobility.Tests
 
             Phone.OpenLink("mobilityapp://subscribechannelnf?code=PETR");
             Phone.WaitIdle();
-            Assert.Contains(Phone.Notices, n => n.Contains(string.Format(BelralioResources.AlreadySubscribed, "PETR")));
+            Assert.Contains(Phone.Notices, n => n.Contains(string.Format(BelralioResources.AlreadySubscribed, "PETR")) && n.Contains("PETR"));
         }
 
         [Fact]
@@ -337,6 +355,8 @@ namespace Mobility.Tests
             expect(BelralioResources.Language);
             Phone.Pick(Line("picker:"), "English");
             Assert.Contains(Phone.Notices, n => n.Contains(BelralioResources.NeedReloadApp));
+            Phone.Tap(BelralioResources.StudyMode);
+            Phone.Tap(BelralioResources.Notifications);
             Phone.Back();
 
             Phone.Menu();
@@ -350,6 +370,18 @@ namespace Mobility.Tests
             var appeal = Assert.Single(Store.Appeals);
             Assert.Equal("The scanner beeps twice", (string)appeal["MESSAGE"]);
             Assert.Equal(2, (int)appeal["APPEALTYPE"]);
+
+            // Study mode and notifications are off, also after a restart: a page not seen yet shows no tips, a push
+            // posts no notification.
+            Start("belralio");
+            Phone.WaitIdle();
+            if (Phone.Dialog?.StartsWith("permission") == true)
+                Phone.Answer("Allow");
+            Phone.Tab(BelralioResources.Lists);
+            Phone.WaitIdle();
+            Assert.Null(Phone.Dialog);
+            Phone.Push("{\"Message\": \"Are you there?\", \"Payload\": {\"Action\": \"MessageIncome\", \"Id\": 7, \"Payload\": {\"CHATID\": \"c1\"}}}");
+            Assert.DoesNotContain(Phone.Notices, n => n.StartsWith("notification:"));
         }
 
         [Fact]

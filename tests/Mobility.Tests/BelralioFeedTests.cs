@@ -120,7 +120,10 @@ namespace Mobility.Tests
         public void B6_PostComments_SendsAComment_BlankOneIsIgnored()
         {
             belralio();
-            tap(inside("Welcome to the new season!", "Comments"));
+            var opened = tap(inside("Welcome to the new season!", "Comments"));
+            // Each comment is listed once: the first load and the comments' first read do not both fill the list.
+            Assert.Single(Regex.Matches(opened, "row: .*Great news!"));
+            Assert.Single(Regex.Matches(opened, "row: .*Agree"));
             var before = Store.Messages.Count;
             Phone.Type(BelralioResources.YourComment, "   ");
             tap("(send.png)");
@@ -145,6 +148,12 @@ namespace Mobility.Tests
             screen = settle();
             Assert.Contains("New safety rules for forklifts", screen);
             Assert.DoesNotContain("Welcome to the new season!", screen);
+
+            // A hashtag's suggestion shows the number of its posts.
+            Phone.Type(search, "#saf");
+            screen = settle();
+            Assert.Contains("row: #safety | " + string.Format(BelralioResources.HubsQtMask, 2), screen);
+            Assert.Matches(@"row: #safety \| .*2", screen);
 
             Phone.Type(search, "zzzz");
             Phone.Enter(search);
