@@ -425,6 +425,7 @@ namespace Mobility.Tests
             Start("belralio");
             dismissTips();
             Assert.Equal(new[] { "Inventory day" }, events());
+            Assert.DoesNotContain(Phone.Log, l => l.StartsWith("dialog: permission"));
         }
     }
 }
