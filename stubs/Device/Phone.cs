@@ -105,10 +105,10 @@ namespace Device
         }
 
         /// <summary>
-        /// A start is a fresh process: the pages (and their hierarchy helpers) of an app started before hear no more
-        /// messages; the process-wide services keep theirs.
+        /// A start is a fresh process: the pages (and their hierarchy helpers) and the live-push services of an app
+        /// started before hear no more messages; the other process-wide services keep theirs.
         /// </summary>
-        static void DropOldPages()
+        public static void DropOldPages()
         {
             var center = MessagingCenter.Instance;
             var all = (System.Collections.IDictionary)center.GetType().GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(center);
@@ -117,7 +117,8 @@ namespace Device
                 for (int i = subscriptions.Count - 1; i >= 0; i--)
                 {
                     var subscriber = ((WeakReference)subscriptions[i].GetType().GetProperty("Subscriber").GetValue(subscriptions[i])).Target;
-                    if (subscriber is Element || subscriber?.GetType().FullName == "Wms.View.HierarchyNavigation")
+                    var name = subscriber?.GetType().FullName;
+                    if (subscriber is Element || name == "Wms.View.HierarchyNavigation" || name == "SignalR.Core.Services.SignalServices")
                         subscriptions.RemoveAt(i);
                 }
             }

@@ -59,9 +59,11 @@ namespace Mobility.Tests
         protected string Start(string app = "mobility", bool presetUrl = true)
         {
             // A start is a new process: the live-push services of an earlier app (which hold that app
-            // and its pages) are gone, and so are its message subscriptions once collected.
+            // and its pages) are gone, and so are its pages' and services' message subscriptions, before
+            // the network switch below tells the old app that the network is on.
             var services = typeof(SignalR.Core.Services.SignalServices).GetField("ServicesCache", BindingFlags.NonPublic | BindingFlags.Static);
             ((System.Collections.IDictionary)services.GetValue(null)).Clear();
+            Phone.DropOldPages();
             typeof(Common.Core.Tools.NavigationExtensions).GetField("_isLocked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             GC.Collect();
             GC.WaitForPendingFinalizers();

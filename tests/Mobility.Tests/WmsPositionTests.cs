@@ -27,7 +27,7 @@ namespace Mobility.Tests
             var store = Wms.Repository.ItemLocalDatabaseRepository.Instance;
             foreach (var draft in store.RetrieveItems("d1", "BOX").Where(i => i.QrCode.StartsWith("BOX-")))
                 store.DeleteItem(draft);
-            foreach (var draft in Wms.Repository.DocumentLocalDatabaseRepository.Instance.RetrieveDocuments("RECEIPT").Where(d => d.QrCode.StartsWith("R-W")))
+            foreach (var draft in Wms.Repository.DocumentLocalDatabaseRepository.Instance.RetrieveDocuments("RECEIPT").Where(d => d.QrCode?.StartsWith("R-W") == true))
                 Wms.Repository.DocumentLocalDatabaseRepository.Instance.DeleteDocument(draft);
             Dispose();
         }
