@@ -17,8 +17,8 @@ namespace Mobility.Tests
     public class WmsPositionTests : PhoneTest, System.IDisposable
     {
         /// <summary>
-        /// The next test's phone starts with its network on and without this test's offline drafts (the app's local
-        /// store is one file for the whole test run).
+        /// The next test's phone starts with its network on and without this test's offline drafts and cached documents
+        /// (the app's local store is one file for the whole test run).
         /// </summary>
         void System.IDisposable.Dispose()
         {
@@ -27,7 +27,7 @@ namespace Mobility.Tests
             var store = Wms.Repository.ItemLocalDatabaseRepository.Instance;
             foreach (var draft in store.RetrieveItems("d1", "BOX").Where(i => i.QrCode.StartsWith("BOX-")))
                 store.DeleteItem(draft);
-            foreach (var draft in Wms.Repository.DocumentLocalDatabaseRepository.Instance.RetrieveDocuments("RECEIPT").Where(d => d.QrCode?.StartsWith("R-W") == true))
+            foreach (var draft in Wms.Repository.DocumentLocalDatabaseRepository.Instance.RetrieveDocuments("RECEIPT"))
                 Wms.Repository.DocumentLocalDatabaseRepository.Instance.DeleteDocument(draft);
             Dispose();
         }
