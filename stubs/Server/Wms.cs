@@ -110,18 +110,24 @@ namespace Server
         private static JsonNode Typed(JsonObject field, JsonNode value)
         {
             var text = Str(value);
-            if (Str(field?["TYPE"]) == "N" && decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
+            var type = Str(field?["TYPE"]);
+            if (type == "N" && decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
             {
                 return JsonValue.Create(((int?)field["PRECISION"] ?? 0) > 0 ? number + 0.0m : number);
             }
-            if (Str(field?["TYPE"]) == "D" && Call.Date(text) != DateTime.MinValue)
+            var date = type == "D" ? Call.Date(text) : DateTime.MinValue;
+            if (date != DateTime.MinValue)
             {
-                return Call.Date(text).ToString(((int?)field["DATETIMEFORMAT"] ?? 0) == 0 ? "yyyy-MM-dd" : "yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+                return date.ToString(((int?)field["DATETIMEFORMAT"] ?? 0) == 0 ? "yyyy-MM-dd" : "yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
             }
             return value?.DeepClone();
         }
 
         private static JsonNode Typed(JsonObject props, string key, JsonNode value) => Typed(FieldsOf(props).FirstOrDefault(f => Same(FieldKey(f), key)), value);
+
+        /// <summary>A saved content with each value kept in its field's type.</summary>
+        private static JsonObject TypedContent(JsonObject props, JsonObject content) =>
+            new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
 
         /// <summary>Fills what the server derives: description and grid from the fields shown in it, title, key value, sync flag.</summary>
         private static void Describe(JsonObject record, JsonObject props)
@@ -526,7 +532,7 @@ namespace Server
             {
                 return Fail("The document cannot be changed");
             }
-            doc["CONTENT"] = new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
+            doc["CONTENT"] = TypedContent(props, content);
             if (given["AUTOCOMPLETECONTENT"] is JsonObject auto)
             {
                 doc["AUTOCOMPLETECONTENT"] = auto.DeepClone();
@@ -570,7 +576,7 @@ namespace Server
             {
                 return Fail("The position cannot be changed");
             }
-            item["CONTENT"] = new JsonObject(content.Select(p => KeyValuePair.Create(p.Key, Typed(props, p.Key, p.Value))));
+            item["CONTENT"] = TypedContent(props, content);
             if (given["AUTOCOMPLETECONTENT"] is JsonObject auto)
             {
                 item["AUTOCOMPLETECONTENT"] = auto.DeepClone();

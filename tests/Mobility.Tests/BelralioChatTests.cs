@@ -375,8 +375,6 @@ namespace Mobility.Tests
             // posts no notification.
             Start("belralio");
             Phone.WaitIdle();
-            if (Phone.Dialog?.StartsWith("permission") == true)
-                Phone.Answer("Allow");
             Phone.Tab(BelralioResources.Lists);
             Phone.WaitIdle();
             Assert.Null(Phone.Dialog);
