@@ -65,12 +65,26 @@ namespace Mobility.Tests
         public void B20_Favourites_ProfileOpensTheFavouritePosts()
         {
             belralio();
+            // Nine stars in this session beside the two favourites of the seed: a first page of ten and one more.
+            foreach (var post in new[] { "Welcome to the new season", "Big #sale", "First day at the warehouse", "Receiving dock 2", "Quarterly results are out #news", "The coffee machine", "Team building", "New scanners" })
+                Phone.Tap(inside(post, BelralioResources.Favorites));
+            Phone.Scroll(Line("New scanners"));
+            settle();
+            Phone.Tap(inside("The office is closed", BelralioResources.Favorites));
             tab(BelralioResources.Profile);
             var screen = tap(BelralioResources.FavoritesCaps);
             Assert.Contains("== < " + BelralioResources.Favorites + " ==", screen);
+            Assert.Contains("Welcome to the new season!", screen);
             Assert.Contains("Inventory on Friday", screen);
+            Assert.DoesNotContain("New safety rules for forklifts", screen);
+            Assert.DoesNotContain("Please read this!", screen);
+
+            // The list takes no scroll to its end in its first three seconds (HubListView).
+            Thread.Sleep(3000);
+            Phone.Scroll(Line("Inventory on Friday"));
+            screen = settle();
             Assert.Contains("New safety rules for forklifts", screen);
-            Assert.DoesNotContain("Welcome to the new season!", screen);
+            Assert.Equal(11, Regex.Matches(screen, @"\] row: ").Count);
         }
 
         [Fact]
