@@ -194,7 +194,7 @@ namespace Common.Core.ViewModel
 				ApplicationBase.Current.ShowToast ( IsSms ? Resources.EnterYourPhone : Resources.EnterYourMail);
 				return;
 			}
-			// The e-mail check runs on the stripped text, but the unstripped Id is what gets sent.
+			// The e-mail check runs on the stripped text, but for an e-mail the unstripped Id is what gets sent.
 			if (!IsSms && !id.IsValidEmail ())
 			{
 				ApplicationBase.Current.ShowToast (Resources.WrongEmail);
@@ -202,7 +202,7 @@ namespace Common.Core.ViewModel
 			}
 			// Type 0 requests the password by SMS and 1 by e-mail. A null response ends the method
 			// silently, with no toast.
-			var response = await AltLoginRepository.LoginAlternative (Id, IsSms ? 0 : 1).ExecuteWithLoading (Resources.PasswordSending);
+			var response = await AltLoginRepository.LoginAlternative (IsSms ? id : Id, IsSms ? 0 : 1).ExecuteWithLoading (Resources.PasswordSending);
 			if (response == null)
 			{
 				return;
