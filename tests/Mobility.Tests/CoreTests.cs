@@ -31,8 +31,12 @@ namespace Mobility.Tests
             Phone.Tap("SignatureSignIn");
             Assert.Contains(Phone.Notices, n => n.Contains(Resources.SecureGateway + " " + Resources.NotSpecifiedLower));
 
-            var port = new System.Uri(Url).Port.ToString();
             Phone.Type("SecureGateway", "127.0.0.1");
+            Phone.Type("SecurePort", "80,80");
+            Phone.Tap("SignatureSignIn");
+            Assert.Contains(Phone.Notices, n => n.Contains(Resources.SecureGatewayPort + " " + Resources.NotSpecifiedLower));
+
+            var port = new System.Uri(Url).Port.ToString();
             Phone.Type("SecurePort", port);
             Phone.Type("SecureUrl", Url);
             var screen = Phone.Tap("SignatureSignIn");

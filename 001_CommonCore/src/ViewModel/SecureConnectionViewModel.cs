@@ -121,10 +121,15 @@ namespace Common.Core.ViewModel
 				return false;
 			}
 
+			// Validation only checks that the port is not blank, so the text is parsed here, before
+			// the loading dialog is shown.
+			int gatewayPort;
+			if (!int.TryParse (GatewayPort, out gatewayPort))
+			{
+				ApplicationBase.Current.ShowToast (Resources.SecureGatewayPort + " " + Resources.NotSpecifiedLower);
+				return false;
+			}
 			var loading = UserDialogs.Instance.Loading (Resources.EstablishingSecureConnection);
-			// Validation only checks that the port is not blank, so the text is expected to be an
-			// integer here.
-			int gatewayPort = int.Parse (GatewayPort);
 			var connection = UseSavedKey ? await SignatureManager.SecurityConnect (KeyName, CertificationCenter, Title, GatewayAddress, gatewayPort, loading) :
 				await SignatureManager.SecurityConnect (Key, CertificationCenter, Title, GatewayAddress, gatewayPort, loading, true);
 
