@@ -246,7 +246,7 @@ namespace Common.Core.ViewModel
 		/// </summary>
 		async Task signIn ()
 		{
-			if (Device.RuntimePlatform == Device.iOS)
+			if (Device.RuntimePlatform == Device.iOS && KeyFile != null)
 			{
 				if (!await InitKeyForiOS ())
 				{
