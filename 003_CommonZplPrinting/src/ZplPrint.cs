@@ -252,12 +252,12 @@ namespace Common.ZplPrinting
             {
                 string mediaTypeCommand = "! U1 setvar \"media.type\" \"label\"";
                 string senseModeCommand = "! U1 setvar \"media.sense_mode\" \"gap\"";
-                connection.Write(Encoding.Unicode.GetBytes(mediaTypeCommand));
-                connection.Write(Encoding.Unicode.GetBytes(senseModeCommand));
+                connection.Write(Encoding.UTF8.GetBytes(mediaTypeCommand));
+                connection.Write(Encoding.UTF8.GetBytes(senseModeCommand));
                 string languageCommand = "! U1 setvar \"device.languages\" \"zpl\"\r\n\r\n";
-                connection.Write(Encoding.Unicode.GetBytes(languageCommand));
+                connection.Write(Encoding.UTF8.GetBytes(languageCommand));
                 // Waits up to 500 ms for the first reply bytes and 100 ms between later bytes.
-                byte[] response = connection.SendAndWaitForResponse(Encoding.Unicode.GetBytes("! U1 getvar \"device.languages\"\r\n\r\n"), 500, 100, null);
+                byte[] response = connection.SendAndWaitForResponse(Encoding.UTF8.GetBytes("! U1 getvar \"device.languages\"\r\n\r\n"), 500, 100, null);
                 if (!Encoding.UTF8.GetString(response, 0, response.Length).Contains("zpl"))
                 {
                     UserDialogs.Instance.Toast("Printer language not set. Not a ZPL printer.");
@@ -269,7 +269,7 @@ namespace Common.ZplPrinting
             // Non-Bluetooth printers get a fixed setup with a 405-dot width and 639-dot length,
             // saved to the printer by ^JUS, and are assumed to speak ZPL.
             string setupCommand = "~SD10~TA000~JSN^XA^SZ2^PW405^LL639^PON^PR2,2^PMN^MNN^LS0^MTT^MMT,N^MPE^XZ^XA^JUS^XZ";
-            connection.Write(Encoding.Unicode.GetBytes(setupCommand));
+            connection.Write(Encoding.UTF8.GetBytes(setupCommand));
             return true;
         }
     }

@@ -159,9 +159,7 @@ namespace Stubs
 
         internal static string Decode(byte[] data)
         {
-            // Printer commands go out as UTF-16, labels as UTF-8.
-            bool utf16 = data.Length > 1 && data.Length % 2 == 0 && data[1] == 0;
-            return (utf16 ? Encoding.Unicode : Encoding.UTF8).GetString(data);
+            return Encoding.UTF8.GetString(data);
         }
     }
 }

@@ -270,6 +270,8 @@ namespace Mobility.Tests
                     received.Write(buffer, 0, read);
                 }
                 Assert.Contains("^FDA200 x 20^FS", Encoding.UTF8.GetString(received.ToArray()));
+                // The printer's setup goes out as plain text too.
+                Assert.Contains("^PW405^LL639", Encoding.UTF8.GetString(received.ToArray()), System.StringComparison.Ordinal);
             }
             finally
             {
