@@ -64,7 +64,7 @@ namespace Belralio
 
                     // Null when the user has no channels; GotoMainPage then shows the no-channels
                     // error.
-                    Settings.CurrentChannel = Settings.Properties.AvailableChannels.FirstOrDefault();
+                    Settings.CurrentChannel = Settings.Properties.AvailableChannels?.FirstOrDefault();
 
                     // Stamped only after a successful load, so a failed load does not suppress the
                     // next attempt.
