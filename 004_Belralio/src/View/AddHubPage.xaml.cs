@@ -67,9 +67,16 @@ namespace Belralio.View
 			// working after a failure.
 			using (new AddingHub(ViewModel))
 			{
-				await ViewModel.Publish(message);
+				try
+				{
+					await ViewModel.Publish(message);
 
-				await Navigation.PopAsync();
+					await Navigation.PopAsync();
+				}
+				catch (Exception)
+				{
+					// The page stays open so the message can be sent again.
+				}
 			}
 		}
 
