@@ -125,6 +125,7 @@ namespace Belralio.View
 			}
 
             int index = 0;
+            int? previousRow = null;
             var commandNames = new List<List<string>>();
             var commandCodes = new List<List<string>>();
 
@@ -136,15 +137,16 @@ namespace Belralio.View
             {
                 if (commandInfo.Arguments == null || commandInfo.Arguments.All(string.IsNullOrEmpty))
 				{
-				    if (commandNames.Count == index || commandNames[index] == null)
+				    if (previousRow != commandInfo.Row)
 				    {
+				        index = commandNames.Count;
+				        previousRow = commandInfo.Row;
 				        commandNames.Insert(index, new List<string>());
 				        commandCodes.Insert(index, new List<string>());
 				    }
 
-                    commandNames[index].Insert(commandInfo.Column - 1, $"{commandInfo.Info}");
-                    commandCodes[index].Insert(commandInfo.Column - 1, $"/{commandInfo.Code}");
-                    index++;
+                    commandNames[index].Insert(Math.Min(commandInfo.Column - 1, commandNames[index].Count), $"{commandInfo.Info}");
+                    commandCodes[index].Insert(Math.Min(commandInfo.Column - 1, commandCodes[index].Count), $"/{commandInfo.Code}");
                 }
                 else
                 {
@@ -370,7 +372,7 @@ namespace Belralio.View
 					ViewModel.Elements.Remove(model);
 				}
 				else if (answer == Belralio.Resources.BelralioResources.Answer &&
-				         !MessageEntry.TextEntry.Text.StartsWith($"@{model.ChannelCode?.ToLower()}"))
+				         !(MessageEntry.TextEntry.Text ?? string.Empty).StartsWith($"@{model.ChannelCode?.ToLower()}"))
 				{
 					MessageEntry.TextEntry.Text = $"@{model.ChannelCode?.ToLower()}, {MessageEntry.TextEntry.Text}";
 					MessageEntry.TextEntry.Unfocus();
