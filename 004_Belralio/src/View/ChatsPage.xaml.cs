@@ -130,9 +130,15 @@ namespace Belralio.View
               
             MessagingCenter.Subscribe<ChatViewModel>(this, "MessageReceived", (sender) =>
             {
-                // This removes by instance. If the sender isn't in the list, Remove does nothing
-                // and the sender is still inserted at the top.
-                ViewModel.Elements.Remove(sender);
+                // The match is by ChatId because the sender may be a different instance from the
+                // listed one. The listed entry is replaced by the sender at the top.
+                var removeChat = ViewModel.Elements.FirstOrDefault(p => p.ChatId == sender.ChatId);
+
+                if (removeChat != null)
+                {
+                    ViewModel.Elements.Remove(removeChat);
+                }
+
                 ViewModel.Elements.Insert(0, sender);
             });
             
