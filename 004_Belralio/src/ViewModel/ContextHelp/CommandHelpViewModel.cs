@@ -69,12 +69,17 @@ namespace Belralio.ViewModel.ContextHelp
                 return null;
             }
 
-            // When the fetch gives null, _suggestions stays null, so the next call fetches again.
+            // When the fetch gives null or a null command list, _suggestions is null afterwards, so
+            // the next call fetches again.
             if (_suggestions == null)
             {
                 _suggestions = await ChatRepository.RetrieveCommands(Settings.CurrentChannelCode, _botChannelCode);
                 if (_suggestions == null || _suggestions.Commands == null || !_suggestions.Commands.Any())
                 {
+                    if (_suggestions != null && _suggestions.Commands == null)
+                    {
+                        _suggestions = null;
+                    }
                     return null;
                 }
             }
