@@ -76,9 +76,12 @@ namespace SignalR.Core.Services
 
     private void OnAuthenticationComplete(ApplicationBase sender)
     {
-      this._triesLeft = 3;
+      this._triesLeft = 0;
       // Clearing the cache makes the next CreateServiceForApp call build a new service; existing
-      // instances keep their connection and subscriptions.
+      // instances drop their subscriptions and stop their connection.
+      MessagingCenter.Unsubscribe<ApplicationBase, bool>(this, "NetworkReachableChanged");
+      MessagingCenter.Unsubscribe<ApplicationBase>(this, "AuthenticationComplete");
+      this._connection.Stop();
       ServicesCache.Clear();
     }
 
@@ -103,6 +106,11 @@ namespace SignalR.Core.Services
       }
       catch
       {
+        if (this.IsConnected)
+        {
+          this._connection.Stop();
+        }
+
         return;
       }
 
