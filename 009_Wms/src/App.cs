@@ -99,6 +99,8 @@ namespace Wms
 
         private bool _isStart;
 
+        private object _signalHandlerToken;
+
         protected override void Initialize()
         {
             base.Initialize();
@@ -222,8 +224,15 @@ namespace Wms
             try
             {
                 var service = SignalServices.CreateServiceForApp(NotificationRecieverAppId);
+                var token = new object();
+                _signalHandlerToken = token;
                 service.OnMessageReceived += (o, message) =>
                 {
+                    // Only the handler attached by the latest sign-in handles messages.
+                    if (!ReferenceEquals(token, _signalHandlerToken))
+                    {
+                        return;
+                    }
                     // The payload is serialized and read again to turn its loosely typed form into
                     // a NotificationPayload with the same date handling.
                     IncomingPushNotificationEventArgs push = JsonConvert.DeserializeObject<IncomingPushNotificationEventArgs>(message.Message, new Common.Core.Converters.JsonDateTimeConverter());
