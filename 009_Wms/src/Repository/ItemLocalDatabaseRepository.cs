@@ -225,13 +225,12 @@ namespace Wms.Repository
             get { return JsonConvert.DeserializeObject<Item>(SerializedParentItem); }
             set
             {
-                // serialize writes Item values into SerializedItem, so assigning ParentItem
-                // overwrites Item's JSON and leaves SerializedParentItem unset.
-                serialize(value);
+                // Written directly, because serialize would put Item values into SerializedItem.
+                SerializedParentItem = JsonConvert.SerializeObject(value);
 
                 value.Content.ElementChanged += (sender, args) =>
                 {
-                    serialize(Item);
+                    SerializedParentItem = JsonConvert.SerializeObject(value);
                 };
             }
         }
