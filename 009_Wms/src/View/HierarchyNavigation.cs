@@ -102,9 +102,8 @@ namespace Wms.View
         {
             var itemChildMessage = string.Format("SendMessageRereadParentItem{0}", HierarchyPageType);
 
-            // Unsubscribes with the page as subscriber, while the subscription above used this
-            // object, so the two match only when they are the same instance.
-            MessagingCenter.Unsubscribe<ItemViewModel>(itemsPage, itemChildMessage);
+            // Unsubscribes with this object, the same subscriber the subscription above used.
+            MessagingCenter.Unsubscribe<ItemViewModel>(this, itemChildMessage);
         }
         
         private bool stackEmptyOrContainsDesiredLevel(INavigation navigation)
