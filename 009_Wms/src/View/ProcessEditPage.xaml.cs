@@ -646,7 +646,8 @@ namespace Wms.View
                         }
                         else
                         {
-                            numberScan += contentField.DateTimeFormat != DateTimeFormat.Date ? 2 : 1;
+                            // No clear button is added, so the index already points at the last
+                            // picker added above.
                         }
                     }
 
@@ -890,9 +891,9 @@ namespace Wms.View
                     if (fieldTimeValue.HasValue)
                     {
                         // The matching time picker is found by name. It is named "Time_" plus the
-                        // date field's name, so a Contains match finds it.
+                        // date field's name, so an exact name match finds it.
                         TimeSpan? fieldHoursMinutesValue = (grid.Children.FirstOrDefault(c => c is CustomTimePicker pickerTime
-                                                               && pickerTime.Name.Contains(fieldName)) as CustomTimePicker)?.NullableTime;
+                                                               && pickerTime.Name == "Time_" + fieldName) as CustomTimePicker)?.NullableTime;
 
                         if (fieldHoursMinutesValue != null)
                         {
