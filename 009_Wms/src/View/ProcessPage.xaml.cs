@@ -444,6 +444,9 @@ namespace Wms.View
                 NeedRefreshButton.IsVisible = ViewModel.ProcessesHasChanges;
             });
 
+            // This one stays registered while the page is hidden, so any earlier registration is
+            // dropped first.
+            MessagingCenter.Unsubscribe<List<string>>(this, Messages.ProcessPreviousPage);
             MessagingCenter.Subscribe<List<string>>(this, Messages.ProcessPreviousPage, (printLabels) =>
             {
                 if (printLabels.Any())
