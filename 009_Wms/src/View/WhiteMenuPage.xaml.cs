@@ -138,6 +138,7 @@ namespace Wms.View
 			//защита от спама:
 			if ((DateTime.Now - DateTimeTap).TotalMilliseconds < 500)
 			{
+				Menu.SelectedItem = null;
 				return;
 			}
 			// Clearing the selection lets the same item be tapped again; a repeated selection
