@@ -45,9 +45,9 @@ namespace Wms.ViewModel
             DateTimeAdd = attachment.DateTimeAdd;
             IsMy = attachment.IsMy;
             FileExtension = attachment.FileExt;
-            // Throws if the attachment has no extension, since ToUpper is called on a null
-            // FileExtension. Matching is case-insensitive, so "Jpg" gets image.png.
-            switch (FileExtension.ToUpper())
+            // An attachment with no extension is matched as an empty string and gets the generic
+            // icon. Matching is case-insensitive, so "Jpg" gets image.png.
+            switch ((FileExtension ?? string.Empty).ToUpper())
             {
                 case "DOC":
                 case "DOCX":
