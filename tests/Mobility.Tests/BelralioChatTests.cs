@@ -198,6 +198,11 @@ namespace Mobility.Tests
             openChat("Help Bot");
             expect("Type /help");
 
+            // Answer while nothing is typed yet addresses the bot in the entry.
+            Phone.Tap(actionOf("Type /help", BelralioResources.Answer));
+            Phone.Answer(BelralioResources.Answer);
+            Assert.Contains("entry: @helpbot, ", Phone.Screen());
+
             Phone.Type(entry(), "/time");
             Phone.Tap("(send.png)");
             expect("It is ");

@@ -294,7 +294,7 @@ namespace Belralio.View
 				ViewModel.Elements.Remove(model);
 				return;
 			}
-			if (action != BelralioResources.Answer || MessageEntry.TextEntry.Text.StartsWith($"@{model.ChannelCode?.ToLower()}"))
+			if (action != BelralioResources.Answer || (MessageEntry.TextEntry.Text ?? string.Empty).StartsWith($"@{model.ChannelCode?.ToLower()}"))
 			{
 				return;
 			}
