@@ -105,7 +105,7 @@ namespace Common.Core.ViewModel
 		/// </summary>
 		public async Task<bool> Connect ()
 		{
-			if (!UseSavedKey && Xamarin.Forms.Device.RuntimePlatform == Device.iOS)
+			if (!UseSavedKey && Xamarin.Forms.Device.RuntimePlatform == Device.iOS && KeyFile != null)
 			{
 				if (!await InitKeyForiOS ())
 				{
