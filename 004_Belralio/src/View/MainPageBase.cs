@@ -59,7 +59,7 @@ namespace Belralio.View
 			var channels = Settings.Properties.AvailableChannels;
 			// Only channels outside the user's own list are pushed; codes are matched in upper
 			// case, so channelCode must not be null.
-			if (channels.Find(userChannel => userChannel.Code == channelCode.ToUpper()) == null)
+			if (channels?.Find(userChannel => userChannel.Code == channelCode.ToUpper()) == null)
 			{
                 Device.BeginInvokeOnMainThread(async () =>
 				{

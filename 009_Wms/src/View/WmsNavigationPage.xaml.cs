@@ -231,7 +231,7 @@ namespace Wms.View
 
             // The channel page is pushed only for codes not among the user's available channels,
             // compared in upper case.
-            if (Belralio.Settings.Properties.AvailableChannels.Find(userChannel => userChannel.Code == channelCode.ToUpper()) == null)
+            if (Belralio.Settings.Properties.AvailableChannels?.Find(userChannel => userChannel.Code == channelCode.ToUpper()) == null)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {

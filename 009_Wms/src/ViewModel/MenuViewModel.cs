@@ -64,6 +64,6 @@ namespace Wms.ViewModel
         /// <summary>
         /// Chat icons show only when Belralio settings are loaded and list at least one channel.
         /// </summary>
-        public bool IsVisibleBelralioIcons => Belralio.Settings.Properties != null && Belralio.Settings.Properties.AvailableChannels.Count > 0;
+        public bool IsVisibleBelralioIcons => Belralio.Settings.Properties != null && Belralio.Settings.Properties.AvailableChannels?.Count > 0;
     }
 }
