@@ -1,9 +1,9 @@
 # Prints the README's "Not in the build yet" section: each left-out file with the names it waits for.
 import re, subprocess, os, sys, collections
 os.chdir(os.path.join(os.path.dirname(os.path.abspath(__file__)), '..'))
-order = ['008_Common/Common.csproj','001_CommonCore/Common.Core.csproj','003_CommonZplPrinting/Common.ZplPrinting.csproj',
- '007_SignalRCore/SignalR.Core.csproj','004_Belralio/Belralio.csproj','009_Wms/Wms.csproj','005_MobilePlatform/MobilePlatform.csproj',
- '002_CommonCoreDroidHelpers/Common.CoreDroid.csproj','006_MobilePlatformDroid/MobilePlatform.Droid.csproj']
+order = ['Common/Common.csproj','Common.Core/Common.Core.csproj','Common.ZplPrinting/Common.ZplPrinting.csproj',
+ 'SignalR.Core/SignalR.Core.csproj','Belralio/Belralio.csproj','Wms/Wms.csproj','MobilePlatform/MobilePlatform.csproj',
+ 'Common.CoreDroid/Common.CoreDroid.csproj','MobilePlatform.Droid/MobilePlatform.Droid.csproj']
 subprocess.run(['dotnet','build','Mobility.slnx','-v:q','-nologo'], capture_output=True)
 out_md = []
 for proj in order:
