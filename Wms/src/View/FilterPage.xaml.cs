@@ -180,7 +180,7 @@ namespace Wms.View
                 // If the stored comparison is not offered for this type, comparisonString stays
                 // null and the picker starts with no selection.
                 comparisonDisplayName.TryGetValue((ComparisonType)filterValue.ComparisonType, out var comparisonString);
-                var comparisonLabel = new Picker
+                var comparisonPicker = new Picker
                 {
                     Title = WmsResources.TypeOfComparison,
                     ClassId = fieldName,
@@ -191,9 +191,9 @@ namespace Wms.View
                     IsVisible = type != DataType.Switch
                 };
                 
-                comparisonLabel.SelectedIndexChanged += (sender, arguments) =>
+                comparisonPicker.SelectedIndexChanged += (sender, arguments) =>
                 {
-                    string selectedValue = comparisonLabel.SelectedItem.ToString();
+                    string selectedValue = comparisonPicker.SelectedItem.ToString();
                     ComparisonType tupe = comparisonDisplayName.FirstOrDefault(val => val.Value.CompareEx(selectedValue)).Key;
                     
                     // The offsets below count from this picker in the order setFields adds
@@ -298,8 +298,8 @@ namespace Wms.View
                     ViewModel.IsRefreshing = true;
                 };
 
-                ItemsGrid.Children.Add(comparisonLabel, 0, currentRow);
-                Grid.SetColumnSpan(comparisonLabel, 4);
+                ItemsGrid.Children.Add(comparisonPicker, 0, currentRow);
+                Grid.SetColumnSpan(comparisonPicker, 4);
                 currentRow++;
                 
                 // Between shows both bounds. Any comparison other than NoComparison shows the
@@ -391,18 +391,18 @@ namespace Wms.View
                 {
                     // A stored switch value may be numeric or boolean text. Either a positive
                     // number or "true" turns it on.
-                    var result = 0.0;
-                    var defaultValue = false;
+                    var numericValue = 0.0;
+                    var boolValue = false;
                     if (filterValue.FirstValue != null)
                     {
-                        double.TryParse(filterValue.FirstValue.ToString(), out result);
-                        bool.TryParse(filterValue.FirstValue.ToString(), out defaultValue);
+                        double.TryParse(filterValue.FirstValue.ToString(), out numericValue);
+                        bool.TryParse(filterValue.FirstValue.ToString(), out boolValue);
                     }
 
                     var defaultSwitch = new CustomSwitch
                     {
                         Name = fieldName,
-                        IsToggled = result > 0 || defaultValue,
+                        IsToggled = numericValue > 0 || boolValue,
                         Type = type,
                         IsVisible = true,
                         DefaultValue = filterField.DefaultValue,
@@ -593,7 +593,7 @@ namespace Wms.View
         private CustomTimePicker getCustomTimePicker(string fieldName, object fieldValue, FilterField filterField, DataType type, bool isVisible)
         {
             // Получаем ширину текущего Flyout элемента (текущая ширина приложения - padding грида - padding его Flyout страницы)
-            var sidePadding = Application.Current.MainPage.Width - 48 - 30;
+            var currentWidth = Application.Current.MainPage.Width - 48 - 30;
             var timePicker = new CustomTimePicker
             {
                 Name = $"Time_{fieldName}",
@@ -603,7 +603,7 @@ namespace Wms.View
                 IsVisible = isVisible,
                 IsEnabled = true,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                WidthRequest = sidePadding * 0.3 // Ширина для TimePicker занимает 3 части из 10
+                WidthRequest = currentWidth * 0.3 // Ширина для TimePicker занимает 3 части из 10
             };
             // Only the time part is kept. The date is taken from the matching date picker when the
             // filter is applied.
@@ -681,19 +681,19 @@ namespace Wms.View
 	                else if (type == DataType.NumericEntry || type == DataType.TextEntry)
 	                {
 	                    // Получаем элемент со вторым значением
-	                    var entryIndex = index - 1;
-	                    var firstValueEntry = ItemsGrid.Children[entryIndex] as CustomEntry;
-	                    if (firstValueEntry != null)
+	                    var secondEntryIndex = index - 1;
+	                    var secondValueEntry = ItemsGrid.Children[secondEntryIndex] as CustomEntry;
+	                    if (secondValueEntry != null)
 	                    {
-	                        firstValueEntry.Text = string.Empty;
+	                        secondValueEntry.Text = string.Empty;
 	                    }
 
 	                    // Получаем элемент с первым значением
-	                    var entrySeconIndex = entryIndex - 2;
-	                    var secondValueEntry = ItemsGrid.Children[entrySeconIndex] as CustomEntry;
-	                    if (secondValueEntry != null)
+	                    var firstEntryIndex = secondEntryIndex - 2;
+	                    var firstValueEntry = ItemsGrid.Children[firstEntryIndex] as CustomEntry;
+	                    if (firstValueEntry != null)
 	                    {
-	                        secondValueEntry.Text = String.Empty;
+	                        firstValueEntry.Text = String.Empty;
 	                    }
 	                }
                     else if(type == DataType.AutoComplete)
