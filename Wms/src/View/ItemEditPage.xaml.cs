@@ -475,7 +475,6 @@ namespace Wms.View
                             TextColor = Device.RuntimePlatform == Device.UWP && !nullableDate.HasValue ? Color.Transparent : Color.Black
                         };
 
-                        var customDateField = dateField;
                         dateField.Focused += customDateFieldFocused;
 
                         ItemsGrid.Children.Add(dateField, 0, fieldValueRow);
@@ -497,18 +496,17 @@ namespace Wms.View
                                 NullableTime = nullableDate?.TimeOfDay
                             };
 
-                            var customTimeField = timeField;
                             // Picking a time revives a cleared date picker and, if it had no date,
                             // sets today's date so the combined value is not left without a day.
                             timeField.PropertyChanged += (sender, args) =>
                             {
                                 if (args.PropertyName == "Time" && sender is CustomTimePicker)
                                 {
-                                    customDateField.WasCleaned = false;
-                                    customDateField.TextColor = Color.Black;
-                                    if (!customDateField.NullableDate.HasValue)
+                                    dateField.WasCleaned = false;
+                                    dateField.TextColor = Color.Black;
+                                    if (!dateField.NullableDate.HasValue)
                                     {
-                                        customDateField.NullableDate = DateTime.Now.Date;
+                                        dateField.NullableDate = DateTime.Now.Date;
                                     }
                                 }
                             };

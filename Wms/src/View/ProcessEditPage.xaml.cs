@@ -440,7 +440,7 @@ namespace Wms.View
                         // result is then written to the input, not to the button.
                         if (contentField.CanScanQr)
                         {
-                            var buttonScanEntryValue = new ImageButton
+                            var button = new ImageButton
                             {
                                 Image = (FileImageSource) "barcode.png",
                                 BackgroundColor = Color.Transparent,
@@ -452,7 +452,6 @@ namespace Wms.View
                                 ImageAspect = Aspect.AspectFit
                             };
 
-                            ImageButton button = buttonScanEntryValue;
                             numberScan++;
                             // This equals the index of the input added just above.
                             int scanIndex = numberScan;
@@ -542,7 +541,7 @@ namespace Wms.View
                         // поле времени (если дата с временем)
                         if (contentField.DateTimeFormat != DateTimeFormat.Date)
                         {
-                            var tmp = new CustomTimePicker
+                            var customTimeField = new CustomTimePicker
                             {
                                 Name = "Time_" + contentFieldName,
                                 IsRequired = contentField.Required,
@@ -556,7 +555,6 @@ namespace Wms.View
                                 NullableTime = r?.TimeOfDay
                             };
 
-                            CustomTimePicker customTimeField = tmp;
                             // Picking a time with no date set fills in today's date. This ensures
                             // the time is not lost on save.
                             customTimeField.PropertyChanged += (sender, args) =>
@@ -590,12 +588,11 @@ namespace Wms.View
                                 IsEnabled = isEnabled
                             };
 
-                            var buttonClearDateEntry = buttonDateEntryClear;
                             // For a field with a time, this is the time picker's index and the
                             // date picker sits just before it. Otherwise it is the date picker's
                             // index.
                             int clearDateIndex = numberScan;
-                            buttonClearDateEntry.Clicked += (sender, args) =>
+                            buttonDateEntryClear.Clicked += (sender, args) =>
                             {
                                 if (ViewModel.IsBusy || !isEnabled)
                                 {
@@ -664,7 +661,7 @@ namespace Wms.View
                             bool.TryParse(fieldValue.ToString(), out bResult);
                         }
 
-                        var switchButton = new CustomSwitch
+                        var customSwitchField = new CustomSwitch
                         {
                             Name = contentFieldName,
                             IsToggled = dValue > 0 || bResult,
@@ -674,7 +671,6 @@ namespace Wms.View
                             DefaultValue = contentField.DefaultValue,
                             HorizontalOptions = LayoutOptions.EndAndExpand
                         };
-                        CustomSwitch customSwitchField = switchButton;
                         // The switch goes in the label's row, aligned to the end. The decrement
                         // then cancels one of the two rows added below.
                         ProcessGrid.Children.Add(customSwitchField, 0, row);

@@ -775,8 +775,6 @@ namespace Wms.View
                 await zplPrint.PrintBluetooth(zplLabel);
             }
 
-            var updatedProcess = methodResult.Process;
-
             if (methodResult.ReRead)
             {
                 ProcessListView.BeginRefresh();

@@ -624,7 +624,7 @@ namespace Wms.ViewModel
                         AccessParams = ItemProperties.AccessParams,
                         ContentFields = ItemProperties.Fields.ToDictionary(f => string.IsNullOrEmpty(f.FieldsAlias) ? f.Code.ToUpper() : f.FieldsAlias.ToUpper(), f => f),
                         Methods = ItemProperties.Methods,
-                        IsReadOnly = ( item.IsReadOnly || access?.CanEdit != true && access?.CanDelete != true && access?.CanAddAttachment != true)  ? true : false,
+                        IsReadOnly = ( item.IsReadOnly || access?.CanEdit != true && access?.CanDelete != true && access?.CanAddAttachment != true),
                         CanScanQr = CanScanQr,
                         ShowMultiChoiceButton = ShowMultiChoiceButtons,
                         Level = Level,
