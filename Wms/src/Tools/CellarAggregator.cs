@@ -213,7 +213,7 @@ namespace Wms.Tools
                     
                     // Uses the full item count including the seed, e.g. 1.5 and 2.5 give 4 / 2 =
                     // 2.
-                    decimalResult /= (decimal) itemsCount;
+                    decimalResult /= itemsCount;
 
                     yield return (cellarRule.Text, Convert.ToString(decimalResult));
                     

@@ -80,7 +80,7 @@ namespace Wms.View
         /// </summary>
         protected override void OnAppearing()
         {
-            (Common.Core.ApplicationBase.Current as Application).On<Xamarin.Forms.PlatformConfiguration.Android>()
+            Common.Core.ApplicationBase.Current.On<Xamarin.Forms.PlatformConfiguration.Android>()
                 .UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
             // Resize lets the soft keyboard shrink the page, so the lower inputs stay reachable by
             // scrolling. OnDisappearing restores Pan for other pages.
@@ -928,7 +928,7 @@ namespace Wms.View
         /// </summary>
         protected override void OnDisappearing()
         {
-            (Common.Core.ApplicationBase.Current as Application).On<Xamarin.Forms.PlatformConfiguration.Android>()
+            Common.Core.ApplicationBase.Current.On<Xamarin.Forms.PlatformConfiguration.Android>()
                 .UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
             // Restores the pan mode that OnAppearing replaced with resize.
             base.OnDisappearing();

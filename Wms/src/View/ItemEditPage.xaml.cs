@@ -365,7 +365,7 @@ namespace Wms.View
                                     if (customContentField is CustomEntry numericField)
                                     {
                                         numericField.Precision = contentField.Precision;
-                                        ((Entry)numericField).TextChanged += customContentFieldTextChanged;
+                                        numericField.TextChanged += customContentFieldTextChanged;
                                     }
                                 }
 
