@@ -58,7 +58,7 @@ namespace Belralio.View
 				CommandButtonsStack.Children.Clear();
 				return;
 			}
-			var i = 0;
+			var lastRow = 0;
 			var optionNames = new List<List<string>>();
 			var options = new List<List<string>>();
 
@@ -66,19 +66,19 @@ namespace Belralio.View
 			{
 				if (commandInfo.Arguments == null || commandInfo.Arguments.All(string.IsNullOrEmpty))
 				{
-					// Commands of one Row share a line of buttons, in Column order; i is the Row of the last line.
-					if (i != commandInfo.Row)
+					// Commands of one Row share a line of buttons, in Column order.
+					if (lastRow != commandInfo.Row)
 					{
 						optionNames.Add(new List<string>());
 						options.Add(new List<string>());
-						i = commandInfo.Row;
+						lastRow = commandInfo.Row;
 					}
 					optionNames.LastOrDefault().Add($"{commandInfo.Info}");
 					options.LastOrDefault().Add($"/{commandInfo.Code}");
 				}
 				else
 				{
-					i = 0;
+					lastRow = 0;
 					optionNames.Add(new List<string>());
 					options.Add(new List<string>());
 					var lastOptionName = optionNames.LastOrDefault();

@@ -40,7 +40,7 @@ namespace Wms.View
         private DateTime _lastDateTimeOnLoading = DateTime.MinValue;
 
         private bool _pendingToReRead;
-        private int _previousProcessIndex = 0;
+        private int _previousItemIndex = 0;
 
         private MinimalSearchBar _entrySearchText;
         private ExtendedEntry _inputedQrText;
@@ -466,21 +466,21 @@ namespace Wms.View
             
             // Server rows are matched by Id and document. Local rows are matched by QrCode,
             // because the offline copies store the row id in QrCode.
-            var refreshedItems = ApplicationBase.IsNetworkReachable
+            var refreshedItem = ApplicationBase.IsNetworkReachable
                 ? items.FirstOrDefault(i => i.Id.CompareEx(itemViewModel.Id) && i.DocumentId.CompareEx(itemViewModel.DocumentId))
                 : items.FirstOrDefault(p => p.QrCode.CompareEx(itemViewModel.QrCode) && p.DocumentId.CompareEx(itemViewModel.DocumentId));
 
-            if (refreshedItems == null)
+            if (refreshedItem == null)
             {
                 ViewModel.ItemCollection.Remove(itemViewModel);
                 return;
             }
 
             var accessParams = ViewModel.ItemProperties.AccessParams;
-            refreshedItems.ProcessType = ViewModel.ProcessType;
-            refreshedItems.AdditionalKeys = ViewModel.AdditionalKeys;
+            refreshedItem.ProcessType = ViewModel.ProcessType;
+            refreshedItem.AdditionalKeys = ViewModel.AdditionalKeys;
 
-            var newItemViewModel = new ItemViewModel(refreshedItems)
+            var newItemViewModel = new ItemViewModel(refreshedItem)
             {
                 AccessParams = ViewModel.ItemProperties.AccessParams,
                 ContentFields = ViewModel.ItemProperties.Fields.ToDictionary(
@@ -489,7 +489,7 @@ namespace Wms.View
                 ),
                 
                 Methods = ViewModel.ItemProperties.Methods,
-                IsReadOnly = refreshedItems.IsReadOnly || ((!accessParams.CanEdit) && (!accessParams.CanDelete) && (!accessParams.CanAddAttachment)),
+                IsReadOnly = refreshedItem.IsReadOnly || ((!accessParams.CanEdit) && (!accessParams.CanDelete) && (!accessParams.CanAddAttachment)),
                 ShowMultiChoiceButton = ViewModel.ShowMultiChoiceButtons,
                 IsChecked = itemViewModel.IsChecked,
                 Title = itemViewModel.Title,
@@ -1427,7 +1427,7 @@ namespace Wms.View
                 // The direction is inferred by comparing this row's index with the index of the
                 // previously appearing row. A non-decreasing index means scrolling down, so the
                 // button offers a jump to the end.
-                if (index >= _previousProcessIndex)
+                if (index >= _previousItemIndex)
                 {
                     ButtonItemsScroll.IsVisible = true;
                     ButtonItemsScroll.Image = "down_white.png";
@@ -1454,12 +1454,12 @@ namespace Wms.View
             }
 
             // The same row appearing twice in a row means no movement, so the button is hidden.
-            if (index == _previousProcessIndex)
+            if (index == _previousItemIndex)
             {
                 ButtonItemsScroll.IsVisible = false;
             }
 
-            _previousProcessIndex = index;
+            _previousItemIndex = index;
 
             var model = BindingContext as TimelineViewModelBase<ItemViewModel>;
 

@@ -40,13 +40,13 @@ namespace Wms.View.Settings
 
 			// This check runs before the switch is restored from settings, so PrintTypeSwitch.On
 			// still holds its XAML default here.
-			var printType = Helpers.Settings.PrintType.CompareEx("BT");
+			var isBluetoothType = Helpers.Settings.PrintType.CompareEx("BT");
 
-			if (PrintTypeSwitch.On && printType)
+			if (PrintTypeSwitch.On && isBluetoothType)
 			{
 				var blueToothButtonIsExist = ToolbarItems.Any(toolbarItem => toolbarItem.Name.CompareEx(WmsResources.Bluetooth));
-				var printAddress = !string.IsNullOrWhiteSpace(Helpers.Settings.PrintAddress);
-				if (!blueToothButtonIsExist && printAddress)
+				var hasPrintAddress = !string.IsNullOrWhiteSpace(Helpers.Settings.PrintAddress);
+				if (!blueToothButtonIsExist && hasPrintAddress)
 				{
 					createBluetoothButton();
 				}
@@ -155,7 +155,7 @@ namespace Wms.View.Settings
 			setupPrintTypeFields();
 			setAddressPlaceHolder();
 
-			var printType = Helpers.Settings.PrintType.CompareEx("BT");
+			var isBluetoothType = Helpers.Settings.PrintType.CompareEx("BT");
 
 			if (e.Value)
 			{
@@ -163,8 +163,8 @@ namespace Wms.View.Settings
 				
 				// Guards against adding a second Bluetooth button when one is already present.
 				var blueToothButtonIsExist = ToolbarItems.Any(toolbarItem => toolbarItem.Name.CompareEx(WmsResources.Bluetooth)); ;
-				var printAddress = !string.IsNullOrWhiteSpace(PrintAddress.Text);
-				if (!blueToothButtonIsExist && printType && printAddress)
+				var hasPrintAddress = !string.IsNullOrWhiteSpace(PrintAddress.Text);
+				if (!blueToothButtonIsExist && isBluetoothType && hasPrintAddress)
 				{
 					createBluetoothButton();
 					return;
