@@ -135,15 +135,14 @@ namespace Wms.View
 
 		private void onMenuItemSelected(object sender, SelectedItemChangedEventArgs args)
 		{
+			// Clearing the selection lets the same item be tapped again; a repeated selection
+			// would otherwise raise no event. An ignored tap clears it too.
+			Menu.SelectedItem = null;
 			//защита от спама:
 			if ((DateTime.Now - DateTimeTap).TotalMilliseconds < 500)
 			{
-				Menu.SelectedItem = null;
 				return;
 			}
-			// Clearing the selection lets the same item be tapped again; a repeated selection
-			// would otherwise raise no event.
-			Menu.SelectedItem = null;
 			(args.SelectedItem as WmsMenuItem)?.TapCommand?.Execute(null);
 		}
 	}
