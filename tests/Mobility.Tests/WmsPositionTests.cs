@@ -269,9 +269,10 @@ namespace Mobility.Tests
                         break;
                     received.Write(buffer, 0, read);
                 }
-                Assert.Contains("^FDA200 x 20^FS", Encoding.UTF8.GetString(received.ToArray()));
+                var text = Encoding.UTF8.GetString(received.ToArray());
+                Assert.Contains("^FDA200 x 20^FS", text);
                 // The printer's setup goes out as plain text too.
-                Assert.Contains("^PW405^LL639", Encoding.UTF8.GetString(received.ToArray()), System.StringComparison.Ordinal);
+                Assert.Contains("^PW405^LL639", text, System.StringComparison.Ordinal);
             }
             finally
             {
