@@ -74,15 +74,40 @@ namespace Mobility.Tests
         {
             SignInToMobility();
             Phone.Tap(WmsResources.Filter);
+            // The date-only Date field's comparison shows its own bound, not the next field's controls.
+            var screen = Phone.Pick(Line("picker:", "Date"), WmsResources.More);
+            Assert.Single(screen.Split('\n'), l => l.Contains("date:"));
+            Assert.Contains("label: Total", screen);
+            Phone.Pick(Line("picker:", "Date"), WmsResources.NoComparison);
             Phone.Pick(Line("picker:", "Total"), WmsResources.More);
             Phone.Type(Line("entry", "Total"), "350");
             Phone.Tap(WmsResources.Apply);
             Phone.WaitIdle();
-            var screen = Phone.Screen();
+            screen = Phone.Screen();
             Assert.Contains("R-0004", screen);
             Assert.Contains("R-0007", screen);
             Assert.DoesNotContain("R-0003", screen);
             Assert.Contains("2202.0", screen);
+        }
+
+        [Fact]
+        public void W10_Filter_BetweenDatesWithTimeKeepsEachBoundsTime()
+        {
+            Store.DocProps("RECEIPT")["FilterFields"][1]["DATETIMEFORMAT"] = 1;
+            SignInToMobility();
+            Phone.Tap(WmsResources.Filter);
+            Phone.Pick(Line("picker:", "Date"), WmsResources.Between);
+            Phone.Pick(Line("date:", "Date"), "2025-03-01");
+            Phone.Pick(Line("time:", "Date"), "08:00");
+            Phone.Pick(Line("date:", "08:00"), "2025-03-31");
+            Phone.Pick(Line("time:", "08:00"), "18:00");
+            Phone.Tap(WmsResources.Apply);
+            Phone.WaitIdle();
+            Assert.Contains("R-0002", Phone.Screen());
+            Assert.DoesNotContain("R-0003", Phone.Screen());
+
+            var screen = Phone.Tap(WmsResources.Filter);
+            Assert.Contains("time: 18:00", screen);
         }
 
         [Fact]

@@ -206,9 +206,9 @@ namespace Wms.View
                     switch (tupe)
                     {
                         case ComparisonType.NoComparison:
-                            // The six offsets assume both time pickers exist. With
-                            // FieldDateFormat.Date each row has one control fewer, so index + 5
-                            // and index + 6 reach past this field's controls.
+                            // The six offsets hold when both time pickers exist. With
+                            // FieldDateFormat.Date each row has one control fewer, so the four
+                            // controls are index + 1 to index + 4.
                             if (type == DataType.DatePicker)
                             {
                                 // Прячем первый DatePicker, TimePicker и кнопку
@@ -217,8 +217,11 @@ namespace Wms.View
                                 ItemsGrid.Children[index + 3].IsVisible = false;
                                 // Прячем второй DatePicker, TimePicker и кнопку
                                 ItemsGrid.Children[index + 4].IsVisible = false;
-                                ItemsGrid.Children[index + 5].IsVisible = false;
-                                ItemsGrid.Children[index + 6].IsVisible = false;
+                                if (filterField.DateTimeFormat != FieldDateFormat.Date)
+                                {
+                                    ItemsGrid.Children[index + 5].IsVisible = false;
+                                    ItemsGrid.Children[index + 6].IsVisible = false;
+                                }
                             }
                             else if (type == DataType.AutoComplete)
                             {
@@ -245,8 +248,11 @@ namespace Wms.View
                                 ItemsGrid.Children[index + 3].IsVisible = true;
                                 // Показываем второй DatePicker, TimePicker и кнопку
                                 ItemsGrid.Children[index + 4].IsVisible = true;
-                                ItemsGrid.Children[index + 5].IsVisible = true;
-                                ItemsGrid.Children[index + 6].IsVisible = true;
+                                if (filterField.DateTimeFormat != FieldDateFormat.Date)
+                                {
+                                    ItemsGrid.Children[index + 5].IsVisible = true;
+                                    ItemsGrid.Children[index + 6].IsVisible = true;
+                                }
                             }
                             else
                             {
@@ -273,11 +279,15 @@ namespace Wms.View
                                 // Показываем первый DatePicker, TimePicker и кнопку
                                 ItemsGrid.Children[index + 1].IsVisible = true;
                                 ItemsGrid.Children[index + 2].IsVisible = true;
-                                ItemsGrid.Children[index + 3].IsVisible = true;
+                                // Without time pickers index + 3 is already the second DatePicker.
+                                ItemsGrid.Children[index + 3].IsVisible = filterField.DateTimeFormat != FieldDateFormat.Date;
                                 // Прячем второй DatePicker, TimePicker и кнопку
                                 ItemsGrid.Children[index + 4].IsVisible = false;
-                                ItemsGrid.Children[index + 5].IsVisible = false;
-                                ItemsGrid.Children[index + 6].IsVisible = false;
+                                if (filterField.DateTimeFormat != FieldDateFormat.Date)
+                                {
+                                    ItemsGrid.Children[index + 5].IsVisible = false;
+                                    ItemsGrid.Children[index + 6].IsVisible = false;
+                                }
                             }
                             else
                             {
@@ -818,8 +828,9 @@ namespace Wms.View
                     var pickedDate = custonDatePicker.NullableDate;
 	                if (pickedDate != null)
 	                {
-	                    // Получаем выбранное время
-	                    var specificTime = (grid.Children.FirstOrDefault(c => c is CustomTimePicker && ((CustomTimePicker) c).Name.Contains(fieldName)) as CustomTimePicker)?.NullableTime;
+	                    // Получаем выбранное время: the first time picker of this field after this date
+	                    // picker is the one in its row.
+	                    var specificTime = (grid.Children.Skip(grid.Children.IndexOf(custonDatePicker)).FirstOrDefault(c => c is CustomTimePicker && ((CustomTimePicker) c).Name == $"Time_{fieldName}") as CustomTimePicker)?.NullableTime;
                         if(specificTime != null)
 	                     pickedDate = pickedDate.Value.Add(specificTime.Value);
 	                }
