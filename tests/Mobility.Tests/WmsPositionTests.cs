@@ -162,6 +162,24 @@ namespace Mobility.Tests
         }
 
         [Fact]
+        public void W14_PositionForm_AFieldsScanAfterADisabledDateFillsThatField()
+        {
+            var fields = (JsonArray)Store.ItemProps("RECEIPT", "LINE")["Fields"];
+            var packed = JsonNode.Parse(fields[1].ToJsonString());
+            packed["CODE"] = "PACKED";
+            packed["DISPLAYNAME"] = "Packed";
+            packed["TYPE"] = "D";
+            packed["ENABLED"] = false;
+            packed["DATETIMEFORMAT"] = 1;
+            fields.Insert(1, packed);
+            openReceipt();
+            open("Article: A200");
+
+            Phone.Tap(Line("(barcode.png)", "Cell"));
+            Assert.Contains("Cell = B-07-03", Phone.Scan("B-07-03"));
+        }
+
+        [Fact]
         public void W15_MultiEdit_SetsTheQuantityOfTheCheckedLines()
         {
             openReceipt();

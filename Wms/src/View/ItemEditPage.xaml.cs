@@ -581,10 +581,8 @@ namespace Wms.View
                         }
                         else
                         {
-                            // Even when no clear button is added, the counter must still account
-                            // for the date picker and the optional time picker, so it is bumped by
-                            // one or two here.
-                            rowCountForScanning += contentField.DateTimeFormat == DateTimeFormat.DateTime ? 2 : 1;
+                            // No clear button is added, and the date picker and the optional time
+                            // picker were counted as they were added above.
                         }
                         
                         break;
