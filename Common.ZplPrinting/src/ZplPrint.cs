@@ -95,13 +95,12 @@ namespace Common.ZplPrinting
         }
 
         /// <summary>
-        /// Sends one label over TCP, though an already stored shared connection takes priority over
-        /// the IP address.
+        /// Sends one label over TCP to the IP address, on a connection of its own: the stored
+        /// shared connection is the Bluetooth printer's.
         /// </summary>
         public bool PrintTcp(string ipAddress, string zplLabel)
         {
-            IConnection connection = Settings.BtConnection;
-            connection = connection ?? ConnectionBuilder.Current.Build("TCP:" + ipAddress);
+            IConnection connection = ConnectionBuilder.Current.Build("TCP:" + ipAddress);
             if (connection == null)
                 return false;
 
@@ -116,9 +115,6 @@ namespace Common.ZplPrinting
                 try
                 {
                     attempts++;
-                    // The connection is stored before opening so later calls reuse it even while
-                    // it is still being opened.
-                    Settings.BtConnection = connection;
                     connection.MaxTimeoutForRead = 1;
                     connection.Open();
                 }

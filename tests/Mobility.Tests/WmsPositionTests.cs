@@ -267,6 +267,11 @@ namespace Mobility.Tests
                 PrintSettings.ActiveBlueToothDevice = null;
                 PrintSettings.BtConnection = null;
                 openReceipt();
+                // A label printed over Bluetooth first leaves that printer's connection stored.
+                var printer = Phone.Printer("Printer", "00:11:22:33:44:55");
+                more("Article: A200");
+                Phone.Answer("Print label");
+                var bluetoothLabels = printer.Received.Count;
                 PrintSettings.PrintType = "WF";
                 PrintSettings.CustomPrintType = true;
                 PrintSettings.PrintAddress = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -291,6 +296,14 @@ namespace Mobility.Tests
                 Assert.Contains("^FDA200 x 20^FS", text);
                 // The printer's setup goes out as plain text too.
                 Assert.Contains("^PW405^LL639", text, System.StringComparison.Ordinal);
+                Assert.Equal(bluetoothLabels, printer.Received.Count);
+
+                // Back on Bluetooth, the label goes to the Bluetooth printer again.
+                PrintSettings.PrintType = "BT";
+                PrintSettings.CustomPrintType = false;
+                more("Article: A200");
+                Phone.Answer("Print label");
+                Assert.True(printer.Received.Count > bluetoothLabels);
             }
             finally
             {
