@@ -119,6 +119,28 @@ namespace Mobility.Tests
         }
 
         [Fact]
+        public void W12_ChildPositions_AChildOfATabOfTwoChildTypesOpensItsOwnChildren()
+        {
+            // Lines hold boxes and pallets; box BX-0001 holds BX-0002 as a unit.
+            var types = (JsonObject)Store.TypeOf("RECEIPT")["PROCESSITEMPROPERTIES"];
+            types["PALLET"] = JsonNode.Parse(types["BOX"].ToJsonString());
+            types["PALLET"]["Name"] = "Pallets";
+            types["UNIT"] = JsonNode.Parse(types["BOX"].ToJsonString());
+            types["UNIT"]["ParentItemType"] = "BOX";
+            item("i3")["ChildOpeningType"] = "C";
+            item("i4")["TYPE"] = "UNIT";
+            item("i4")["ParentItemId"] = "i3";
+            openReceipt();
+            open("Article: A100");
+            Assert.Contains("tabs: [Boxes] | Pallets", waitFor("Box: BX-0001"));
+
+            open("Box: BX-0001");
+            var screen = waitFor("Box: BX-0002");
+            Assert.Contains("== < BX-0001 ==", screen);
+            Assert.Contains("Box: BX-0002", screen);
+        }
+
+        [Fact]
         public void W13_ScanPosition_KnownCodeCountsUp_NewCodeOpensItsForm()
         {
             openReceipt();

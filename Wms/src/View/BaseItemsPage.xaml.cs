@@ -83,7 +83,7 @@ namespace Wms.View
 				var itemName = itemProperties.Value.Name;
 
 				var processPositionsTypeViewModel = new ProcessPositionsTypeViewModel(viewModel, new ProcessPositionType() 
-				{ Id = itemProperties.Key, Name = itemProperties.Key }, itemProperties.Value, parentItem) { Level = Level };
+				{ Id = itemProperties.Key, Name = itemProperties.Key }, itemProperties.Value, parentItem) { Level = parentItem.Level + 1 };
 
 				var itemsPage = new ItemsPage(processPositionsTypeViewModel)
 				{
@@ -95,6 +95,9 @@ namespace Wms.View
 			}
 
 			CurrentPage = Children.FirstOrDefault();
+
+			// Set after the tabs are added, as above, so deeper levels find this page's level.
+			HierarchyNavigation = new HierarchyNavigation(() => Navigation, Level);
 
 			// An Edit button is offered only when the parent opens its children with type "C"; it
 			// sends OpenItem for that parent.
