@@ -184,21 +184,30 @@ namespace Mobility.Tests
         }
 
         [Fact]
-        public void W14_PositionForm_AFieldsScanAfterADisabledDateFillsThatField()
+        public void W14_PositionForm_DateFields_AScanAfterADisabledOneFillsItsField_EachKeepsItsOwnTime()
         {
             var fields = (JsonArray)Store.ItemProps("RECEIPT", "LINE")["Fields"];
-            var packed = JsonNode.Parse(fields[1].ToJsonString());
-            packed["CODE"] = "PACKED";
-            packed["DISPLAYNAME"] = "Packed";
-            packed["TYPE"] = "D";
-            packed["ENABLED"] = false;
-            packed["DATETIMEFORMAT"] = 1;
-            fields.Insert(1, packed);
+            foreach (var (code, name, enabled) in new[] { ("PACKED", "Packed on", true), ("PACKEDAT", "Packing began", false) })
+            {
+                var date = JsonNode.Parse(fields[1].ToJsonString());
+                date["CODE"] = code;
+                date["DISPLAYNAME"] = name;
+                date["TYPE"] = "D";
+                date["ENABLED"] = enabled;
+                date["DATETIMEFORMAT"] = 1;
+                fields.Insert(1, date);
+            }
             openReceipt();
             open("Article: A200");
 
             Phone.Tap(Line("(barcode.png)", "Cell"));
             Assert.Contains("Cell = B-07-03", Phone.Scan("B-07-03"));
+
+            // PACKEDAT's time picker comes first and its name holds PACKED.
+            Phone.Pick(Line("date:", "Packed on"), "2025-03-02");
+            Phone.Pick(Line("time:", "Packed on"), "17:30");
+            Phone.Tap(Line("tool: "));
+            Assert.Equal("2025-03-02T17:30:00", content("i2", "PACKED"));
         }
 
         [Fact]

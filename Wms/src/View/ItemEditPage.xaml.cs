@@ -689,11 +689,10 @@ namespace Wms.View
                     var date = dateField.NullableDate;
                     if (date.HasValue)
                     {
-                        // The matching time picker is found by a name containing the date field
-                        // name, so a field whose name is contained in another's can pick up the
-                        // wrong time.
+                        // The matching time picker is found by name. It is named "Time_" plus the
+                        // date field's name, so an exact name match finds it.
                         var time = (grid.Children.FirstOrDefault(c => c is CustomTimePicker 
-                                                                      && ((CustomTimePicker)c).Name.Contains(fieldName)) as CustomTimePicker)?.NullableTime;
+                                                                      && ((CustomTimePicker)c).Name == $"Time_{fieldName}") as CustomTimePicker)?.NullableTime;
                         if (time.HasValue)
                         {
                             date = date.Value.Date.Add(time.Value);
