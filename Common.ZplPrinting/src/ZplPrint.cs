@@ -104,9 +104,6 @@ namespace Common.ZplPrinting
             if (connection == null)
                 return false;
 
-            if (connection.IsConnected)
-                return Print(connection, zplLabel);
-
             // Retries opening up to 30 times with a one-second pause after each failure, so an
             // unreachable printer blocks the calling thread for about 30 seconds.
             int attempts = 0;
