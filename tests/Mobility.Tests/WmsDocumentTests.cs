@@ -111,6 +111,8 @@ namespace Mobility.Tests
         [Fact]
         public void W3_DocumentList_SearchesAndPagesOlder_WithTotals()
         {
+            // The total's rule names its field in lower case with spaces: every row's total still counts.
+            Store.TypeOf("RECEIPT")["CELLARRULELIST"][1]["FIELD"] = " total ";
             var screen = SignInToMobility();
             Assert.Contains("1502.5", screen);
             Assert.DoesNotContain("R-0006", screen);

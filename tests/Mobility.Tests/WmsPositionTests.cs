@@ -143,6 +143,8 @@ namespace Mobility.Tests
         [Fact]
         public void W13_ScanPosition_KnownCodeCountsUp_NewCodeOpensItsForm()
         {
+            // A footer rule's field as typed in lower case with spaces: the sum still reads every row's quantity.
+            Store.ItemProps("RECEIPT", "LINE")["CELLARRULELIST"][0]["FIELD"] = " qty ";
             openReceipt();
             Phone.Tap("(barcode.png)");
             Phone.Scan("4601234567890");
@@ -160,6 +162,9 @@ namespace Mobility.Tests
         [Fact]
         public void W14_PositionForm_EditsAndSaves_LookupMustBePickedFromTheList()
         {
+            var quantity = ((JsonArray)Store.ItemProps("RECEIPT", "LINE")["Fields"]).Single(f => f["CODE"].ToString() == "QTY");
+            quantity["REMEMBER"] = true;
+            quantity["DEFAULTVALUE"] = null;
             openReceipt();
             // A line's stored article counts as picked: its form saves again.
             open("Article: A200");
@@ -181,6 +186,10 @@ namespace Mobility.Tests
             Assert.Contains("Article: Washer 8 mm / Quantity: 3", waitFor("Article: Washer 8 mm"));
             var saved = Store.Items.Single(i => i["CONTENT"]["ARTICLE"]?.ToString() == "A300" && i["DOCUMENTID"]?.ToString() == "d1");
             Assert.Equal("3", saved["CONTENT"]["QTY"].ToString());
+
+            // The next new position starts from the remembered quantity.
+            var form = Phone.Tap(WmsResources.AddPosition);
+            Assert.Contains(form.Split('\n'), l => l.TrimEnd().EndsWith("entry: Quantity = 3"));
         }
 
         [Fact]
