@@ -579,11 +579,8 @@ namespace Wms.View
                             ItemsGrid.Children.Add(clearDateButton, 1, fieldValueRow);
                             rowCountForScanning++;
                         }
-                        else
-                        {
-                            // No clear button is added, and the date picker and the optional time
-                            // picker were counted as they were added above.
-                        }
+                        // Without a clear button nothing more is counted: the date picker and the
+                        // optional time picker were counted as they were added above.
                         
                         break;
                     case DataType.Switch:
